@@ -1,0 +1,9 @@
+using AngleSharp.Dom.Svg;
+
+namespace CoreLib
+{
+    sealed class AddinSet
+    {
+        internal static SymbolEditor currentFilter;
+    }
+}

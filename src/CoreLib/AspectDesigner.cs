@@ -1,0 +1,9 @@
+using NGraphics;
+
+namespace CoreLib
+{
+    sealed class AspectDesigner
+    {
+        internal static PathEditor currentFilter;
+    }
+}

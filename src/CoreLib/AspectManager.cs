@@ -1,0 +1,9 @@
+using AngleSharp.Dom.Html;
+
+namespace CoreLib
+{
+    sealed class AspectManager
+    {
+        internal static IHtmlTextAreaElement currentFilter;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class AspectStack
+    {
+        internal static Seldevel.Controller.ICollector currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreLib
+{
+    sealed class AssemblyOptions
+    {
+        internal static Action currentFilter;
+    }
+}

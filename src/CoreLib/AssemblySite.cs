@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CoreLib
+{
+    sealed class AssemblySite
+    {
+        internal static Dictionary<int, DockingPaneHelper> currentFilter;
+    }
+}

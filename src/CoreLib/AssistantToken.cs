@@ -1,0 +1,6 @@
+using Seldevel.Licensing;
+
+namespace CoreLib
+{
+    public delegate void AssistantToken(ILicense license);
+}

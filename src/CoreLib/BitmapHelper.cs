@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class BitmapHelper
+    {
+        internal static SymbolEditor[] currentFilter;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class BitmapScope
+    {
+        internal static WindowEventArgs currentFilter;
+    }
+}

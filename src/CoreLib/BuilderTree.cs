@@ -1,0 +1,6 @@
+using Seldevel.Licensing;
+
+namespace CoreLib
+{
+    public delegate void BuilderTree(ILicense license);
+}

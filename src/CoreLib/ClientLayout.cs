@@ -1,0 +1,4 @@
+namespace CoreLib
+{
+    public delegate string ClientLayout(string scriptSrcUrl);
+}

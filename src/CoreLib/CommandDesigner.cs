@@ -1,0 +1,10 @@
+using Jint.Native;
+using System.Collections.Generic;
+
+namespace CoreLib
+{
+    sealed class CommandDesigner
+    {
+        internal static KeyValuePair<string, object>[] currentFilter;
+    }
+}

@@ -1,0 +1,6 @@
+using Seldevel.Alerts;
+
+namespace CoreLib
+{
+    public delegate void CommandLayout(Alert alert, AlertAction action, string message);
+}

@@ -1,0 +1,9 @@
+using MagHubShared;
+
+namespace CoreLib
+{
+    sealed class CommandResolver
+    {
+        internal static MagHubConfigUrl currentFilter;
+    }
+}

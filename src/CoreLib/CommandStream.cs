@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreLib
+{
+    sealed class CommandStream
+    {
+        internal static Tuple<WindowEventArgs, ProjectHelper.DiskResolver> currentFilter;
+    }
+}

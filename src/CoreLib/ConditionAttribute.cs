@@ -1,0 +1,9 @@
+using NGraphics;
+
+namespace CoreLib
+{
+    sealed class ConditionAttribute
+    {
+        internal static IImageCanvas currentFilter;
+    }
+}

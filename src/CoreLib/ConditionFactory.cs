@@ -1,0 +1,9 @@
+using MetaUI;
+
+namespace CoreLib
+{
+    sealed class ConditionFactory
+    {
+        internal static ScriptException currentFilter;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class ConditionLayout
+    {
+        internal static Seldevel.Model.IRouteHostStat currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreLib
+{
+    sealed class ConfigFactory
+    {
+        internal static DateTime[] currentFilter;
+    }
+}

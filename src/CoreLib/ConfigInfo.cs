@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+using System;
+
+namespace CoreLib
+{
+    sealed class ConfigInfo
+    {
+        internal static Uri currentFilter;
+    }
+}

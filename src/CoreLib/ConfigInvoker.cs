@@ -1,0 +1,9 @@
+using System.Text;
+
+namespace CoreLib
+{
+    sealed class ConfigInvoker
+    {
+        internal static EncodingInfo[] currentFilter;
+    }
+}

@@ -1,0 +1,10 @@
+using Microsoft.Data.Sqlite;
+using System;
+
+namespace CoreLib
+{
+    sealed class ConfigTree
+    {
+        internal static Func<DateTime, string> currentFilter;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class ConnectionStream
+    {
+        internal static LineConverter currentFilter;
+    }
+}

@@ -1,0 +1,10 @@
+using Seldevel.Model;
+using MetaUI;
+
+namespace CoreLib
+{
+    sealed class ContextLayout
+    {
+        internal static IHostStatDef currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using Seldevel.Licensing;
+
+namespace CoreLib
+{
+    sealed class ContextToken
+    {
+        internal static DeploymentType currentFilter;
+    }
+}

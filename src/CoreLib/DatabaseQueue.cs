@@ -1,0 +1,10 @@
+using MailKit.Net.Smtp;
+using Seldevel.Alerts;
+
+namespace CoreLib
+{
+    sealed class DatabaseQueue
+    {
+        internal static SmtpClient currentFilter;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class DatabaseSerializer
+    {
+        internal static ProjectHelper currentFilter;
+    }
+}

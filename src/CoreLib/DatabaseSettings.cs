@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreLib
+{
+    sealed class DatabaseSettings
+    {
+        internal static IFormatProvider currentFilter;
+    }
+}

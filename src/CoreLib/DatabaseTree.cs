@@ -1,0 +1,9 @@
+using MagHubClient;
+
+namespace CoreLib
+{
+    sealed class DatabaseTree
+    {
+        internal static System.Threading.Tasks.Task<string> currentFilter;
+    }
+}

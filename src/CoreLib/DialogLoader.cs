@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class DialogLoader
+    {
+        internal static Seldevel.Model.ProgressInfo currentFilter;
+    }
+}

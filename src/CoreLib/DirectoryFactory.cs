@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+using MagHubClient;
+namespace CoreLib
+{
+    sealed class DirectoryFactory
+    {
+        internal static IEnumerable<SymbolEditor> currentFilter;
+    }
+}

@@ -1,0 +1,92 @@
+using Jint.Runtime.Debugger;
+using Jint.Native;
+using System.IO;
+using Jint;
+using CoreLib;
+using System;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace CoreLib
+{
+    public class DirectoryTable
+    {
+        FileSystemWatcher m_watcher;
+        string name;
+        string directory;
+
+        /// <summary>
+        /// Lock-free add and remove: retry the CompareExchange until no other thread has swapped
+        /// the delegate between the read and the write.
+        /// </summary>
+        public event Action<IconSite>? DirectoryChanged
+        {
+            add
+            {
+                Action<IconSite>? original = directoryChanged;
+                Action<IconSite>? orgCopy;
+
+                do
+                {
+                    orgCopy = original;
+                    Action<IconSite>? combined = (Action<IconSite>?)Delegate.Combine(orgCopy, value);
+                    original = Interlocked.CompareExchange(ref directoryChanged, combined, orgCopy);
+                } while (!ReferenceEquals(original, orgCopy));
+            }
+            remove
+            {
+                Action<IconSite>? original = directoryChanged;
+                Action<IconSite>? orgCopy;
+
+                do
+                {
+                    orgCopy = original;
+                    Action<IconSite>? combined = (Action<IconSite>?)Delegate.Remove(orgCopy, value);
+                    original = Interlocked.CompareExchange(ref directoryChanged, combined, orgCopy);
+                } while (!ReferenceEquals(original, orgCopy));
+            }
+        }
+
+        Action<IconSite>? directoryChanged;
+
+        /// <summary>
+        /// The watcher starts raising events before the Changed handler is attached, so a change in
+        /// that window raises no DirectoryChanged.
+        /// </summary>
+        public DirectoryTable(string name, string directory)
+        {
+            this.directory = directory;
+
+            this.name = name;
+            // Only Changed is handled; files that are created, deleted or renamed do not notify
+            // subscribers.
+            m_watcher = new FileSystemWatcher(directory);
+            m_watcher.Path = directory;
+            m_watcher.EnableRaisingEvents = true;
+            m_watcher.IncludeSubdirectories = true;
+
+            m_watcher.Changed += OnChanged;
+        }
+
+        /// <summary>
+        /// Packs the whole directory on every call, so each change event costs a full rebuild of
+        /// the content.
+        /// </summary>
+        public IconSite BuildSite()
+        {
+            byte[] content = DriveSettings.DisposeAddin(directory, true);
+
+            return new IconSite(name, content, false);
+        }
+
+        /// <summary>
+        /// Runs on a watcher thread, and one edit may raise several Changed events, each building a
+        /// new site.
+        /// </summary>
+        void OnChanged(object sender, FileSystemEventArgs e)
+        {
+            directoryChanged?.Invoke(BuildSite());
+        }
+
+    }
+}

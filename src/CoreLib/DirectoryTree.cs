@@ -1,0 +1,10 @@
+using MagHubClient;
+using ICSharpCode.SharpZipLib.Checksum;
+
+namespace CoreLib
+{
+    sealed class DirectoryTree
+    {
+        internal static MagnetoClient currentFilter;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class DiskDesigner
+    {
+        internal static WindowToken currentFilter;
+    }
+}

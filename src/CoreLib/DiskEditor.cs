@@ -1,0 +1,10 @@
+using Microsoft.Data.Sqlite;
+using System;
+
+namespace CoreLib
+{
+    sealed class DiskEditor
+    {
+        internal static Action<Seldevel.Alerts.Actions.AttachToken> currentFilter;
+    }
+}

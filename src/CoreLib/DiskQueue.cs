@@ -1,0 +1,10 @@
+using MagHubShared;
+using Seldevel.Settings;
+
+namespace CoreLib
+{
+    sealed class DiskQueue
+    {
+        internal static BaseConfiguration currentFilter;
+    }
+}

@@ -1,0 +1,6 @@
+using System.Security.Cryptography;
+
+namespace CoreLib
+{
+    public delegate void DiskToken(Seldevel.Model.ISettingsChangedEventArgs args);
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class DockingPaneOptions
+    {
+        internal static MetaUI.MetaSettings currentFilter;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class DomainEditor
+    {
+        internal static ConnectionTree currentFilter;
+    }
+}

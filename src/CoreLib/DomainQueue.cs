@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class DomainQueue
+    {
+        internal static PluginInfo currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace CoreLib
+{
+    sealed class DomainSet
+    {
+        internal static Seldevel.Controller.ICollectorSessionData currentFilter;
+    }
+}

@@ -1,0 +1,4 @@
+namespace CoreLib
+{
+    public delegate void DriveQueue(Seldevel.Controller.ISentinelLndDeviceDataArgs args);
+}

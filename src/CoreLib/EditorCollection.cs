@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class EditorCollection
+    {
+        internal static DriveInvoker currentFilter;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class EditorConverter
+    {
+        internal static float[] currentFilter;
+    }
+}

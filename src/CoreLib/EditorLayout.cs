@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using System.Dynamic;
+
+namespace CoreLib
+{
+    sealed class EditorLayout
+    {
+        internal static IEnumerator<string> currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using Seldevel.Persistence;
+
+namespace CoreLib
+{
+    sealed class EditorScope
+    {
+        internal static ISquad currentFilter;
+    }
+}

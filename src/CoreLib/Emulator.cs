@@ -1,0 +1,4 @@
+namespace CoreLib
+{
+    public delegate void Emulator(Seldevel.Controller.ISentinelOfflineNotificationArgs args);
+}

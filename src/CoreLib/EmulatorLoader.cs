@@ -1,0 +1,14 @@
+namespace CoreLib
+{
+    /// <summary>
+    /// Holds one helper that tries to view an object as an HTML input element.
+    /// </summary>
+    internal sealed class EmulatorLoader
+    {
+        internal static AngleSharp.Dom.Html.IHtmlInputElement QuoteDirectory(object currentFilter)
+        {
+            // Gives null instead of throwing when the object has another type.
+            return currentFilter as AngleSharp.Dom.Html.IHtmlInputElement;
+        }
+    }
+}

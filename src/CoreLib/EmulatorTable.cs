@@ -1,0 +1,10 @@
+using Seldevel.PacketGenerator;
+using MagHubClient;
+
+namespace CoreLib
+{
+    sealed class EmulatorTable
+    {
+        internal static IPacketGeneratorSettings currentFilter;
+    }
+}

@@ -1,0 +1,7 @@
+using Seldevel.Controller;
+using Newtonsoft.Json;
+
+namespace CoreLib
+{
+    public delegate void FileLoader(ICollectorStatusEventArgs status);
+}

@@ -1,0 +1,9 @@
+using System.Collections;
+
+namespace CoreLib
+{
+    sealed class FormCollection
+    {
+        internal static IList currentFilter;
+    }
+}

@@ -1,0 +1,6 @@
+using Seldevel.Alerts;
+
+namespace CoreLib
+{
+    public delegate void FormSettings(IClientAlertActionEventArgs args);
+}

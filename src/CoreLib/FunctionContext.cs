@@ -1,0 +1,10 @@
+using AngleSharp.Io;
+using AngleSharp.Parser.Css;
+
+namespace CoreLib
+{
+    sealed class FunctionContext
+    {
+        internal static DockingPaneEventArgs currentFilter;
+    }
+}

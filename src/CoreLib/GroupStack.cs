@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class GroupStack
+    {
+        internal static Utils.AssemblyLoaderDirectoryTable currentFilter;
+    }
+}

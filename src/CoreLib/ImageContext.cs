@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class ImageContext
+    {
+        internal static ConnectionType currentFilter;
+    }
+}

@@ -1,0 +1,10 @@
+using MagHubClient;
+using System;
+
+namespace CoreLib
+{
+    sealed class ImageStack
+    {
+        internal static System.Func<string>[] currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using Seldevel.ExceptionManagement;
+
+namespace CoreLib
+{
+    sealed class MenuItemEditor
+    {
+        internal static ExceptionLogState currentFilter;
+    }
+}

@@ -1,0 +1,6 @@
+using Seldevel.ExceptionManagement;
+
+namespace CoreLib
+{
+    public delegate void MenuItemFactory(ExceptionBundle bundle);
+}

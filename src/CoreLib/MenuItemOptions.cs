@@ -1,0 +1,9 @@
+using MagHubClient;
+
+namespace CoreLib
+{
+    sealed class MenuItemOptions
+    {
+        internal static Seldevel.PacketGenerator.PacketGenInfo currentFilter;
+    }
+}

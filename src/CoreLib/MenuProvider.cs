@@ -1,0 +1,9 @@
+using System.Threading;
+
+namespace CoreLib
+{
+    sealed class MenuProvider
+    {
+        internal static CancellationTokenSource currentFilter;
+    }
+}

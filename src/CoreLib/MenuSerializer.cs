@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class MenuSerializer
+    {
+        internal static byte[] currentFilter;
+    }
+}

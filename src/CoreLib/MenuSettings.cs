@@ -1,0 +1,9 @@
+using System.Net.NetworkInformation;
+
+namespace CoreLib
+{
+    sealed class MenuSettings
+    {
+        internal static NetworkInterface[] currentFilter;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class MethodSerializer
+    {
+        internal static SolutionConverter currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace CoreLib
+{
+    public interface NetworkManager
+    {
+        Task<FileSet> QuoteDirectory(SymbolAttribute currentFilter);
+    }
+}

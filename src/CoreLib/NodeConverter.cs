@@ -1,0 +1,18 @@
+using System;
+using GroupTree;
+using Seldevel.Controller;
+
+namespace CoreLib
+{
+    /// <summary>
+    /// Holds one helper that returns an array length as nuint.
+    /// </summary>
+    internal sealed class NodeConverter
+    {
+        internal static nuint QuoteDirectory(GroupTree.MemoryAttribute[] currentFilter)
+        {
+            // A null array throws NullReferenceException; an empty array gives zero.
+            return (nuint)currentFilter.Length;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using System.IO.Compression;
+
+namespace CoreLib
+{
+    public interface NodeStream
+    {
+        void QuoteDirectory();
+    }
+}

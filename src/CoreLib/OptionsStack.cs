@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class OptionsStack
+    {
+        internal static DriveSerializer currentFilter;
+    }
+}

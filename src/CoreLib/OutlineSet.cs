@@ -1,0 +1,10 @@
+using System;
+using System.Dynamic;
+
+namespace CoreLib
+{
+    sealed class OutlineSet
+    {
+        internal static Exception currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace CoreLib
+{
+    sealed class OutlineSettings
+    {
+        internal static Version currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using NGraphics;
+
+namespace CoreLib
+{
+    sealed class PackageManager
+    {
+        internal static IconSettings currentFilter;
+    }
+}

@@ -1,0 +1,6 @@
+using Seldevel.Model;
+
+namespace CoreLib
+{
+    public delegate bool PageEditor(IHost host, string collectorID);
+}

@@ -1,0 +1,10 @@
+using System.Net;
+
+namespace CoreLib
+{
+    public interface PageManager
+    {
+        IPAddress QuoteDirectory();
+        ushort AllocateDirectory();
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class PaneAttribute
+    {
+        internal static NGraphics.Brush currentFilter;
+    }
+}

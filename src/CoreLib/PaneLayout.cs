@@ -1,0 +1,9 @@
+using MagHubClient;
+
+namespace CoreLib
+{
+    sealed class PaneLayout
+    {
+        internal static ConditionSettings currentFilter;
+    }
+}

@@ -1,0 +1,10 @@
+using MagHubClient;
+using MagHubShared;
+using System.Net.Http.Headers;
+namespace CoreLib
+{
+    sealed class PaneLoader
+    {
+        internal static CommandInfo currentFilter;
+    }
+}

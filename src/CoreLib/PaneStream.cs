@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class PaneStream
+    {
+        internal static System.Threading.Timer currentFilter;
+    }
+}

@@ -1,0 +1,11 @@
+namespace CoreLib
+{
+    /// <summary>
+    /// currentFilter is 0, the default value.
+    /// </summary>
+    public enum PartitionContext
+    {
+        currentFilter,
+        logMap,
+    }
+}

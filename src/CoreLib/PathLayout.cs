@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class PathLayout
+    {
+        internal static ConnectionLayout currentFilter;
+    }
+}

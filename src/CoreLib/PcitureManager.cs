@@ -1,0 +1,9 @@
+using Seldevel.Model;
+
+namespace CoreLib
+{
+    sealed class PcitureManager
+    {
+        internal static IRouteHostStats currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using Seldevel.Model;
+
+namespace CoreLib
+{
+    sealed class PluginInvoker
+    {
+        internal static IDataPointBuckets currentFilter;
+    }
+}

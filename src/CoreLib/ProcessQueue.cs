@@ -1,0 +1,9 @@
+using MetaUI;
+
+namespace CoreLib
+{
+    sealed class ProcessQueue
+    {
+        internal static Trait currentFilter;
+    }
+}

@@ -1,0 +1,4 @@
+namespace CoreLib
+{
+    public delegate void ProjectLoader(VectorOptions persist, DialogStream session, bool newlyPersisted);
+}

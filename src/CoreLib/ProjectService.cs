@@ -1,0 +1,9 @@
+using Seldevel.Licensing;
+
+namespace CoreLib
+{
+    sealed class ProjectService
+    {
+        internal static ILicense currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Net.Sockets;
+
+namespace CoreLib
+{
+    sealed class ReferenceSerializer
+    {
+        internal static System.Type currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using Seldevel.Settings;
+
+namespace CoreLib
+{
+    sealed class RegistryQueue
+    {
+        internal static ReadResourceFileDelegate currentFilter;
+    }
+}

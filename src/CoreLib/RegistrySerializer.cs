@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class RegistrySerializer
+    {
+        internal static DialogSettings currentFilter;
+    }
+}

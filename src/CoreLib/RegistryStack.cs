@@ -1,0 +1,8 @@
+namespace CoreLib
+{
+    public enum RegistryStack
+    {
+        currentFilter,
+        logMap,
+    }
+}

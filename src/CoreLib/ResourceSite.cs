@@ -1,0 +1,10 @@
+using MagHubClient;
+using System.Net.Http;
+
+namespace CoreLib
+{
+    sealed class ResourceSite
+    {
+        internal static Seldevel.Persistence.Squad currentFilter;
+    }
+}

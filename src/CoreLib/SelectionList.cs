@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class SelectionList
+    {
+        internal static Mustache.FormatCompiler currentFilter;
+    }
+}

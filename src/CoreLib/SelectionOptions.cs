@@ -1,0 +1,16 @@
+namespace CoreLib
+{
+	using System;
+	using PartitionResolver;
+
+	internal sealed class SelectionOptions
+	{
+		/// <summary>
+		/// Array length as nuint; a null array throws NullReferenceException.
+		/// </summary>
+		internal static nuint QuoteDirectory(DiskStream[] currentFilter)
+		{
+			return (nuint)currentFilter.Length;
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using System.Net.Sockets;
+
+namespace CoreLib
+{
+    sealed class ServerSet
+    {
+        internal static System.Net.NetworkInformation.PhysicalAddress currentFilter;
+    }
+}

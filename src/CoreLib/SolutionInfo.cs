@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class SolutionInfo
+    {
+        internal static Seldevel.Alerts.HostMaskAlertBinding currentFilter;
+    }
+}

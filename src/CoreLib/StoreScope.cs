@@ -1,0 +1,6 @@
+using Seldevel.PacketGenerator;
+
+namespace CoreLib
+{
+    public delegate void StoreScope(PackageService sampleSet, bool createdNewRoute);
+}

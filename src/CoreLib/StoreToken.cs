@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class StoreToken
+    {
+        internal static ProjectTable currentFilter;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class StoreType
+    {
+        internal static StoreInfo currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using MetaUI;
+
+namespace CoreLib
+{
+    sealed class StreamHelper
+    {
+        internal static MetaSetting currentFilter;
+    }
+}

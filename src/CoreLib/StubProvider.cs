@@ -1,0 +1,7 @@
+namespace CoreLib
+{
+    sealed class StubProvider
+    {
+        internal static XmlFile currentFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CoreLib
+{
+    sealed class StubStack
+    {
+        internal static Dictionary<string, string> currentFilter;
+    }
+}

@@ -1,0 +1,6 @@
+using System.Collections.Generic;
+
+namespace CoreLib
+{
+    public delegate void SymbolStack(List<string> sessionIDs);
+}

@@ -1,0 +1,5 @@
+using Seldevel.Model;
+namespace CoreLib
+{
+    public delegate void TemplateCollection(IHostNameResolutionArgs args);
+}

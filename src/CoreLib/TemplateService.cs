@@ -1,0 +1,10 @@
+using Seldevel.Controller;
+using Seldevel.ExceptionManagement;
+
+namespace CoreLib
+{
+    sealed class TemplateService
+    {
+        internal static ActionQueue currentFilter;
+    }
+}
