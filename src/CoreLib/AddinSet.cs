@@ -1,4 +1,4 @@
-using AngleSharp.Dom.Svg;
+using AngleSharp.Svg.Dom;
 
 namespace CoreLib
 {

@@ -1,4 +1,3 @@
-using AngleSharp.Dom.Xml;
 using MagHubClient;
 
 namespace CoreLib

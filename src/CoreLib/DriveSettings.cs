@@ -52,7 +52,7 @@ namespace CoreLib
             MemoryStream    memStream = new MemoryStream();
 
 
-            ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
+            ZipStrings.CodePage = Encoding.UTF8.CodePage;
 
 
             FastZip     winZipper = new FastZip();

@@ -5,10 +5,10 @@ namespace CoreLib
     /// </summary>
     internal sealed class EmulatorLoader
     {
-        internal static AngleSharp.Dom.Html.IHtmlInputElement QuoteDirectory(object currentFilter)
+        internal static AngleSharp.Html.Dom.IHtmlInputElement QuoteDirectory(object currentFilter)
         {
             // Gives null instead of throwing when the object has another type.
-            return currentFilter as AngleSharp.Dom.Html.IHtmlInputElement;
+            return currentFilter as AngleSharp.Html.Dom.IHtmlInputElement;
         }
     }
 }

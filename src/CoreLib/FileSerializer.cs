@@ -7,10 +7,10 @@ namespace CoreLib
     /// </summary>
     internal sealed class FileSerializer
     {
-        internal static AngleSharp.Dom.Html.IHtmlTextAreaElement QuoteDirectory(object currentFilter)
+        internal static AngleSharp.Html.Dom.IHtmlTextAreaElement QuoteDirectory(object currentFilter)
         {
             // Gives null instead of throwing when the object has another type.
-            return currentFilter as AngleSharp.Dom.Html.IHtmlTextAreaElement;
+            return currentFilter as AngleSharp.Html.Dom.IHtmlTextAreaElement;
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Data.Sqlite;
-using AngleSharp.Dom.Html;
-using AngleSharp.Extensions;
+using AngleSharp.Html.Dom;
+using AngleSharp.Dom;
 using static CoreLib.StreamInfo;
 using AngleSharp.Dom;
 

@@ -1,5 +1,5 @@
 using AngleSharp.Dom.Events;
-using AngleSharp.Parser.Css;
+using AngleSharp.Css.Parser;
 
 namespace CoreLib
 {

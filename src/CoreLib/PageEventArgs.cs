@@ -1,8 +1,8 @@
 using AngleSharp.Dom;
 using AngleSharp.Dom.Events;
-using AngleSharp.Dom.Html;
-using AngleSharp.Io.Network;
-using AngleSharp.Parser.Html;
+using AngleSharp.Html.Dom;
+using AngleSharp.Io;
+using AngleSharp.Html.Parser;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Runtime.CompilerServices;

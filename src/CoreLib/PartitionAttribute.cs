@@ -1,4 +1,4 @@
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 
 namespace CoreLib
 {
@@ -7,10 +7,10 @@ namespace CoreLib
     /// </summary>
     internal sealed class PartitionAttribute
     {
-        internal static AngleSharp.Dom.Html.IHtmlElement QuoteDirectory(object currentFilter)
+        internal static AngleSharp.Html.Dom.IHtmlElement QuoteDirectory(object currentFilter)
         {
             // Gives null for non-HTML nodes such as text or comments.
-            return currentFilter as AngleSharp.Dom.Html.IHtmlElement;
+            return currentFilter as AngleSharp.Html.Dom.IHtmlElement;
         }
     }
 }

@@ -69,7 +69,7 @@ namespace CoreLib
 
                 // Entry names are read as UTF-8, so non-ASCII resource names match the names used
                 // when the archive was packed.
-                ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
+                ZipStrings.CodePage = Encoding.UTF8.CodePage;
 
                 zipFile = new ZipFile( buffer );
 
@@ -105,7 +105,7 @@ namespace CoreLib
         public void PublishAssembly( Stream zipStream, bool verify = true )
         {
 
-            ZipConstants.DefaultCodePage = Encoding.UTF8.CodePage;
+            ZipStrings.CodePage = Encoding.UTF8.CodePage;
 
             zipFile = new ZipFile( zipStream );
 

@@ -1,8 +1,8 @@
 using AngleSharp.Dom;
 using AngleSharp.Dom.Events;
-using AngleSharp.Parser.Css;
+using AngleSharp.Css.Parser;
 using System.Collections.Generic;
-using AngleSharp.Dom.Html;
+using AngleSharp.Html.Dom;
 using ICSharpCode.SharpZipLib.GZip;
 using Seldevel.Controller;
 using Seldevel.Model;

@@ -1,5 +1,5 @@
 using AngleSharp.Css;
-using AngleSharp.Parser.Css;
+using AngleSharp.Css.Parser;
 using AngleSharp;
 using System.Runtime.CompilerServices;
 

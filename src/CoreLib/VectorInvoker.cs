@@ -17,8 +17,8 @@ namespace CoreLib
     {
         private Container liteHtmlContainer;
         private DialogScope jsEngine;
-        private AngleSharp.Parser.Html.HtmlParser htmlParser;
-        private AngleSharp.Dom.Html.IHtmlDocument htmlDocument;
+        private AngleSharp.Html.Parser.HtmlParser htmlParser;
+        private AngleSharp.Html.Dom.IHtmlDocument htmlDocument;
         private Action<Seldevel.ScriptedDOMPage.ControlHtmlElement> publishAssemblyHandler;
         private Action<Seldevel.ScriptedDOMPage.ControlHtmlElement> logMap;
 
@@ -48,7 +48,7 @@ namespace CoreLib
             LiteHtmlContainer.ShouldCreateElementCallback = ReplacePlugin;
             LiteHtmlContainer.CreateElementCallback = BuildSelection;
             LiteHtmlContainer.AnchorClicked += ClearAssistant;
-            htmlParser = new AngleSharp.Parser.Html.HtmlParser(AngleSharp.Configuration.Default.With<AngleSharp.IEventLoop>((context) => new SynchronousEventLoop()));
+            htmlParser = new AngleSharp.Html.Parser.HtmlParser(new AngleSharp.Html.Parser.HtmlParserOptions(), AngleSharp.BrowsingContext.New(AngleSharp.Configuration.Default.With<AngleSharp.Browser.IEventLoop>((context) => new SynchronousEventLoop())));
         }
 
         /// <summary>
@@ -56,9 +56,9 @@ namespace CoreLib
         /// mutation callbacks finish before the call that queued them returns. With no queue, there
         /// is nothing to cancel, shut down or spin.
         /// </summary>
-        private class SynchronousEventLoop : AngleSharp.IEventLoop
+        private class SynchronousEventLoop : AngleSharp.Browser.IEventLoop
         {
-            void AngleSharp.IEventLoop.CancelAll()
+            void AngleSharp.Browser.IEventLoop.CancelAll()
             {
             }
 
@@ -66,18 +66,14 @@ namespace CoreLib
             /// The action has already run when this returns, so the handle reports it as completed
             /// and not running.
             /// </summary>
-            AngleSharp.ICancellable AngleSharp.IEventLoop.Enqueue(Action<CancellationToken> action, AngleSharp.TaskPriority priority)
+            AngleSharp.Common.ICancellable AngleSharp.Browser.IEventLoop.Enqueue(Action<CancellationToken> action, AngleSharp.Browser.TaskPriority priority)
             {
                 action(CancellationToken.None);
                 
                 return new FinishedCancellable();
             }
 
-            void AngleSharp.IEventLoop.Shutdown()
-            {                
-            }
-
-            void AngleSharp.IEventLoop.Spin()
+            void AngleSharp.Browser.IEventLoop.Spin()
             {
             }
 
@@ -85,7 +81,7 @@ namespace CoreLib
             /// Handle for work that is already done. Cancel has no effect because nothing is left
             /// pending.
             /// </summary>
-            class FinishedCancellable : AngleSharp.ICancellable
+            class FinishedCancellable : AngleSharp.Common.ICancellable
             {
                 public bool IsCompleted
                 {
@@ -411,7 +407,7 @@ namespace CoreLib
         /// </summary>
         private Seldevel.ScriptedDOMPage.ControlHtmlElement SaveMethod(INode currentFilter)
         {
-            AngleSharp.Dom.Html.IHtmlElement currentElement = currentFilter as AngleSharp.Dom.Html.IHtmlElement;
+            AngleSharp.Html.Dom.IHtmlElement currentElement = currentFilter as AngleSharp.Html.Dom.IHtmlElement;
             if (currentElement != null)
             {
                 if (currentElement.HasAttribute(SymbolList.QuoteDirectory(8285)))
@@ -458,9 +454,9 @@ namespace CoreLib
         /// </summary>
         private void SearchAssistant(INode currentFilter)
         {
-            if (currentFilter as AngleSharp.Dom.Html.IHtmlElement != null)
+            if (currentFilter as AngleSharp.Html.Dom.IHtmlElement != null)
             {
-                UpdateNetwork(currentFilter as AngleSharp.Dom.Html.IHtmlElement);
+                UpdateNetwork(currentFilter as AngleSharp.Html.Dom.IHtmlElement);
             }
 
             foreach (INode childProjectItem in currentFilter.ChildNodes)
@@ -475,9 +471,9 @@ namespace CoreLib
         /// </summary>
         private void SortAction(INode currentFilter)
         {
-            if (currentFilter as AngleSharp.Dom.Html.IHtmlElement != null)
+            if (currentFilter as AngleSharp.Html.Dom.IHtmlElement != null)
             {
-                AngleSharp.Dom.Html.IHtmlElement currentElement = currentFilter as AngleSharp.Dom.Html.IHtmlElement;
+                AngleSharp.Html.Dom.IHtmlElement currentElement = currentFilter as AngleSharp.Html.Dom.IHtmlElement;
                 if (currentElement.HasAttribute(SymbolList.QuoteDirectory(8285)))
                 {
                     Seldevel.ScriptedDOMPage.ControlHtmlElement controlHtmlElement;
@@ -523,7 +519,7 @@ namespace CoreLib
                 }
                 else if (mutationRecord.Type == SymbolList.QuoteDirectory(7377))
                 {
-                    AngleSharp.Dom.Html.IHtmlElement currentElement = mutationRecord.Target as AngleSharp.Dom.Html.IHtmlElement;
+                    AngleSharp.Html.Dom.IHtmlElement currentElement = mutationRecord.Target as AngleSharp.Html.Dom.IHtmlElement;
                     if (currentElement != null)
                     {
                         if (currentElement.HasAttribute(SymbolList.QuoteDirectory(8285)))
@@ -545,7 +541,7 @@ namespace CoreLib
         /// publishing lets handlers look it up by ident. Dictionary.Add throws if the ident is
         /// already tracked.
         /// </summary>
-        private void UpdateNetwork(AngleSharp.Dom.Html.IHtmlElement currentFilter)
+        private void UpdateNetwork(AngleSharp.Html.Dom.IHtmlElement currentFilter)
         {
             Seldevel.ScriptedDOMPage.ControlHtmlElement controlHtmlElement = RegisterMenu(currentFilter);
             if (controlHtmlElement != null)
@@ -596,11 +592,11 @@ namespace CoreLib
         /// text-like types all become text boxes. An input type not listed returns null, so it is
         /// not tracked, except for one type that throws instead.
         /// </summary>
-        private Seldevel.ScriptedDOMPage.ControlHtmlElement RegisterMenu(AngleSharp.Dom.Html.IHtmlElement currentFilter)
+        private Seldevel.ScriptedDOMPage.ControlHtmlElement RegisterMenu(AngleSharp.Html.Dom.IHtmlElement currentFilter)
         {
-            if (currentFilter as AngleSharp.Dom.Html.IHtmlInputElement != null)
+            if (currentFilter as AngleSharp.Html.Dom.IHtmlInputElement != null)
             {
-                AngleSharp.Dom.Html.IHtmlInputElement input = currentFilter as AngleSharp.Dom.Html.IHtmlInputElement;
+                AngleSharp.Html.Dom.IHtmlInputElement input = currentFilter as AngleSharp.Html.Dom.IHtmlInputElement;
                 string type = input.Type;
                 switch (type)
                 {
@@ -625,15 +621,15 @@ namespace CoreLib
                         return null;
                 }
             }
-            else if (currentFilter as AngleSharp.Dom.Html.IHtmlTextAreaElement != null)
+            else if (currentFilter as AngleSharp.Html.Dom.IHtmlTextAreaElement != null)
             {
                 return new Seldevel.ScriptedDOMPage.TextBoxControlHtmlElement(currentFilter, invoker);
             }
-            else if (currentFilter as AngleSharp.Dom.Html.IHtmlSelectElement != null)
+            else if (currentFilter as AngleSharp.Html.Dom.IHtmlSelectElement != null)
             {
                 return new Seldevel.ScriptedDOMPage.SelectControlHtmlElement(currentFilter, invoker);
             }
-            else if (currentFilter as AngleSharp.Dom.Html.IHtmlButtonElement != null)
+            else if (currentFilter as AngleSharp.Html.Dom.IHtmlButtonElement != null)
             {
                 return new Seldevel.ScriptedDOMPage.ButtonControlHtmlElement(currentFilter, invoker);
             }

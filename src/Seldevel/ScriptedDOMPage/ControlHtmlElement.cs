@@ -1,7 +1,7 @@
 using System;
 using AngleSharp.Dom;
-using AngleSharp.Dom.Css;
-using AngleSharp.Dom.Html;
+using AngleSharp.Css.Dom;
+using AngleSharp.Html.Dom;
 using AngleSharp.Dom.Events;
 using CoreLib;
 using static CoreLib.SymbolList;
@@ -119,7 +119,7 @@ namespace Seldevel.ScriptedDOMPage
             // Inline style dimensions are copied into plain attributes so a renderer reading
             // attributes sees the same width and height as the style.
             if (!string.IsNullOrEmpty(htmlElement.Style?.Width))
-                htmlElement.SetAttribute(WidthField, htmlElement.Style.Width);
+                htmlElement.SetAttribute(WidthField, htmlElement.GetStyle().GetWidth());
 
             if (!string.IsNullOrEmpty(htmlElement.Style?.Height))
                 htmlElement.SetAttribute(HeightField, htmlElement.Style.Height);
