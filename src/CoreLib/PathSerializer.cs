@@ -164,8 +164,13 @@ namespace CoreLib
 		/// order must not change.
 		/// </summary>
 		[StructLayout( LayoutKind.Sequential )]
-		public struct TreeNodeSettings : ISocketAddress
+		public struct TreeNodeSettings : ISocketAddress, PageManager
 		{
+			/// <summary>
+			/// Size of the structure, passed as the address length to the libc socket calls.
+			/// </summary>
+			public static int currentFilter = 16;
+
 			public byte sin_len ;
 			public byte sin_family ;
 			public ushort sin_port ;
@@ -190,6 +195,11 @@ namespace CoreLib
 			{
 				return new IPAddress( this.sin_addr );
 			}
+
+			public ushort AllocateDirectory()
+			{
+				return (ushort)IPAddress.NetworkToHostOrder( (short)this.sin_port );
+			}
 		}
 
 		/// <summary>
@@ -197,8 +207,10 @@ namespace CoreLib
 		/// address bytes, scope id.
 		/// </summary>
 		[StructLayout( LayoutKind.Sequential )]
-		public struct OptionsQueue : ISocketAddress
+		public struct OptionsQueue : ISocketAddress, PageManager
 		{
+			public static int currentFilter = 28;
+
 			public byte ss_len;
 			public byte ss_family;
 			public ushort ss_port;
@@ -231,6 +243,11 @@ namespace CoreLib
 			public IPAddress QuoteDirectory()
 			{
 				return new IPAddress(this.ss_addr);
+			}
+
+			public ushort AllocateDirectory()
+			{
+				return (ushort)IPAddress.NetworkToHostOrder((short)this.ss_port);
 			}
 		}
 

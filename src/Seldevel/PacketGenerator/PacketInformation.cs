@@ -84,12 +84,12 @@ namespace Seldevel.PacketGenerator
         }
 
         /// <summary>
-        /// TimeSent and TimeoutTimestamp are both in DateTime ticks here, so TimeoutTimestamp is
-        /// the deadline on the same clock.
+        /// TimeSent and TimeoutTimestamp are both on DockingPaneAttribute's clock, the one replies
+        /// are stamped and timeouts are checked with.
         /// </summary>
         public void SetSentNow()
         {
-            TimeSent = DateTime.Now.Ticks;
+            TimeSent = CoreLib.DockingPaneAttribute.QuoteDirectory();
             TimeoutTimestamp = TimeSent + Timeout.Ticks;
         }
 
@@ -108,7 +108,7 @@ namespace Seldevel.PacketGenerator
         /// </summary>
         public void SetDidReplyNow()
         {
-            Latency = (float)(TimeSpan.FromTicks(DateTime.Now.Ticks - TimeSent).TotalMilliseconds);
+            Latency = (float)(TimeSpan.FromTicks(CoreLib.DockingPaneAttribute.QuoteDirectory() - TimeSent).TotalMilliseconds);
         }
 
         public void SetDidReplyAtDate(DateTime dt)
