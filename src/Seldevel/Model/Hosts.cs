@@ -29,6 +29,11 @@ namespace Seldevel.Model
         /// </summary>
         public event System.Action<SymbolEditor> HostNameResolved;
 
+        /// <summary>
+        /// Raised with each host a trace found that was not known before.
+        /// </summary>
+        public event System.Action<SymbolEditor> HostAdded;
+
         public int Count
         {
             get { lock (hosts) return hosts.Count; }
@@ -80,6 +85,7 @@ namespace Seldevel.Model
                 host = new SymbolEditor(System.Math.Max(2, hosts.Keys.Max() + 1), hostName, ipAddress, aliasName);
                 hosts[host.HostID] = host;
             }
+            HostAdded?.Invoke(host);
             if (string.IsNullOrEmpty(hostName) && dnsResolver != null)
                 Task.Run(() => ResolveHostName(dnsResolver, host));
             return host;
