@@ -36,7 +36,7 @@ namespace CoreLib
 		{
 			// Every event handler is attached before the collector is published to any dictionary
 			// or callback, so no status or configuration change is missed.
-			var lListService = new ComponentConverter(this, awe, base.Transport, currentFilter, logMap, idToken);
+			var lListService = new ComponentConverter(this, aspectLoader, base.Transport, currentFilter, logMap, idToken);
             lListService.TraceInterval = DefaultTraceInterval;
             lListService.SetConfiguration(DefaultConfigurationID);
             lListService.FindConfig += NavigateContext;
@@ -53,7 +53,7 @@ namespace CoreLib
             // PauseAllRunningCollectors) therefore never see Sentinel collectors.
             if (currentFilter == CollectorMode.Sentinel)
             {
-                this.axr.TryAdd(lListService.CollectorID, lListService);
+                this.components.TryAdd(lListService.CollectorID, lListService);
             }
             else
             {
@@ -72,7 +72,7 @@ namespace CoreLib
 
             // awz is invoked with the collector already registered and wired to events, but before
             // the mode-specific IDs are assigned below.
-            awz?.Invoke(lListService);
+            toggleDeployment?.Invoke(lListService);
 
 			// The ID checks run after the collector has been added to its dictionary. If one of
 			// them throws, the collector stays registered even though setup never finished.
@@ -92,7 +92,7 @@ namespace CoreLib
                 lListService.HubSentinelID = variableHandle;
                 lListService.MagnetoID = lastTimer;
 
-                this.awd.SetupCollectorAsMagneto(lListService);
+                this.magHubService.SetupCollectorAsMagneto(lListService);
             }
             else if(currentFilter == CollectorMode.Sentinel)
             {
@@ -103,7 +103,7 @@ namespace CoreLib
 
                 lListService.SentinelID = namesHeader;
                 lListService.HubSentinelID = variableHandle;
-                this.awd.SetupCollectorAsSentinel(lListService);
+                this.magHubService.SetupCollectorAsSentinel(lListService);
             }
 
 
@@ -146,7 +146,7 @@ namespace CoreLib
             }
             catch (Exception ex)
             {
-                this.aww.Invoke(ex);
+                this.changeAssembly.Invoke(ex);
             }
         }
 
@@ -168,14 +168,14 @@ namespace CoreLib
         private void ConnectDevice(ComponentConverter currentFilter)
         {
             // Save or update session info
-            if (currentFilter.asq != CollectorMode.Sentinel && this.awh == null)
+            if (currentFilter.asq != CollectorMode.Sentinel && this.firstSquad == null)
                 return;
 
             // Sentinel collectors are stored against the sentinel squad's record and every other
             // mode against the local squad's record. The early return above means awh can only be
             // null here when the mode is Sentinel.
             var lSquadDbId = currentFilter.asq == CollectorMode.Sentinel ? 
-                awi.DbID : awh.DbID;
+                secondSquad.DbID : firstSquad.DbID;
 
             // A null configuration is stored as the all-zero GUID string so the record always
             // carries a ConfigID. The trace interval is truncated to whole milliseconds, so 1.5 s
@@ -195,7 +195,7 @@ namespace CoreLib
             if (currentFilter.Status == CollectorStatus.AdminPaused)
                 lSessionInfo.RunningState = 2;
 
-            this.awc.SquadStorage.ViewOutline(lSessionInfo);
+            this.serverType.SquadStorage.ViewOutline(lSessionInfo);
         }
 
         #endregion
@@ -275,7 +275,7 @@ namespace CoreLib
 			if (IsPersistenceInitialized())
 			{
                 // Start here a new session on the server. Store start time of session in database here.
-				lActionPacket =  this.awc.DisconnectImage(lListService.SessionID, currentFilter, previousFilter, managerList, parentSession, previousWindow, fontMap); //previousSessionID, managerList, previousFilter, parentSessionReferenceID, parentSessionDBID, managerDBID
+				lActionPacket =  this.serverType.DisconnectImage(lListService.SessionID, currentFilter, previousFilter, managerList, parentSession, previousWindow, fontMap); //previousSessionID, managerList, previousFilter, parentSessionReferenceID, parentSessionDBID, managerDBID
                 lActionPacket.OriginalTarget = currentFilter;
 
                 // Hub-paired sessions (Sentinel and Magneto) are always persisted locally. Local
@@ -294,7 +294,7 @@ namespace CoreLib
                 var lDestinationMode = (DynamicDnsMode) SettingStorage.GetServerSettings().DynamicDnsSettings.UpdateMode;
                 lActionPacket.RegisterMenu(lDestinationMode);
 
-				lListService.AggregateRequests = this.awc.AggregateSampleRequests;
+				lListService.AggregateRequests = this.serverType.AggregateSampleRequests;
 			}
 			// lActionPacket is null here when persistence is not initialized, and the collector
 			// receives it that way.
@@ -327,7 +327,7 @@ namespace CoreLib
 
             // Add this session to the active sessions in the ServerMemory
             if (fontMap != CollectorMode.Sentinel)
-                this.awg?.DisposeAddin(lListService, lListService.ClearAssistant);
+                this.outlineSerializer?.DisposeAddin(lListService, lListService.ClearAssistant);
 
             return lListService;
 		}
@@ -345,14 +345,14 @@ namespace CoreLib
             }
 
             // Check if the collector is already loaded in the server
-            foreach (var key in Collectors.Concat(axr))
+            foreach (var key in Collectors.Concat(components))
             {
                 if (currentFilter.Equals(key.Value.SessionID, StringComparison.OrdinalIgnoreCase))
                     return key.Value;
             }
 
             // Retrieve the saved session and create the collector
-            var lActionPacket = this.awc.SaveMethod(currentFilter, false);
+            var lActionPacket = this.serverType.SaveMethod(currentFilter, false);
             if (lActionPacket == null) 
                 return null;
 
@@ -362,11 +362,11 @@ namespace CoreLib
             if (lActionPacket.CollectorMode == CollectorMode.Sentinel)
             {
                 string salt = lActionPacket.SentinelID;
-                string password = this.awd?.SentinelClient?.SentinelUniqueID ?? String.Empty;
+                string password = this.magHubService?.SentinelClient?.SentinelUniqueID ?? String.Empty;
                 if (salt.Equals(password, StringComparison.OrdinalIgnoreCase))
                 {
                     Debug.WriteLine($@"StreamLoader::RetrieveSavedSession - lActionPacket.CollectorMode = CollectorMode.Sentinel, lActionPacket.SentinelID = {lActionPacket.SentinelID
-                        }, client.SentinelUniqueID = {awd?.SentinelClient?.SentinelUniqueID}, hubSentinel.ConnectionState = {awd?.SentinelClient?.ConnectionState}, ");
+                        }, client.SentinelUniqueID = {magHubService?.SentinelClient?.SentinelUniqueID}, hubSentinel.ConnectionState = {magHubService?.SentinelClient?.ConnectionState}, ");
                     return null;
                 }
             }
@@ -375,11 +375,11 @@ namespace CoreLib
             if (lActionPacket.CollectorMode == CollectorMode.Magneto)
             {
                 string salt = lActionPacket.MagnetoID;
-                string password = this.awd?.MagnetoClient?.MagnetoUniqueID ?? String.Empty;
+                string password = this.magHubService?.MagnetoClient?.MagnetoUniqueID ?? String.Empty;
                 if (salt.Equals(password, StringComparison.OrdinalIgnoreCase))
                 {
                     Debug.WriteLine($@"StreamLoader::RetrieveSavedSession - lActionPacket.CollectorMode = CollectorMode.Magneto, lActionPacket.MagnetoID = {lActionPacket.MagnetoID
-                        }, client.MagnetoUniqueID = {awd?.MagnetoClient?.MagnetoUniqueID}, magnetoClient.ConnectionState = {awd?.MagnetoClient?.ConnectionState}, ");
+                        }, client.MagnetoUniqueID = {magHubService?.MagnetoClient?.MagnetoUniqueID}, magnetoClient.ConnectionState = {magHubService?.MagnetoClient?.ConnectionState}, ");
                     return null;
                 }
             }
@@ -388,7 +388,7 @@ namespace CoreLib
             var lListService = InsertDisk(lActionPacket.CollectorMode, lActionPacket.SessionID,
                 lActionPacket.HubSessionID, lActionPacket.MagnetoID, lActionPacket.SentinelID, lActionPacket.HubSentinelID
                     ); //for Magneto (magnetoID, hubMagnetoSessionID, sentinelID, hubSentinelID), for Sentinel (sentinelID , hubSentinelID)
-			lListService.AggregateRequests = this.awc.AggregateSampleRequests;
+			lListService.AggregateRequests = this.serverType.AggregateSampleRequests;
             lListService.DetachPackage(lActionPacket);
             // logMap controls whether the loaded state is written back to squad storage straight
             // away.
@@ -397,11 +397,11 @@ namespace CoreLib
 
             // A non-null result is passed to the collector through PublishEditor. Only a null
             // result lets awq trigger AllocateContext.
-            var environmentException = this.awc.AggregateSampleRequests.PublishAssembly(lListService.DisposeAddin.DbID);
+            var environmentException = this.serverType.AggregateSampleRequests.PublishAssembly(lListService.DisposeAddin.DbID);
 
             if (environmentException == null)
             {
-                if(awq)
+                if(flag)
                     AllocateContext(lListService);
             }
             else
@@ -410,7 +410,7 @@ namespace CoreLib
             }
 
             if (lActionPacket.CollectorMode != CollectorMode.Sentinel)
-                this.awg?.DisposeAddin(lListService, lListService.ClearAssistant);
+                this.outlineSerializer?.DisposeAddin(lListService, lListService.ClearAssistant);
 
             return lListService;
         }
@@ -428,8 +428,8 @@ namespace CoreLib
                     {
                         // Mark the session as being unconnected, so the next time this collector is loaded it 
                         // will not get deleted if no new session state information is received
-                        if (this.awh != null)
-                            this.awc.SquadStorage.TestDeployment(logMap.SessionID, this.awh.DbID);
+                        if (this.firstSquad != null)
+                            this.serverType.SquadStorage.TestDeployment(logMap.SessionID, this.firstSquad.DbID);
                     }
 
                 }
@@ -437,11 +437,11 @@ namespace CoreLib
                 {
                     // Sentinel sessions are marked unconnected against the sentinel squad record
                     // whether or not the remove succeeded.
-                    var result = this.axr.TryRemove(currentFilter.CollectorID, out l);
+                    var result = this.components.TryRemove(currentFilter.CollectorID, out l);
 
                     // Mark the session as being unconnected, so the next time this collector is loaded it 
                     // will not get deleted if no new session state information is received
-                    this.awc.SquadStorage.TestDeployment(logMap.SessionID, this.awi.DbID);
+                    this.serverType.SquadStorage.TestDeployment(logMap.SessionID, this.secondSquad.DbID);
                 }
             }
             else
@@ -452,7 +452,7 @@ namespace CoreLib
 
             // Eventing works only from Magneto, for Sentinel, the trace data flows to the paired collector
             if (logMap.asq != CollectorMode.Sentinel)
-                awu?.Invoke(currentFilter);
+                collectionStatusEvent?.Invoke(currentFilter);
         }
 
         #pragma warning disable 1998
@@ -483,14 +483,14 @@ namespace CoreLib
         public IProgressInfo CreateProgressInfo()
         {
             var lProgressInfo = new ProgressInfo(base.Transport);
-            this.axw.Add(lProgressInfo.LoaderID, lProgressInfo);
+            this.progressInfos.Add(lProgressInfo.LoaderID, lProgressInfo);
 
             // The progress entry stays in axw for one second after completion, so clients polling
             // DetachPackage can still read the final state before it is removed.
             lProgressInfo.CurrentOperationsCompleted += async () =>
             {
                 await Task.Delay(1000).ConfigureAwait(false);
-                axw.Remove(lProgressInfo.LoaderID);
+                progressInfos.Remove(lProgressInfo.LoaderID);
             };
 
             // Cancelling the token detaches the progress object.
@@ -502,7 +502,7 @@ namespace CoreLib
         public ProgressInfo DetachPackage(string currentFilter)
         {
             ProgressInfo lProgressInfo;
-            this.axw.TryGetValue(currentFilter, out lProgressInfo);
+            this.progressInfos.TryGetValue(currentFilter, out lProgressInfo);
             return lProgressInfo;
         }
 
@@ -525,8 +525,8 @@ namespace CoreLib
                     throw new Exception(@"ProgressInfo object was not create with CreateProgressInfo call.");
                 }
 
-                lOutlineDeserializer = new OutlineDeserializer(fileBytes, awf, importToDB ? this.CreateSessionPersistence() : null, newSessionID, numOfSamples, targetDescription);
-                lPCapParser = new PCapParser(fileBytes, aw, importToDB ? this.CreateSessionPersistence() : null);
+                lOutlineDeserializer = new OutlineDeserializer(fileBytes, outlineSerializers, importToDB ? this.CreateSessionPersistence() : null, newSessionID, numOfSamples, targetDescription);
+                lPCapParser = new PCapParser(fileBytes, outlineSerializers, importToDB ? this.CreateSessionPersistence() : null);
 
                 // The two parsers run one after the other: when outline deserialization finishes
                 // it starts the pcap parser, and the parser's completion completes the progress
@@ -624,7 +624,7 @@ namespace CoreLib
             Collectors.TryGetValue(currentFilter, out lLazyCollector);
 
             if(lLazyCollector == null)
-                axr.TryGetValue(currentFilter, out lLazyCollector);
+                components.TryGetValue(currentFilter, out lLazyCollector);
 
             return lLazyCollector;
         }
@@ -644,9 +644,9 @@ namespace CoreLib
 			{
 				var lActionPacket  = Collectors[currentFilter].Close(false);//false's meaning no need to save to db
 			}
-            else if (axr.ContainsKey(currentFilter))
+            else if (components.ContainsKey(currentFilter))
             {
-                axr[currentFilter].Close(false);
+                components[currentFilter].Close(false);
             }
             else
 			{
@@ -657,7 +657,7 @@ namespace CoreLib
 
         public long GetSampleCountForSession(string sessionID)
         {
-            return this.awc.ClearAssistant(sessionID);
+            return this.serverType.ClearAssistant(sessionID);
         }
 
 		public ISessionSnapshot [] GetAllStoredSessions()
@@ -677,9 +677,9 @@ namespace CoreLib
                 throw new Exception(@"Sessions database has not been initialized.");
             }
 
-			var lSnapshot = this.awc.ChangeDomain();
+			var lSnapshot = this.serverType.ChangeDomain();
 			// ToDictionary throws if two loaded collectors share a session ID.
-			var lDictionary = Collectors.Values.Concat(axr.Values).ToDictionary(currentFilter => currentFilter.SessionID, logMap => logMap);
+			var lDictionary = Collectors.Values.Concat(components.Values).ToDictionary(currentFilter => currentFilter.SessionID, logMap => logMap);
 			foreach (var p in lSnapshot)
 			{
 				var lSessionState = SessionState.Unknown;
@@ -704,7 +704,7 @@ namespace CoreLib
 
         public bool HasStoredSessions()
         {
-            return this.awc.RebuildConfig();
+            return this.serverType.RebuildConfig();
         }
 
 		//Cleanup AdHoc Sessions
@@ -718,7 +718,7 @@ namespace CoreLib
 
             void RunCleanup()
 			{
-				this.awc.BatchBuildRegistry(deleteThreshold);                
+				this.serverType.BatchBuildRegistry(deleteThreshold);                
 			}
 
 			// The non-blocking path runs cleanup in the background without waiting for it, so any
@@ -735,7 +735,7 @@ namespace CoreLib
 
         public void DisableActivator()
         {
-            this.awe.ChangeAssembly();
+            this.aspectLoader.ChangeAssembly();
         }
 
         public ICollector[] SaveNode()
@@ -788,7 +788,7 @@ namespace CoreLib
             if(lLazyCollector != null)
                 this.UnregisterCondition(lLazyCollector.CollectorID);
             
-			return this.awc.LoadVector(sessionID);
+			return this.serverType.LoadVector(sessionID);
 		}
 
         public IMetaStuff GetSettingMetaUI(string metaUIType)
@@ -819,8 +819,8 @@ namespace CoreLib
                 currentFilter.Value.SetConfiguration(currentFilter.Value.ConfigurationID);
             }
 
-            this.awv?.Invoke(new SettingsChangedEventArgs());
-            awd.UpdateMagHubClients();
+            this.settingsChangedEvent?.Invoke(new SettingsChangedEventArgs());
+            magHubService.UpdateMagHubClients();
         }
 
         public IBaseConfiguration[] GetConfigurations()
@@ -832,9 +832,9 @@ namespace CoreLib
 		{
             var info = new SentinelConnectionInfo
             {
-                ConnectionState = this.awd?.SentinelClient?.ConnectionState ?? 0,
-                LastConnectionErrorMessage = awd?.SentinelClient?.LastConnectionErrorMessage,
-                OpenSentinelSessions = this.axr.Count
+                ConnectionState = this.magHubService?.SentinelClient?.ConnectionState ?? 0,
+                LastConnectionErrorMessage = magHubService?.SentinelClient?.LastConnectionErrorMessage,
+                OpenSentinelSessions = this.components.Count
             };
 
             return Task.FromResult<ISentinelConnectionInfo>(info);
@@ -844,8 +844,8 @@ namespace CoreLib
 		{
             var info = new MagnetoConnectionInfo
             {
-				ConnectionState = this.awd?.MagnetoClient?.ConnectionState ?? 0,
-                LastConnectionErrorMessage = awd?.MagnetoClient?.LastConnectionErrorMessage,
+				ConnectionState = this.magHubService?.MagnetoClient?.ConnectionState ?? 0,
+                LastConnectionErrorMessage = magHubService?.MagnetoClient?.LastConnectionErrorMessage,
                 OpenMagnetoSessions = this.Collectors.Count(currentFilter => currentFilter.Value.asq == CollectorMode.Local)
             };
 
