@@ -2,7 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using MetaUI;
 using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
 using Seldevel.Licensing;
@@ -1044,5 +1047,366 @@ namespace CoreLib
         {
             return DefaultConfigurationID;
         }
+
+        /// <summary>
+        /// Registers the server under name (its proxy ReferenceDesigner is created with the same
+        /// name), takes the session store and the settings, reads the defaults as RebuildToolbox
+        /// does, builds the all-targets summary and starts the AddinLoader. The store's events
+        /// report new and deleted sessions, sessions to close, and errors.
+        /// </summary>
+        public StreamLoader(Remoting.IServerTransport transport, string name, ServerType serverType, Seldevel.Settings.SettingStorage settingStorage, bool flag)
+            : base(transport, name, true)
+        {
+            this.serverType = serverType;
+            this.clientEditor = PackageSerializer.ProductInfo;
+            this.flag = flag;
+            this.registerMenuStorage = settingStorage;
+            SettingStorage = settingStorage;
+            statDefs = new ConnectionLayout(true);
+            Collectors = new ConcurrentDictionary<string, ComponentConverter>();
+            components = new ConcurrentDictionary<string, ComponentConverter>();
+            componentList = new List<ComponentConverter>();
+            waitEvent = new AutoResetEvent(false);
+
+            var lServerConfiguration = SettingStorage.GetServerConfiguration();
+            DefaultConfigurationID = lServerConfiguration.ID;
+            DefaultTraceInterval = lServerConfiguration.Engine.TraceInterval;
+
+            aspectLoader = new AspectLoader();
+            magHubService = new MagHubService(this);
+            outlineSerializers = new List<OutlineSerializer>();
+            outlineSerializer = new OutlineSerializer(this, true, transport, string.Empty, Guid.NewGuid().ToString());
+
+            cancellationTokenSource = new CancellationTokenSource();
+            resetEvent = new AutoResetEvent(false);
+            addinLoader = new AddinLoader(cancellationTokenSource, resetEvent, UpdateNetwork, () => EffectiveMode(), () => Collectors.Values.ToArray());
+
+            serverType.QuoteDirectory += UpdateNetwork;
+            serverType.AllocateDirectory += DeleteOptions;
+            serverType.PublishAssembly += DetachDevice;
+            serverType.DisposeAddin += UnregisterComponent;
+        }
+
+        /// <summary>
+        /// Stops the AddinLoader, closes every collector and releases the summaries.
+        /// </summary>
+        public override void Dispose()
+        {
+            cancellationTokenSource.Cancel();
+            resetEvent.Set();
+            CloseCollectors();
+            foreach (var lSummary in outlineSerializers)
+                lSummary.Dispose();
+            outlineSerializer.Dispose();
+            base.Dispose();
+        }
+
+        public event DirectoryHelper AggregationProcessStateChanged
+        {
+            add { directoryHelper += value; }
+            remove { directoryHelper -= value; }
+        }
+
+        /// <summary>
+        /// No aggregation runs yet, which the interface answers with null.
+        /// </summary>
+        public IProgressInfo GetAggregationProcessInfo()
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// The do-nothing store MenuCollection holds no sessions and has no aggregate storage, so
+        /// sessions are kept in memory only.
+        /// </summary>
+        public bool IsPersistenceInitialized()
+        {
+            return !(serverType is MenuCollection);
+        }
+
+        private ServerType CreateSessionPersistence()
+        {
+            return serverType;
+        }
+
+        private ServerConfiguration ConfigurationPath(string configID)
+        {
+            return SettingStorage.GetServerConfiguration(configID);
+        }
+
+        /// <summary>
+        /// Queues a loaded collector whose session has no aggregation context yet.
+        /// </summary>
+        private void AllocateContext(ComponentConverter collector)
+        {
+            lock (componentList)
+            {
+                componentList.Add(collector);
+            }
+            waitEvent.Set();
+        }
+
+        /// <summary>
+        /// Sample count of a loaded collector; 0 for an unknown ID.
+        /// </summary>
+        private long ClearAssistant(string collectorID)
+        {
+            var lCollector = DeployNode(collectorID);
+            return lCollector == null ? 0 : lCollector.Entities.SampleSets.Count;
+        }
+
+        /// <summary>
+        /// Ends LoadPP2: a failed read throws its exception, otherwise the imported session is
+        /// loaded and its collector ID returned.
+        /// </summary>
+        private string aax(MimeType mimeType, string sessionID, SerializationException exception)
+        {
+            if (exception != null && exception.Failed)
+                throw exception;
+            return LoadSession(sessionID);
+        }
+
+        public string[] GetDatabaseIntegrity() => serverType.TestDeployment();
+
+        public void CloseCollector(string collectorID) => UnregisterCondition(collectorID);
+
+        public void CloseCollectors()
+        {
+            foreach (var lCollector in Collectors.Values.Concat(components.Values).ToList())
+                lCollector.Close(true);
+        }
+
+        public void CloseAdHocsSessions()
+        {
+            foreach (var lCollector in Collectors.Values.Where(c => c.GetPersistenceMode() == SessionPersistenceMode.AdHoc).ToList())
+                lCollector.Close(false);
+        }
+
+        public ICollectorSessionData[] GetCollectorSessionData()
+        {
+            return Collectors.Values.Select(c => new CollectorSessionData { CollectorID = c.CollectorID, SessionID = c.SessionID }).ToArray();
+        }
+
+        public string GetServerVersion() => clientEditor.AboutInfo.ToString();
+
+        public Task<IHostStatDef[]> GetAllHostStatDefs() => Task.FromResult(statDefs.DisposeAddin());
+
+        public MetaSettings GetNewServerConfig() => new MetaSettings(SettingStorage.CreateServerConfiguration());
+
+        /// <summary>
+        /// Meta UI of a registered packet generator with its default settings; null for an unknown
+        /// generator.
+        /// </summary>
+        public IMetaStuff GetPacketTypeMeta(string genName)
+        {
+            var lInfo = AspectLoader.packetGenInfo.FirstOrDefault(i => i.ID == genName);
+            return lInfo?.GetMetaStuff(lInfo, lInfo.CreateSettings(lInfo));
+        }
+
+        #region Squads (SquadStorage)
+
+        public ISquad[] GetAllStoredSquads() => serverType.SquadStorage.QuoteDirectory();
+
+        public ISquad GetRunningSquad() => firstSquad;
+
+        public ISquad StartNewSquad(string description)
+        {
+            CloseDownSquad();
+            var lSquad = new Squad { Guid = Guid.NewGuid(), CreatedTimestamp = DateTime.UtcNow, Description = description, IsCurrentlyRunning = true, IsNewlyCreated = true };
+            serverType.SquadStorage.PublishAssembly(lSquad);
+            firstSquad = lSquad;
+            squadListUpdated?.Invoke();
+            squadStartedRunning?.Invoke(lSquad);
+            return lSquad;
+        }
+
+        public void RenameSquad(string description)
+        {
+            firstSquad.Description = description;
+            serverType.SquadStorage.PublishAssembly(firstSquad);
+            squadListUpdated?.Invoke();
+        }
+
+        public void RenameOtherSquad(string squadGuid, string description)
+        {
+            var lSquad = serverType.SquadStorage.BuildCondition(squadGuid);
+            lSquad.Description = description;
+            serverType.SquadStorage.PublishAssembly(lSquad);
+            squadListUpdated?.Invoke();
+        }
+
+        /// <summary>
+        /// Closes the running squad, then loads the sessions of the chosen one and restarts those
+        /// that were running (RunningState 1, as ConnectDevice stores it).
+        /// </summary>
+        public OpenSquadResult OpenSquad(string squadGuid)
+        {
+            var lSquad = serverType.SquadStorage.BuildCondition(squadGuid);
+            if (lSquad == null)
+                return new OpenSquadResult { Status = OpenSquadResultStatus.SquadNotFound };
+            if (firstSquad != null && firstSquad.Guid == lSquad.Guid)
+                return new OpenSquadResult { Status = OpenSquadResultStatus.AlreadyOpen };
+
+            CloseDownSquad();
+            lSquad.IsCurrentlyRunning = true;
+            firstSquad = lSquad;
+            foreach (var lSession in serverType.SquadStorage.DisposeAddin(lSquad.DbID))
+            {
+                var lCollector = FormatProject(lSession.SessionID);
+                if (lCollector != null && lSession.RunningState == 1)
+                    lCollector.Start();
+            }
+            squadStartedRunning?.Invoke(lSquad);
+            return new OpenSquadResult { Status = OpenSquadResultStatus.Success };
+        }
+
+        public void DeleteSquad(string squadGuid)
+        {
+            var lSquad = serverType.SquadStorage.BuildCondition(squadGuid);
+            if (lSquad != null)
+                serverType.SquadStorage.AllocateDirectory(lSquad.DbID);
+            squadListUpdated?.Invoke();
+        }
+
+        public void CloseDownSquad()
+        {
+            CloseCollectors();
+            if (firstSquad != null)
+                firstSquad.IsCurrentlyRunning = false;
+            firstSquad = null;
+        }
+
+        #endregion
+
+        #region Summaries (OutlineSerializer)
+
+        public ISummary GetAllTargetsSummary() => outlineSerializer;
+
+        /// <summary>
+        /// Throws an ArgumentException when a summary of that name exists.
+        /// </summary>
+        public ISummary CreateNewSummary(string description)
+        {
+            OutlineSerializer lSummary;
+            lock (outlineSerializers)
+            {
+                if (outlineSerializers.Any(s => s.Name == description))
+                    throw new ArgumentException(description, nameof(description));
+                lSummary = new OutlineSerializer(this, false, Transport, description, Guid.NewGuid().ToString());
+                outlineSerializers.Add(lSummary);
+            }
+            summaryListUpdated?.Invoke();
+            return lSummary;
+        }
+
+        /// <summary>
+        /// Names the summary by the first free number.
+        /// </summary>
+        public ISummary CreateNewSummaryAutoNamed()
+        {
+            int lNumber;
+            lock (outlineSerializers)
+            {
+                lNumber = outlineSerializers.Count + 1;
+                while (outlineSerializers.Any(s => s.Name == lNumber.ToString()))
+                    lNumber++;
+            }
+            return CreateNewSummary(lNumber.ToString());
+        }
+
+        public List<ISummaryDetails> GetAllSummaryDetails()
+        {
+            lock (outlineSerializers)
+            {
+                return new[] { outlineSerializer }.Concat(outlineSerializers).Select(s => (ISummaryDetails)SummaryDetails.FromSummary(s)).ToList();
+            }
+        }
+
+        public ISummary FindSummaryByUniqueID(string summaryUniqueID)
+        {
+            return outlineSerializer.UniqueID == summaryUniqueID ? outlineSerializer : FindSummary(summaryUniqueID);
+        }
+
+        private OutlineSerializer FindSummary(string summaryUniqueID)
+        {
+            lock (outlineSerializers)
+            {
+                return outlineSerializers.FirstOrDefault(s => s.UniqueID == summaryUniqueID);
+            }
+        }
+
+        public void AddHostToSummary(string summaryUniqueID, string collectorID, int hostID)
+        {
+            FindSummary(summaryUniqueID).AddHost(collectorID, hostID);
+        }
+
+        public void DeleteSummary(string summaryUniqueID)
+        {
+            var lSummary = FindSummary(summaryUniqueID);
+            if (lSummary == null)
+                return;
+            lock (outlineSerializers)
+            {
+                outlineSerializers.Remove(lSummary);
+            }
+            lSummary.Dispose();
+            summaryListUpdated?.Invoke();
+        }
+
+        public void DeleteAllSummaries()
+        {
+            List<OutlineSerializer> lSummaries;
+            lock (outlineSerializers)
+            {
+                lSummaries = outlineSerializers.ToList();
+                outlineSerializers.Clear();
+            }
+            foreach (var lSummary in lSummaries)
+                lSummary.Dispose();
+            summaryListUpdated?.Invoke();
+        }
+
+        #endregion
+
+        #region Hub (MagHubService)
+
+        public Task<bool> IsMagnetoEnabledAsync() => magHubService.IsMagnetoEnabledAsync();
+
+        public Task<bool> IsSentinelEnabled() => magHubService.IsSentinelEnabled();
+
+        public Task<bool> StartLndOnSentinel(long sentinelID, string requestGuid, bool useArp, bool useSsdp, bool useSubnetping, bool useZeroconf)
+            => magHubService.StartLndOnSentinel(sentinelID, requestGuid, useArp, useSsdp, useSubnetping, useZeroconf);
+
+        public Task<bool> StopLndOnSentinel(long sentinelID, string requestGuid) => magHubService.StopLndOnSentinel(sentinelID, requestGuid);
+
+        public Task<IEnumerable<ClientSentinelInfo>> GetSentinels() => magHubService.GetSentinels();
+
+        public Task<ClientSentinelInfo> CreateSentinel(string sentinelName) => magHubService.CreateSentinel(sentinelName);
+
+        public Task DeleteSentinel(string sentinelUniqueID) => magHubService.DeleteSentinel(sentinelUniqueID);
+
+        public Task<SentinelInfoWithSessionCounts> GetSentinelInfo(long hubSentinelID) => magHubService.GetSentinelInfo(hubSentinelID);
+
+        public Task<string> EnableMagnetoFromLicense(string magnetoName) => magHubService.EnableMagnetoFromLicense(magnetoName);
+
+        public void DisableController() => magHubService.DisableController();
+
+        public Task DisableLocalAgent() => magHubService.DisableLocalAgent();
+
+        public Task<string> GetSentinelConfigLink(string sentinelUniqueId) => magHubService.GetSentinelConfigLink(sentinelUniqueId);
+
+        public Task<string> SendSentinelMagicLink(string sentinelUniqueID, string destinationEmail) => magHubService.SendSentinelMagicLink(sentinelUniqueID, destinationEmail);
+
+        public Task<string> TestMagnetoConfiguration(string configUrl) => magHubService.TestMagnetoConfiguration(configUrl);
+
+        public Task<string> TestSentinelConfiguration(string configUrl) => magHubService.TestSentinelConfiguration(configUrl);
+
+        public Task<string> GetAutoSentinelConfigLink() => magHubService.GetAutoSentinelConfigLink();
+
+        public Task<string> SendSentinelAutoConfigLink(string destinationEmail) => magHubService.SendSentinelAutoConfigLink(destinationEmail);
+
+        public Task<ISessionSnapshot[]> GetUnloadedMagnetoSessions() => magHubService.GetUnloadedMagnetoSessions();
+
+        #endregion
     }
 }
