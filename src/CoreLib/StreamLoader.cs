@@ -1194,13 +1194,19 @@ namespace CoreLib
         public MetaSettings GetNewServerConfig() => new MetaSettings(SettingStorage.CreateServerConfiguration());
 
         /// <summary>
-        /// Meta UI of a registered packet generator with its default settings; null for an unknown
-        /// generator.
+        /// Meta UI of a registered packet generator: its resources' traits and template, and its
+        /// default settings as GetServerMetaStuff gives the server's; null for an unknown generator.
         /// </summary>
         public IMetaStuff GetPacketTypeMeta(string genName)
         {
             var lInfo = AspectLoader.packetGenInfo.FirstOrDefault(i => i.ID == genName);
-            return lInfo?.GetMetaStuff(lInfo, lInfo.CreateSettings(lInfo));
+            if (lInfo == null)
+                return null;
+            var lSettings = new MetaSettings();
+            lSettings.Load(lInfo.CreateSettings(lInfo));
+            var lMeta = (MetaStuff)SettingStorage.GetMetaStuff(genName);
+            lMeta.Settings = lSettings.Serialize(false);
+            return lMeta;
         }
 
         #region Squads (SquadStorage)
