@@ -1,0 +1,16 @@
+using System;
+using Seldevel.Model;
+
+namespace CoreLib
+{
+    /// <summary>
+    /// A timeline comment of a session.
+    /// </summary>
+    public class CommandInfo : IComment
+    {
+        public long CommentID { get; set; }
+        public string Contents { get; set; }
+        public DateTime Date { get; set; }
+        public long UpdateNumber { get; set; }
+    }
+}
