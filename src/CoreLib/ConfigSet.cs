@@ -9,5 +9,8 @@ namespace CoreLib
         currentFilter,
         logMap,
         idToken,
+        // Names the column code uses: the first value aligns left, the last right.
+        Left = currentFilter,
+        Right = idToken,
     }
 }

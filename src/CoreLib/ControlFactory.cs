@@ -16,6 +16,15 @@ namespace CoreLib
             AllTraces = 1,
             MostRecent = 2,
             Manual = 3,
+            // Other names callers use for the same four modes.
+            currentFilter = FollowTimeGraph,
+            logMap = AllTraces,
+            idToken = MostRecent,
+            lastTimer = Manual,
+            Selection = FollowTimeGraph,
+            SelectionEditing = AllTraces,
+            Live = MostRecent,
+            Initial = Manual,
         }
 
         /// <summary>

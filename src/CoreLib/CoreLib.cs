@@ -33,7 +33,7 @@ namespace CoreLib
 
     public interface ToolbarContext
     {
-        IList<Drive> QuoteDirectory();
+        IList<IpMacPair> QuoteDirectory();
     }
 
     public delegate void ToolbarConverter();
@@ -343,7 +343,10 @@ namespace Seldevel.Alerts
         [Display(Name = "Failing")]
         FailUnchanged,
         [Display(Name = "Started Failing")]
-        FailChanged
+        FailChanged,
+        // Shorter names for the unchanged states.
+        Pass = PassUnchanged,
+        Fail = FailUnchanged
     }
 
     /// <summary>
@@ -542,7 +545,9 @@ namespace Seldevel.Controller
         Closed,
         Running,
         Paused,
-        AdminPaused
+        AdminPaused,
+        Closing,
+        Undefined
     }
 
     [Contract(1)]
