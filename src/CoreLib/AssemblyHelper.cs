@@ -80,61 +80,61 @@ namespace CoreLib
     /// </summary>
     public class AddinLayout
     {
-        public static readonly AssemblyTable currentFilter = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(55996), 1f);
-        public static readonly AssemblyTable logMap = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56009), 1f);
-        public static readonly AssemblyTable idToken = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56022), 1f);
-        public static readonly AssemblyTable lastTimer = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56035), 1f);
-        public static readonly AssemblyTable namesHeader = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56048), 1f);
-        public static readonly AssemblyTable variableHandle = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56061), 1f);
-        public static readonly AssemblyTable previousWindow = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56074), 1f);
-        public static readonly AssemblyTable fontMap = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56087), 1f);
-        public static readonly AssemblyTable previousFilter = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56100), 1f);
-        public static readonly AssemblyTable managerList = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56113), 1f);
+        public static readonly RgbColor currentFilter = RgbColor.FromHex(SymbolList.QuoteDirectory(55996), 1f);
+        public static readonly RgbColor logMap = RgbColor.FromHex(SymbolList.QuoteDirectory(56009), 1f);
+        public static readonly RgbColor idToken = RgbColor.FromHex(SymbolList.QuoteDirectory(56022), 1f);
+        public static readonly RgbColor lastTimer = RgbColor.FromHex(SymbolList.QuoteDirectory(56035), 1f);
+        public static readonly RgbColor namesHeader = RgbColor.FromHex(SymbolList.QuoteDirectory(56048), 1f);
+        public static readonly RgbColor variableHandle = RgbColor.FromHex(SymbolList.QuoteDirectory(56061), 1f);
+        public static readonly RgbColor previousWindow = RgbColor.FromHex(SymbolList.QuoteDirectory(56074), 1f);
+        public static readonly RgbColor fontMap = RgbColor.FromHex(SymbolList.QuoteDirectory(56087), 1f);
+        public static readonly RgbColor previousFilter = RgbColor.FromHex(SymbolList.QuoteDirectory(56100), 1f);
+        public static readonly RgbColor managerList = RgbColor.FromHex(SymbolList.QuoteDirectory(56113), 1f);
         /// <summary>
         /// Channel values given as floats in the 0 to 1 range; the last argument is alpha, so 0.8f
         /// draws these at 80% opacity.
         /// </summary>
-        public static readonly AssemblyTable parentSession = AssemblyTable.BatchBuildRegistry(1f, 0f, 0f, 0.8f);
-        public static readonly AssemblyTable wrapperCollection = AssemblyTable.BatchBuildRegistry(0f, 0f, 1f, 0.8f);
-        public static readonly AssemblyTable fontSet = AssemblyTable.BatchBuildRegistry(0.2f, 0.2f, 0.2f, 0.8f);
-        public static readonly AssemblyTable valuesAvailable = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56126), 1f);
-        public static readonly AssemblyTable userDataID = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56139), 1f);
-        public static readonly AssemblyTable captionAvailable = AssemblyTable.SearchAssistant(0f, 0f, 0.96f, 1f);
+        public static readonly RgbColor parentSession = RgbColor.FromRgb(1f, 0f, 0f, 0.8f);
+        public static readonly RgbColor wrapperCollection = RgbColor.FromRgb(0f, 0f, 1f, 0.8f);
+        public static readonly RgbColor fontSet = RgbColor.FromRgb(0.2f, 0.2f, 0.2f, 0.8f);
+        public static readonly RgbColor valuesAvailable = RgbColor.FromHex(SymbolList.QuoteDirectory(56126), 1f);
+        public static readonly RgbColor userDataID = RgbColor.FromHex(SymbolList.QuoteDirectory(56139), 1f);
+        public static readonly RgbColor captionAvailable = RgbColor.FromHsv(0f, 0f, 0.96f, 1f);
 
         /// <summary>
         /// This overload takes byte channels 0 to 255; an alpha of 180 is about 71% opacity.
         /// </summary>
-        public static readonly AssemblyTable currentTimer = AssemblyTable.BatchBuildRegistry((byte) 28, (byte) 58, (byte) 14,
+        public static readonly RgbColor currentTimer = RgbColor.FromRgb((byte) 28, (byte) 58, (byte) 14,
             (byte) 180);
 
-        public static readonly AssemblyTable currentManager = AssemblyTable.QuoteDirectory;
-        public static readonly AssemblyTable pathID = AssemblyTable.BatchBuildRegistry((byte) 112, (byte) 112, (byte) 117, (byte) 255);
-        public static readonly AssemblyTable namesCache = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56152), 1f);
-        public static readonly AssemblyTable rootSession = AssemblyTable.BatchBuildRegistry((byte) 110, (byte) 0, (byte) 1, (byte) 255);
-        public static readonly AssemblyTable managerToken = AssemblyTable.SearchAssistant(0f, 0f, 0.03f, 0.08f);
-        public static readonly AssemblyTable generatorLength = AssemblyTable.SearchAssistant(0f, 0f, 0.03f, 0.21f);
-        public static readonly AssemblyTable parentContainer = AssemblyTable.SearchAssistant(0f, 0f, 0.7f, 0.6f);
-        public static readonly AssemblyTable containerEnabled = AssemblyTable.DisposeAddin;
-        public static readonly AssemblyTable optionsPosition = AssemblyTable.SearchAssistant(0f, 0f, 0.1f, 1f);
-        public static readonly AssemblyTable currentWrapper = AssemblyTable.SearchAssistant(0f, 0f, 0.25f, 1f);
-        public static readonly AssemblyTable firstNames = AssemblyTable.SearchAssistant(0f, 0f, 0.25f, 1f);
-        public static readonly AssemblyTable lockMap = AssemblyTable.SearchAssistant(0f, 0f, 0.25f, 1f);
-        public static readonly AssemblyTable currentUri = AssemblyTable.SearchAssistant(0f, 0f, 0.25f, 1f);
-        public static readonly AssemblyTable childWindow = AssemblyTable.SearchAssistant(0f, 0f, 0.25f, 1f);
-        public static readonly AssemblyTable fontCollection = AssemblyTable.BatchBuildRegistry((byte) 195, (byte) 0, (byte) 0, (byte) 255);
-        public static readonly AssemblyTable previousPath = AssemblyTable.BatchBuildRegistry((byte) 195, (byte) 0, (byte) 0, (byte) 255);
-        public static readonly AssemblyTable messageAvailable = AssemblyTable.SearchAssistant(0f, 0f, 0.35f, 1f);
-        public static readonly AssemblyTable variableAvailable = AssemblyTable.SearchAssistant(0f, 0f, 0.65f, 1f);
+        public static readonly RgbColor currentManager = RgbColor.Black;
+        public static readonly RgbColor pathID = RgbColor.FromRgb((byte) 112, (byte) 112, (byte) 117, (byte) 255);
+        public static readonly RgbColor namesCache = RgbColor.FromHex(SymbolList.QuoteDirectory(56152), 1f);
+        public static readonly RgbColor rootSession = RgbColor.FromRgb((byte) 110, (byte) 0, (byte) 1, (byte) 255);
+        public static readonly RgbColor managerToken = RgbColor.FromHsv(0f, 0f, 0.03f, 0.08f);
+        public static readonly RgbColor generatorLength = RgbColor.FromHsv(0f, 0f, 0.03f, 0.21f);
+        public static readonly RgbColor parentContainer = RgbColor.FromHsv(0f, 0f, 0.7f, 0.6f);
+        public static readonly RgbColor containerEnabled = RgbColor.LightGray;
+        public static readonly RgbColor optionsPosition = RgbColor.FromHsv(0f, 0f, 0.1f, 1f);
+        public static readonly RgbColor currentWrapper = RgbColor.FromHsv(0f, 0f, 0.25f, 1f);
+        public static readonly RgbColor firstNames = RgbColor.FromHsv(0f, 0f, 0.25f, 1f);
+        public static readonly RgbColor lockMap = RgbColor.FromHsv(0f, 0f, 0.25f, 1f);
+        public static readonly RgbColor currentUri = RgbColor.FromHsv(0f, 0f, 0.25f, 1f);
+        public static readonly RgbColor childWindow = RgbColor.FromHsv(0f, 0f, 0.25f, 1f);
+        public static readonly RgbColor fontCollection = RgbColor.FromRgb((byte) 195, (byte) 0, (byte) 0, (byte) 255);
+        public static readonly RgbColor previousPath = RgbColor.FromRgb((byte) 195, (byte) 0, (byte) 0, (byte) 255);
+        public static readonly RgbColor messageAvailable = RgbColor.FromHsv(0f, 0f, 0.35f, 1f);
+        public static readonly RgbColor variableAvailable = RgbColor.FromHsv(0f, 0f, 0.65f, 1f);
         /// <summary>
         /// The only named colour built with an opacity below 1, at 0.3f.
         /// </summary>
-        public static readonly AssemblyTable activeNames = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(1754), 0.3f);
-        public static readonly AssemblyTable addressDisposed = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56165), 1f);
-        public static readonly AssemblyTable windowDisposed = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56178), 1f);
-        public static readonly AssemblyTable reasonMap = AssemblyTable.ChangeAssembly(SymbolList.QuoteDirectory(56191), 1f);
-        public static readonly AssemblyTable uriCount = AssemblyTable.BatchBuildRegistry((byte) 254, (byte) 210, (byte) 206, (byte) 255);
-        public static readonly AssemblyTable cancelMap = AssemblyTable.BatchBuildRegistry((byte) 255, (byte) 236, (byte) 207, (byte) 255);
-        public static readonly AssemblyTable rootVersion = AssemblyTable.BatchBuildRegistry((byte) 224, (byte) 240, (byte) 215, (byte) 255);
-        public static readonly AssemblyTable variableDisposed = AssemblyTable.BatchBuildRegistry((byte) 255, (byte) 185, (byte) 185, (byte) 255);
+        public static readonly RgbColor activeNames = RgbColor.FromHex(SymbolList.QuoteDirectory(1754), 0.3f);
+        public static readonly RgbColor addressDisposed = RgbColor.FromHex(SymbolList.QuoteDirectory(56165), 1f);
+        public static readonly RgbColor windowDisposed = RgbColor.FromHex(SymbolList.QuoteDirectory(56178), 1f);
+        public static readonly RgbColor reasonMap = RgbColor.FromHex(SymbolList.QuoteDirectory(56191), 1f);
+        public static readonly RgbColor uriCount = RgbColor.FromRgb((byte) 254, (byte) 210, (byte) 206, (byte) 255);
+        public static readonly RgbColor cancelMap = RgbColor.FromRgb((byte) 255, (byte) 236, (byte) 207, (byte) 255);
+        public static readonly RgbColor rootVersion = RgbColor.FromRgb((byte) 224, (byte) 240, (byte) 215, (byte) 255);
+        public static readonly RgbColor variableDisposed = RgbColor.FromRgb((byte) 255, (byte) 185, (byte) 185, (byte) 255);
     }
 }

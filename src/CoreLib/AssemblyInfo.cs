@@ -19,7 +19,7 @@ namespace CoreLib
             this.jk = openSourceLicenses.Value;
         }
 
-        public static readonly AssemblyTable jh = AssemblyTable.ChangeAssembly("#73B4E0", 1);
+        public static readonly RgbColor jh = RgbColor.FromHex("#73B4E0", 1);
         private static Lazy<Seldevel.ViewModel.OpenSourceProductLicense[]> openSourceLicenses = new Lazy<Seldevel.ViewModel.OpenSourceProductLicense[]>(AllocateDirectory);
         private static Lazy<string> masterCss =
             new Lazy<string>(() => ScreenResources.Resources.GetString("MasterCss", true));

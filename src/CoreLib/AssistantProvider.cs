@@ -4,15 +4,14 @@ using About = Utils.VectorProvider;
 namespace CoreLib {
     public static class AssistantProvider {
         /// <summary>
-        /// Builds a colour from the four stored components, passed in the order RegisterForm,
-        /// FindConfig, LoadVector, DisconnectImage.
+        /// Builds a colour from the red, green, blue and alpha fractions.
         /// </summary>
-        public static Color QuoteDirectory(this AssemblyTable currentFilter) {
+        public static Color QuoteDirectory(this RgbColor currentFilter) {
             return new Color(
-                currentFilter.RegisterForm,
-                currentFilter.FindConfig,
-                currentFilter.LoadVector,
-                currentFilter.DisconnectImage);
+                currentFilter.RedFraction,
+                currentFilter.GreenFraction,
+                currentFilter.BlueFraction,
+                currentFilter.AlphaFraction);
         }
     }
 }

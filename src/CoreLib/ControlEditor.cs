@@ -7,7 +7,7 @@ namespace CoreLib
     
     public class ControlEditor 
     {    
-        List<ProjectTable> items = new List<ProjectTable>();
+        List<DeviceInfo> items = new List<DeviceInfo>();
         Dictionary<IPAddress, int> indexByAddress = new Dictionary<IPAddress, int>();
 
         readonly object syncRoot = new object();
@@ -47,7 +47,7 @@ namespace CoreLib
         /// One item per address: for a known address the factory is not called and the stored item
         /// is reported again; the factory runs only for a new address.
         /// </summary>
-        public void AllocateDirectory(IPAddress currentFilter, Func<ProjectTable> logMap, Func<ProjectTable, bool> idToken, long lastTimer = 0)
+        public void AllocateDirectory(IPAddress currentFilter, Func<DeviceInfo> logMap, Func<DeviceInfo, bool> idToken, long lastTimer = 0)
         {
             var lodge = StoreToken.currentFilter;
             var id = -1;
@@ -96,7 +96,7 @@ namespace CoreLib
             // Fields are joined with character 179 as the delimiter; ToList builds the lines now
             // rather than on enumeration.
             return items.Select(item => string.Join(((char) 179).ToString(), 
-                item.DisconnectImage())).ToList();
+                item.GetExportFields())).ToList();
         }
     }
 }

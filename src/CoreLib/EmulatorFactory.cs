@@ -15,7 +15,7 @@ namespace CoreLib
         /// <summary>
         /// The discovered item
         /// </summary>
-        public ProjectTable Item { get; set; }
+        public DeviceInfo Item { get; set; }
 
         /// <summary>
         /// The index in the collection of discovered items

@@ -25,13 +25,13 @@ namespace CoreLib
             return DoRemoteFunction<string[]>(GetMemberName(), incBundleValues, includeKey);
         }
 
-        public event LicenseAppliedHandler LicenseApplied;
+        public event DirectoryType LicenseApplied;
 
         /// <summary>
         /// Handlers go to the remote side through SubscribeEvent rather than a local delegate
         /// field.
         /// </summary>
-        public event LicenseAppliedHandler RemoteLicenseApplied
+        public event DirectoryType RemoteLicenseApplied
         {
             add { SubscribeEvent(value); }
             remove { UnsubscribeEvent(value); }

@@ -245,7 +245,7 @@ namespace CoreLib
                     // the controller. The first delegate builds a new device, and the second
                     // overwrites an existing one for the same IP.
                     this.scanController?.AllocateDirectory(ipAddress, 
-                        () => new ProjectTable(ipAddress)
+                        () => new DeviceInfo(ipAddress)
                         {
                             ClearAssistant = args.Descriptions,
                             FindConfig = args.Hostname,
@@ -256,12 +256,12 @@ namespace CoreLib
                         },
                         device => 
                         {
-                            device.ClearAssistant = args.Descriptions;
-                            device.FindConfig = args.Hostname;
-                            device.RebuildConfig = args.DiscoveryProtocols;
-                            device.DisposeAddin = args.MacVendorInfo;
-                            device.AllocateDirectory = macAddress;
-                            device.BuildCondition = args.ResponseLatency;
+                            device.Descriptions = args.Descriptions;
+                            device.Hostname = args.Hostname;
+                            device.DiscoveryProtocols = args.DiscoveryProtocols;
+                            device.MacVendor = args.MacVendorInfo;
+                            device.MacAddress = macAddress;
+                            device.PingLatency = args.ResponseLatency;
                             return true;
                         }, 
                         sentinelId);

@@ -134,7 +134,7 @@ namespace CoreLib
             while(!ct.IsCancellationRequested) {
 
                 // A new buffer is made for each pass because Complete() ends a buffer for good.
-                var mac_resolvers = new BufferBlock<Drive>();
+                var mac_resolvers = new BufferBlock<IpMacPair>();
 
                 var enum_task = Utils.CommandStackDirectoryTable.PublishAssembly(Task.Run(() => {
 
@@ -183,10 +183,10 @@ namespace CoreLib
                     control.AllocateDirectory(mac_resolver.IP, 
                         () => {
 
-                            var host = new ProjectTable(mac_resolver.IP);
-                            host.RebuildConfig = new[] { Seldevel.NetworkDiscovery.StringConstants.PROTO_ARP_NAME };
-                            host.AllocateDirectory = mac_resolver.MacAddress;
-                            host.DisposeAddin = org;
+                            var host = new DeviceInfo(mac_resolver.IP);
+                            host.DiscoveryProtocols = new[] { Seldevel.NetworkDiscovery.StringConstants.PROTO_ARP_NAME };
+                            host.MacAddress = mac_resolver.MacAddress;
+                            host.MacVendor = org;
 
                             return host;
                         }, 
@@ -194,20 +194,20 @@ namespace CoreLib
 
                             bool has_change = false;
 
-                            if(!entry.RebuildConfig.Contains(Seldevel.NetworkDiscovery.StringConstants.PROTO_ARP_NAME)) {
-                                entry.RebuildConfig = entry.RebuildConfig.DisposeAddin(Seldevel.NetworkDiscovery.StringConstants.PROTO_ARP_NAME);
+                            if(!entry.DiscoveryProtocols.Contains(Seldevel.NetworkDiscovery.StringConstants.PROTO_ARP_NAME)) {
+                                entry.DiscoveryProtocols = entry.DiscoveryProtocols.DisposeAddin(Seldevel.NetworkDiscovery.StringConstants.PROTO_ARP_NAME);
                                 has_change = true;
                             }
 
                             // The existing hardware address is replaced whenever it differs, so
                             // the address table always has the last word.
-                            if(entry.AllocateDirectory == null || !entry.AllocateDirectory.Equals(mac_resolver.MacAddress)) {
-                                entry.AllocateDirectory = mac_resolver.MacAddress;
+                            if(entry.MacAddress == null || !entry.MacAddress.Equals(mac_resolver.MacAddress)) {
+                                entry.MacAddress = mac_resolver.MacAddress;
                                 has_change = true;
                             }
                             
-                            if(ActivityStream.QuoteDirectory(entry.DisposeAddin, org)) { 
-                                entry.DisposeAddin = org;                                    
+                            if(ActivityStream.QuoteDirectory(entry.MacVendor, org)) { 
+                                entry.MacVendor = org;                                    
                                 has_change = true;
                             }
 
@@ -243,7 +243,7 @@ namespace CoreLib
                 // host that never answers does not hold up the rest.
                 var block_opts = new ExecutionDataflowBlockOptions { MaxDegreeOfParallelism = 50, CancellationToken = ct, EnsureOrdered = false };
 
-                var receiver = new TransformBlock<ProjectTable, Tuple<ProjectTable, string>>(entry => {
+                var receiver = new TransformBlock<DeviceInfo, Tuple<DeviceInfo, string>>(entry => {
                     var hostnames = resolver.QuoteDirectory(entry.IP, false);
                     var first_hostname = hostnames?.FirstOrDefault();
 
@@ -292,8 +292,8 @@ namespace CoreLib
                             control.AllocateDirectory(host.IP, null, 
                                 entry => {
 
-                                    if(ActivityStream.QuoteDirectory(entry.FindConfig, hostname)) { 
-                                        entry.FindConfig = hostname; 
+                                    if(ActivityStream.QuoteDirectory(entry.Hostname, hostname)) { 
+                                        entry.Hostname = hostname; 
                                         return true;
                                     }
 
@@ -353,9 +353,9 @@ namespace CoreLib
                     control.AllocateDirectory(ssdp_dev.RemoteEndPoint, 
                         () => {
 
-                            var host = new ProjectTable(ssdp_dev.RemoteEndPoint);
-                            host.RebuildConfig = new[] { Seldevel.NetworkDiscovery.StringConstants.PROTO_SSDP_NAME };
-                            host.ClearAssistant = new[] { friendly_name };
+                            var host = new DeviceInfo(ssdp_dev.RemoteEndPoint);
+                            host.DiscoveryProtocols = new[] { Seldevel.NetworkDiscovery.StringConstants.PROTO_SSDP_NAME };
+                            host.Descriptions = new[] { friendly_name };
 
                             return host; 
                         }, 
@@ -363,19 +363,19 @@ namespace CoreLib
 
                             bool has_change = false;
 
-                            if(!entry.RebuildConfig.Contains(Seldevel.NetworkDiscovery.StringConstants.PROTO_SSDP_NAME)) {
-                                entry.RebuildConfig = entry.RebuildConfig.DisposeAddin(Seldevel.NetworkDiscovery.StringConstants.PROTO_SSDP_NAME);
+                            if(!entry.DiscoveryProtocols.Contains(Seldevel.NetworkDiscovery.StringConstants.PROTO_SSDP_NAME)) {
+                                entry.DiscoveryProtocols = entry.DiscoveryProtocols.DisposeAddin(Seldevel.NetworkDiscovery.StringConstants.PROTO_SSDP_NAME);
                                 has_change = true;
                             }
 
                             // Names are added to the list and never replace earlier ones, so one
                             // host can collect names from several protocols.
-                            if(entry.ClearAssistant == null) {
-                                entry.ClearAssistant = new[] { friendly_name };
+                            if(entry.Descriptions == null) {
+                                entry.Descriptions = new[] { friendly_name };
                                 has_change = true;
                             }
-                            else if(!entry.ClearAssistant.Contains(friendly_name)) {
-                                entry.ClearAssistant = entry.ClearAssistant.DisposeAddin(friendly_name);
+                            else if(!entry.Descriptions.Contains(friendly_name)) {
+                                entry.Descriptions = entry.Descriptions.DisposeAddin(friendly_name);
                                 has_change = true;
                             }
                             
@@ -467,9 +467,9 @@ namespace CoreLib
                         control.AllocateDirectory(addr, 
                             () => {
 
-                                var host = new ProjectTable(addr);
-                                host.RebuildConfig = new[] { Seldevel.NetworkDiscovery.StringConstants.PROTO_MDNS_NAME };
-                                host.ClearAssistant = new[] { mdns.DisplayName };
+                                var host = new DeviceInfo(addr);
+                                host.DiscoveryProtocols = new[] { Seldevel.NetworkDiscovery.StringConstants.PROTO_MDNS_NAME };
+                                host.Descriptions = new[] { mdns.DisplayName };
                                 
                                 return host; 
                             }, 
@@ -477,17 +477,17 @@ namespace CoreLib
 
                                 bool has_change = false;
 
-                                if(!entry.RebuildConfig.Contains(Seldevel.NetworkDiscovery.StringConstants.PROTO_MDNS_NAME)) {
-                                    entry.RebuildConfig = entry.RebuildConfig.DisposeAddin(Seldevel.NetworkDiscovery.StringConstants.PROTO_MDNS_NAME);
+                                if(!entry.DiscoveryProtocols.Contains(Seldevel.NetworkDiscovery.StringConstants.PROTO_MDNS_NAME)) {
+                                    entry.DiscoveryProtocols = entry.DiscoveryProtocols.DisposeAddin(Seldevel.NetworkDiscovery.StringConstants.PROTO_MDNS_NAME);
                                     has_change = true;
                                 }
 
-                                if(entry.ClearAssistant == null) {
-                                    entry.ClearAssistant = new[] { mdns.DisplayName };
+                                if(entry.Descriptions == null) {
+                                    entry.Descriptions = new[] { mdns.DisplayName };
                                     has_change = true;
                                 }
-                                else if(!entry.ClearAssistant.Contains(mdns.DisplayName)) {
-                                    entry.ClearAssistant = entry.ClearAssistant.DisposeAddin(mdns.DisplayName);
+                                else if(!entry.Descriptions.Contains(mdns.DisplayName)) {
+                                    entry.Descriptions = entry.Descriptions.DisposeAddin(mdns.DisplayName);
                                     has_change = true;
                                 }
                                 
@@ -554,19 +554,19 @@ namespace CoreLib
                     control.AllocateDirectory(attrs.ReplyAddress, 
                         () => {
 
-                            var host = new ProjectTable(attrs.ReplyAddress);
-                            host.BuildCondition = latency;
-                            host.RebuildConfig = new[] { Seldevel.NetworkDiscovery.StringConstants.PROTO_SUBNET_SCAN_NAME };
+                            var host = new DeviceInfo(attrs.ReplyAddress);
+                            host.PingLatency = latency;
+                            host.DiscoveryProtocols = new[] { Seldevel.NetworkDiscovery.StringConstants.PROTO_SUBNET_SCAN_NAME };
 
                             return host;
                         }, 
                         entry => {
 
-                            if(!entry.RebuildConfig.Contains(Seldevel.NetworkDiscovery.StringConstants.PROTO_SUBNET_SCAN_NAME)) {
-                                entry.RebuildConfig = entry.RebuildConfig.DisposeAddin(Seldevel.NetworkDiscovery.StringConstants.PROTO_SUBNET_SCAN_NAME);
+                            if(!entry.DiscoveryProtocols.Contains(Seldevel.NetworkDiscovery.StringConstants.PROTO_SUBNET_SCAN_NAME)) {
+                                entry.DiscoveryProtocols = entry.DiscoveryProtocols.DisposeAddin(Seldevel.NetworkDiscovery.StringConstants.PROTO_SUBNET_SCAN_NAME);
                             }
                             
-                            entry.BuildCondition = latency;
+                            entry.PingLatency = latency;
 
                             // Always reports a change because the latency is written on every
                             // reply, even when it equals the stored value.

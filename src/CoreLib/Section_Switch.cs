@@ -184,12 +184,12 @@ namespace CoreLib
                 .Select(host => new LndDeviceData()
                 {
                     IP = host.Item.IPString,
-                    Hostname = host.Item.FindConfig,
+                    Hostname = host.Item.Hostname,
                     MacAddress = host.Item.MacAddressString,
-                    MacVendorInfo = host.Item.DisposeAddin,
-                    ResponseLatency = host.Item.BuildCondition,
-                    Descriptions = host.Item.ClearAssistant?.ToArray() ?? new string[0],
-                    DiscoveryProtocols = host.Item.RebuildConfig?.ToArray() ?? new string[0]
+                    MacVendorInfo = host.Item.MacVendor,
+                    ResponseLatency = host.Item.PingLatency,
+                    Descriptions = host.Item.Descriptions?.ToArray() ?? new string[0],
+                    DiscoveryProtocols = host.Item.DiscoveryProtocols?.ToArray() ?? new string[0]
                 })
                 .Buffer(TimeSpan.FromMilliseconds(500))
                 .Subscribe(devices =>

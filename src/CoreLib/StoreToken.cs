@@ -2,6 +2,6 @@ namespace CoreLib
 {
     sealed class StoreToken
     {
-        internal static ProjectTable currentFilter;
+        internal static DeviceInfo currentFilter;
     }
 }

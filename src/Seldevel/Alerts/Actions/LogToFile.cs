@@ -90,9 +90,9 @@ namespace Seldevel.Alerts.Actions {
 			return templatedEntry.Split(new[] { '\n', '\r' });
 		}
 
-		private void AddTraceDataToTemplateSource(LogTemplateDataSource dataSource, SampleSet sampleSet) {
+		private void AddTraceDataToTemplateSource(LogTemplateDataSource dataSource, CoreLib.PackageService sampleSet) {
 			dataSource.TraceStarted = sampleSet.TraceDatime;
-			foreach (var node in sampleSet.Route.Hosts) {
+			foreach (var node in sampleSet.QuoteDirectory.Hosts) {
 				dataSource.Route.Add(new RouteHost() {
 					Hop = node.Key,
 					Hostname = node.Value.PreferredName,
@@ -109,7 +109,7 @@ namespace Seldevel.Alerts.Actions {
 			}
 		}
 
-		private LogTemplateDataSource CreateLogTemplateDataSource(SampleSet sampleSet) {
+		private LogTemplateDataSource CreateLogTemplateDataSource(CoreLib.PackageService sampleSet) {
 			var defaultDataSource = base.CreateDefaultTemplateDataSource();
 			var dataSource = new LogTemplateDataSource() {
 				AlertAction = defaultDataSource.AlertAction,
@@ -156,7 +156,7 @@ namespace Seldevel.Alerts.Actions {
 			return result.ToString();
 		}
 
-		public override void PerformAction(AlertState state, bool didChange, ITraceEventArgs traceEventArgs) {
+		public override void PerformAction(CoreLib.StubScope state, bool didChange, ITraceEventArgs traceEventArgs) {
 			if (traceEventArgs.TraceComplete)
 				WriteLogEntry(traceEventArgs);
 			else {

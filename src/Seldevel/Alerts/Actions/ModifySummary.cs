@@ -34,7 +34,7 @@ namespace Seldevel.Alerts.Actions
 		/// The description is set first so a failure can replace it with the reason nothing was
 		/// done.
 		/// </summary>
-		public override void PerformAction(AlertState state, bool didChange, ITraceEventArgs traceEventArgs) {
+		public override void PerformAction(CoreLib.StubScope state, bool didChange, ITraceEventArgs traceEventArgs) {
 			LastPerformResultDescription = (AddToSummary ? "Adding" : "Removing") + " host on " + SummaryID;
 			try	{
 				DoAddOrRemove(Collector.CollectorID, Host.HostID);

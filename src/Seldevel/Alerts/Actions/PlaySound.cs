@@ -47,7 +47,7 @@ namespace Seldevel.Alerts.Actions {
 			HandleSoundCallback(SoundFile);
 		}
 
-		public override void PerformAction(AlertState state, bool didChange, ITraceEventArgs traceEventArgs) {
+		public override void PerformAction(CoreLib.StubScope state, bool didChange, ITraceEventArgs traceEventArgs) {
 			LastPerformResultDescription = string.Format("Played '{0}'", SoundFile);
 			DoPlay();
 		}

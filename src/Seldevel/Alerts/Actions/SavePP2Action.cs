@@ -112,7 +112,7 @@ namespace Seldevel.Alerts.Actions {
 			return result.ToString();
 		}
 
-		public override void PerformAction(AlertState state, bool didChange, ITraceEventArgs traceEventArgs) {
+		public override void PerformAction(CoreLib.StubScope state, bool didChange, ITraceEventArgs traceEventArgs) {
 			if (traceEventArgs.TraceComplete)
 				SavePP2Entry(traceEventArgs);
 			else {

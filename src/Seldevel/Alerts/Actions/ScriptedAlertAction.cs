@@ -40,7 +40,7 @@ namespace Seldevel.Alerts.Actions
 		/// The globals are set again before every hook so the script sees the current collector,
 		/// host and alert.
 		/// </summary>
-		public override void PerformAction(AlertState state, bool didChange, ITraceEventArgs traceEventArgs) {
+		public override void PerformAction(CoreLib.StubScope state, bool didChange, ITraceEventArgs traceEventArgs) {
 			try {
 				Engine.SetValue("alert", this.Name);
 				Engine.SetValue("collector", this.Collector);

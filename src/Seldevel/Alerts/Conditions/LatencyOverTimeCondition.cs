@@ -94,7 +94,7 @@ namespace Seldevel.Alerts.Conditions
 
 				var overTime = TimeSpan.FromMilliseconds(examineSpan.TotalMilliseconds * (PercentOver / 100d));
 
-				CurrentConditionState = examined > overTime ? AlertCondition.ConditionState.On : AlertCondition.ConditionState.Off;
+				CurrentConditionState = examined > overTime ? CoreLib.StubScope.idToken : CoreLib.StubScope.logMap;
 			}
 		}
 	}

@@ -75,7 +75,7 @@ namespace Seldevel.Alerts.Conditions
 					return (samplesChecked < this.SamplesToExamine);
 				}).Count();
 
-				CurrentConditionState = samplesOver >= SamplesOver ? AlertCondition.ConditionState.On :AlertCondition.ConditionState.Off;
+				CurrentConditionState = samplesOver >= SamplesOver ? CoreLib.StubScope.idToken :CoreLib.StubScope.logMap;
 			}
 		}
 	}

@@ -54,10 +54,10 @@ namespace Seldevel.Alerts.Conditions
 
 			lock (Collector.Entities)
 			{
-				if (Collector.Entities.SampleSets.TryGetValue(timeStamp, out SampleSet pingStat) == false)
+				if (Collector.Entities.SampleSets.TryGetValue(timeStamp, out CoreLib.PackageService pingStat) == false)
 					return;
 
-				var route = Collector.Entities.Routes.GetOrAdd(pingStat.Route, out bool isAdded);
+				var route = Collector.Entities.Routes.GetOrAdd(pingStat.QuoteDirectory, out bool isAdded);
 				// Only routes not seen before are evaluated; otherwise the state is left as it
 				// was.
 				if (isAdded)
@@ -66,13 +66,13 @@ namespace Seldevel.Alerts.Conditions
 					{
 						// With a mask, plain Equals is used for the address; without it,
 						// CommonDB.IPAddressEquals is used.
-						CurrentConditionState = pingStat.Route.Hosts.Any(s => mask.Test(s.Value.IPAddress) ||
-								s.Value.IPAddress.Equals(IPForAlert)) ? ConditionState.On : ConditionState.Off;
+						CurrentConditionState = pingStat.QuoteDirectory.Hosts.Any(s => mask.Test(s.Value.IPAddress) ||
+								s.Value.IPAddress.Equals(IPForAlert)) ? CoreLib.StubScope.idToken : CoreLib.StubScope.logMap;
 					}
 					else
 					{
-						CurrentConditionState = pingStat.Route.Hosts.Any(s =>
-							CommonDB.IPAddressEquals(s.Value.IPAddress, IPForAlert)) ? ConditionState.On : ConditionState.Off;
+						CurrentConditionState = pingStat.QuoteDirectory.Hosts.Any(s =>
+							CommonDB.IPAddressEquals(s.Value.IPAddress, IPForAlert)) ? CoreLib.StubScope.idToken : CoreLib.StubScope.logMap;
 					}
 				}
 			}
