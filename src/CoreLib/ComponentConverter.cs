@@ -12,6 +12,7 @@ using Remoting;
 using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Model;
+using Seldevel.Persistence;
 
 namespace CoreLib
 {
