@@ -1,7 +1,7 @@
 namespace CoreLib
 {
 	using System;
-	using PartitionResolver;
+	using static PartitionResolver;
 
 	internal sealed class SelectionOptions
 	{

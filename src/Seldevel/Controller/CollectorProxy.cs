@@ -258,6 +258,66 @@ namespace Seldevel.Controller
             return disposed;
         }
 
+        public CollectorStatus Start()
+        {
+            return DoRemoteFunction<CollectorStatus>(GetMemberName());
+        }
+
+        public CollectorStatus Close(bool allCollectorsClosing)
+        {
+            return DoRemoteFunction<CollectorStatus>(GetMemberName(), new object[] { allCollectorsClosing });
+        }
+
+        public CollectorStatus GetStatus()
+        {
+            return DoRemoteFunction<CollectorStatus>(GetMemberName());
+        }
+
+        public Task<CollectorStatus> GetStatusAsync()
+        {
+            return DoRemoteFunctionAsync<CollectorStatus>(GetMemberName());
+        }
+
+        public SessionPersistenceMode GetPersistenceMode()
+        {
+            return DoRemoteFunction<SessionPersistenceMode>(GetMemberName());
+        }
+
+        public Task<SessionPersistenceMode> GetPersistenceModeAsync()
+        {
+            return DoRemoteFunctionAsync<SessionPersistenceMode>(GetMemberName());
+        }
+
+        public string GetConfigurationID()
+        {
+            return DoRemoteFunction<string>(GetMemberName());
+        }
+
+        public Task<string> GetConfigurationIDAsync()
+        {
+            return DoRemoteFunctionAsync<string>(GetMemberName());
+        }
+
+        public TimeSpan GetTraceInterval()
+        {
+            return DoRemoteFunction<TimeSpan>(GetMemberName());
+        }
+
+        public bool HostHasAlert(int hostID)
+        {
+            return DoRemoteFunction<bool>(GetMemberName(), new object[] { hostID });
+        }
+
+        public IRouteHostStats GetTraceStatsByHostIDs(int[] hostIDs, DateTime startDatime, DateTime endDatime, int[] StatDefIDs)
+        {
+            return DoRemoteFunction<IRouteHostStats>(GetMemberName(), new object[] { hostIDs, startDatime, endDatime, StatDefIDs });
+        }
+
+        public IDataPointBuckets GetDataPointBuckets(int hostID, DateTime startTime, DateTime endTime, long ticksPerPoint, bool includeJitter)
+        {
+            return DoRemoteFunction<IDataPointBuckets>(GetMemberName(), new object[] { hostID, startTime, endTime, ticksPerPoint, includeJitter });
+        }
+
         public IRouteHostStats GetTraceStats(DateTime startDatime, DateTime endDatime, int[] StatDefIDs)
         {
             return DoRemoteFunction<IRouteHostStats>(GetMemberName(SymbolList.QuoteDirectory(61144)), new object[] { startDatime, endDatime, StatDefIDs });
