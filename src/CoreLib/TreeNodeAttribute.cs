@@ -72,7 +72,7 @@ namespace CoreLib
             {
                 if (currentSettings == null)
                 { currentSettings = manager.AllocateDirectory(); }
-                return currentSettings.CurrentLicenseStatus;
+                return currentSettings.LicenseMode;
             }
         }
 
@@ -145,7 +145,7 @@ namespace CoreLib
         /// </summary>
         public void ChangeAssembly(LicenseStatusMode currentFilter)
         {
-            currentSettings.CurrentLicenseStatus = currentFilter;
+            currentSettings.LicenseMode = currentFilter;
             manager.QuoteDirectory(currentSettings);
         }
 
@@ -180,7 +180,7 @@ namespace CoreLib
             var license = SearchAssistant(licenseID);
             if (mode == LicenseStatusMode.NoChange)
             {
-                mode = RebuildConfig.CurrentLicenseStatus;
+                mode = RebuildConfig.LicenseMode;
             }
             license.BuildSelection(mode);
             currentLicense = license;

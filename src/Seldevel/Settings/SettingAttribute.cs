@@ -29,6 +29,8 @@ namespace Seldevel.Settings
 			CanCopy = canCopy;
 		}
 
+		public SettingAttribute(string defaultValue, ProductOS presentationOS = ProductOS.NotSpecified, bool enabled = true) : this((object)defaultValue, presentationOS, enabled) { }
+
 		public SettingAttribute(Type type, string defaultValue)
 		{
 			if (type == typeof (TimeSpan))

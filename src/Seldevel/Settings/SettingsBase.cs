@@ -46,7 +46,7 @@ namespace Seldevel.Settings
 				{
                     defaultValue = attr.DefaultValue;
 				}
-				else if (attr.Platform == Product.ProductInfo.ProductOS)
+				else if (attr.Platform == CoreLib.PackageSerializer.ProductInfo.ProductOS)
 				{
                     defaultValue = attr.DefaultValue;
 					break;
