@@ -24,12 +24,12 @@ namespace CoreLib
             return license.EffectiveMode == LicenseStatusMode.Professional;
         }
 
-        internal static bool DisposeAddin(ILicense license)
+        internal static bool DisposeAddin(RemoteLicense license)
         {
             return license.CloudConnectEnabled;
         }
 
-        internal static bool ViewOutline(ILicense license)
+        internal static bool ViewOutline(RemoteLicense license)
         {
             return DateTime.UtcNow <= license.MaintenanceGoodThrough;
         }

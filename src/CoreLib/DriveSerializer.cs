@@ -58,7 +58,6 @@ namespace CoreLib
         public DateTime ExpirationDate { get; private set; }
         public DateTime? StopDate { get; private set; }
         public int LicenseCount { get; private set; }
-        public string LicenseCountString { get { return LicenseCount.ToString(); } }
         public DateTime MaintenanceGoodThrough { get; private set; }
         public string MaintenanceMessage { get; private set; }
         public string MaintenanceURL { get; private set; }
@@ -82,19 +81,9 @@ namespace CoreLib
         public DateTime TrialExpirationDate { get; private set; }
         public DateTime InstallDate { get; private set; }
 
-        public bool Registered
-        {
-            get { return Source == EntitlementSource.Bundle || Source == EntitlementSource.KeyCode; }
-        }
-
         public bool Entitled
         {
             get { return AllowedModes != null && AllowedModes.Contains(EffectiveMode); }
-        }
-
-        public bool IsOK
-        {
-            get { return AttemptedMode == EntitledMode && Entitled; }
         }
 
         public string[] DebugInfo
@@ -103,25 +92,12 @@ namespace CoreLib
         }
 
         public bool IsFreeMode() { return AssemblyDesigner.QuoteDirectory(this); }
-        public bool IsStdMode() { return AssemblyDesigner.PublishAssembly(this); }
         public bool IsProMode() { return AssemblyDesigner.AllocateDirectory(this); }
-        public bool IsCloudConnectEnabled() { return AssemblyDesigner.DisposeAddin(this); }
-        public bool IsMaintenanceActive() { return AssemblyDesigner.ViewOutline(this); }
-
-        public bool HasServerFlag(string FlagName)
-        {
-            return bundle?.Flags != null && bundle.Flags.Contains(FlagName);
-        }
-
-        public string ServerValue(string ParamName)
-        {
-            return bundle?.PublishAssembly(ParamName) ?? string.Empty;
-        }
 
         /// <summary>
         /// Parses and checks a key locally, without the licence server.
         /// </summary>
-        public static bool DisconnectImage(string licenseKey, out FileInvoker parsedKey, out string error)
+        public static bool DisconnectImage(string licenseKey, out LicenseDetails parsedKey, out string error)
         {
             return LicenseKeyComponents.TryParseAndValidateRemoteLicenseKey(licenseKey, out parsedKey, out error);
         }
@@ -134,7 +110,7 @@ namespace CoreLib
         {
             LicenseKeyCode = licenseKey;
             Username = username;
-            if (!DisconnectImage(licenseKey, out FileInvoker parsedKey, out string error))
+            if (!DisconnectImage(licenseKey, out LicenseDetails parsedKey, out string error))
             {
                 InvalidReason = InvalidReason.InvalidKeyString;
                 MessageForUser = error;

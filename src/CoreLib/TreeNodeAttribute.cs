@@ -108,7 +108,7 @@ namespace CoreLib
             commandService.TestDeployment(currentFilter);
         }
 
-        public bool CanApplyLicenseKey(string licenseKey, out FileInvoker parsedKey, out string error)
+        public bool CanApplyLicenseKey(string licenseKey, out LicenseDetails parsedKey, out string error)
         {
             return DriveSerializer.DisconnectImage(licenseKey, out parsedKey, out error);
         }
