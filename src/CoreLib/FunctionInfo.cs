@@ -64,21 +64,21 @@ namespace CoreLib
         {
             var retval = DoRemoteFunction<RemoteLicense>(GetMemberName());
             // Results must point back at this proxy through Service before they are handed out.
-            retval.Service = this;
+            retval.ViewOutline(this);
             return retval;
         }
 
         public async Task<ILicense> ValidateLicenseKey(string licenseKey, string username, string email, string overuseOverride)
         {
             var retval = await DoRemoteFunctionAsync<RemoteLicense>(GetMemberName(), licenseKey, username, email, overuseOverride);
-            retval.Service = this;
+            retval.ViewOutline(this);
             return retval;
         }
 
         public async Task<ILicense> HandlePowerUpUrl(Uri uri)
         {
             var retval = await DoRemoteFunctionAsync<RemoteLicense>(GetMemberName(), uri);
-            retval.Service = this;
+            retval.ViewOutline(this);
             return retval;
         }
 
@@ -97,7 +97,7 @@ namespace CoreLib
         public ILicense ChangeEffectiveMode(LicenseStatusMode mode)
         {
             var retval = DoRemoteFunction<RemoteLicense>(GetMemberName(), mode);
-            retval.Service = this;
+            retval.ViewOutline(this);
             return retval;
         }
 
