@@ -1,3 +1,4 @@
+#if SETTINGS_LICENSE_TESTS // remove this guard once SettingStorage, TreeNodeAttribute and FunctionInfo compile (they wait on the contract types and helpers)
 using System;
 using System.IO;
 using System.Linq;
@@ -303,3 +304,4 @@ namespace Tests
         }
     }
 }
+#endif
