@@ -84,7 +84,7 @@ namespace Tests
                 var meta = ServerMeta(storage);
                 var listed = meta.GetSetting("Configurations");
                 Assert.Equal(MetaSettingType.List, listed.Type);
-                Assert.Equal(configurations[0].ID, listed.Children[0]["ID"].ValueStr);
+                Assert.Equal(((ServerConfiguration)configurations[0]).ID, listed.Children[0]["ID"].ValueStr);
                 Assert.Equal("Default", listed.Children[0]["Name"].ValueStr);
                 Assert.Same(listed, listed.Children[0].Parent);
             }
@@ -138,12 +138,36 @@ namespace Tests
                 var refused = (RemoteLicense)await proxy.ValidateLicenseKey("not-a-key", "user", "user@example.invalid", null);
                 Assert.Equal(InvalidReason.InvalidKeyString, refused.InvalidReason);
                 Assert.Equal(error, refused.MessageForUser);
-                Assert.False(refused.Entitled);
+                Assert.Equal(EntitlementSource.None, refused.Source);
                 Assert.Equal(LicenseStatusMode.Free, proxy.GetCurrent().EffectiveMode);
             }
         }
 
         // Rules
+
+        [Fact]
+        public void ChangingTheEffectiveModeCannotPassTheEntitlement()
+        {
+            using (var server = new InProcessServerTransport())
+            using (var licence = new TreeNodeAttribute(new ActivationStore(dataFolder), server))
+            {
+                var proxy = new FunctionInfo(SymbolList.QuoteDirectory(43704), new InProcessClientTransport(server));
+
+                var changed = (RemoteLicense)proxy.ChangeEffectiveMode(LicenseStatusMode.Professional);
+
+                Assert.Equal(LicenseStatusMode.Professional, changed.AttemptedMode);
+                Assert.Equal(LicenseStatusMode.Free, changed.EffectiveMode);
+                Assert.False(changed.IsOK);
+            }
+
+            // The chosen mode is kept for the next start, which still gives Free.
+            using (var licence = new TreeNodeAttribute(new ActivationStore(dataFolder)))
+            {
+                var rebuilt = (DriveSerializer)licence.ValidateLicense();
+                Assert.Equal(LicenseStatusMode.Professional, rebuilt.AttemptedMode);
+                Assert.Equal(LicenseStatusMode.Free, rebuilt.EffectiveMode);
+            }
+        }
 
         [Fact]
         public void FreeModeKeepsOnlyTheFirstConfigurationsSharedPart()

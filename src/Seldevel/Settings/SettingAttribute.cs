@@ -35,9 +35,9 @@ namespace Seldevel.Settings
 		{
 			if (type == typeof (TimeSpan))
 			{
-				// The format has hours, minutes, seconds and tenths. For example, "0:00:10"
-				// followed by ".0" gives ten seconds.
-				DefaultValue = TimeSpan.ParseExact(defaultValue, "h':'mm':'ss'.'f", CultureInfo.InvariantCulture);
+				// Any TimeSpan text: "00:00:02.5" is two and a half seconds, "0:00:10:00.0"
+				// (days first) ten minutes.
+				DefaultValue = TimeSpan.Parse(defaultValue, CultureInfo.InvariantCulture);
 			}
 			else if (type == typeof (DateTime))
 			{
