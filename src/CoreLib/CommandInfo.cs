@@ -12,5 +12,6 @@ namespace CoreLib
         public string Contents { get; set; }
         public DateTime Date { get; set; }
         public long UpdateNumber { get; set; }
+        public bool Deleted { get; set; }
     }
 }

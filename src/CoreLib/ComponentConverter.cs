@@ -501,7 +501,10 @@ namespace CoreLib
                     if (stored == null)
                         return null;
                     if (action == CommentAction.Delete)
+                    {
                         Entities.Comments.Remove(stored);
+                        stored.Deleted = true;
+                    }
                     stored.Contents = comment.Contents;
                     stored.Date = comment.Date;
                     stored.UpdateNumber++;

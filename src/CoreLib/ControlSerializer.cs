@@ -154,7 +154,7 @@ namespace CoreLib
 
                     if (referenceRoute != null)
                     {
-                        createdRoute = SolutionConverter.AllocateDirectory(referenceRoute);
+                        createdRoute = SolutionConverter.Create(referenceRoute);
                     }
                     else
                     {
@@ -502,7 +502,7 @@ namespace CoreLib
                             SolutionConverter tempRoute = RegisterForm(tempHosts);
                             if (tempRoute != null)
                             {
-                                tracordAA.current.Trace.QuoteDirectory = SolutionConverter.AllocateDirectory(tempRoute);
+                                tracordAA.current.Trace.QuoteDirectory = SolutionConverter.Create(tempRoute);
                                 tracordAA.current.RegisterForm();
                             }
 
@@ -706,7 +706,7 @@ namespace CoreLib
                             SolutionConverter newRoute = RegisterForm(tracordAA.current.RebuildConfig.Hosts);
                             if (newRoute != null)
                             {
-                                tracordAA.current.Trace.QuoteDirectory = SolutionConverter.AllocateDirectory(newRoute);
+                                tracordAA.current.Trace.QuoteDirectory = SolutionConverter.Create(newRoute);
                                 tracordAA.current.RegisterForm();
                             }
 

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using Seldevel.PacketGenerator;
 
 namespace CoreLib
@@ -176,6 +178,31 @@ namespace CoreLib
             if (isStarted == true)
                 return;
             Start();
+        }
+
+        /// <summary>
+        /// Opens the ICMP sockets, takes the process ID as the ICMP identifier and starts the
+        /// send, receive, reply and timeout loops; a family whose socket fails stays unsupported.
+        /// </summary>
+        public void Start()
+        {
+            InitializeWinsock();
+            cancellationToken = cancellationSource.Token;
+            icmpIdentifier = (ushort)Process.GetCurrentProcess().Id;
+            ipv4Socket = ReferenceTree.InsertDisk(icmpSocketType);
+            ipv6Socket = ReferenceTree.RemoveNode(icmpSocketType);
+            SupportsIPv4 = ipv4Socket.ToInt64() != -1L;
+            SupportsIPv6 = ipv6Socket.ToInt64() != -1L;
+            ipv4ProbeBuffer = new QueueStack.NodeProvider { currentFilter = QueueStack.DockingPaneInfo.logMap, bos = icmpIdentifier, bot = new byte[1] }.QuoteDirectory();
+            ipv6ProbeBuffer = new QueueStack.DeviceLoader { currentFilter = QueueStack.ActivatorService.namesHeader, logMap = icmpIdentifier, boq = new byte[1] }.QuoteDirectory();
+            isStarted = true;
+            if (SupportsIPv4)
+                new Thread(RunIPv4Receiver) { IsBackground = true }.Start();
+            if (SupportsIPv6)
+                new Thread(RunIPv6Receiver) { IsBackground = true }.Start();
+            new Thread(RunSender) { IsBackground = true }.Start();
+            Task.Factory.StartNew(ProcessRepliesLoop, TaskCreationOptions.LongRunning);
+            Task.Factory.StartNew(TimeoutLoop, TaskCreationOptions.LongRunning);
         }
         /// <summary>
         /// Completing both queues ends the consuming loops, cancel stops the receive and timeout

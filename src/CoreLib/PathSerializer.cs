@@ -184,6 +184,12 @@ namespace CoreLib
 				this.sin_len = 16;
 
 				this.sin_family = PathSerializer.AF_INET;
+				// Linux has no length byte: its 16-bit family, little-endian, is AF_INET then 0.
+				if( AssemblyHelper.AllocateDirectory )
+				{
+					this.sin_len = PathSerializer.AF_INET;
+					this.sin_family = 0;
+				}
 				this.sin_port = 0;
 
 				this.sin_addr = address.GetAddressBytes();
@@ -230,6 +236,12 @@ namespace CoreLib
 				else
 				{
 					this.ss_family = 23 ;
+				}
+				// Linux has no length byte: its 16-bit family, little-endian, is AF_INET6 (10) then 0.
+				if (AssemblyHelper.AllocateDirectory)
+				{
+					this.ss_len = 10;
+					this.ss_family = 0;
 				}
 				this.ss_port = 0;
 				this.ss_flags = 0;

@@ -165,12 +165,12 @@ namespace CoreLib
         /// change during the process.
         /// </summary>
         private static readonly bool useWinsock = AssemblyHelper.QuoteDirectory;
-        private static readonly bool useLibc = AssemblyHelper.DisposeAddin;
+        private static readonly bool useLibc = AssemblyHelper.DisposeAddin || AssemblyHelper.AllocateDirectory;
         /// <summary>
         /// When the second flag is set, the IPv6 family uses the raw value 30 in place of the
         /// managed InterNetworkV6 value, because the native value differs on that platform.
         /// </summary>
-        private static readonly AddressFamily inet6Family = AssemblyHelper.DisposeAddin ? (AddressFamily)30 : AddressFamily.InterNetworkV6;
+        private static readonly AddressFamily inet6Family = AssemblyHelper.DisposeAddin ? (AddressFamily)30 : AssemblyHelper.AllocateDirectory ? (AddressFamily)10 : AddressFamily.InterNetworkV6;
         /// <summary>
         /// When the second flag is set, ICMP uses datagram sockets instead of raw ones.
         /// </summary>
@@ -192,7 +192,20 @@ namespace CoreLib
 
         public static int ClearDevice(IntPtr socket, SocketOptionLevel level, SocketOptionName optionName, ref int optionValue, int optionLength)
         {
+            if (AssemblyHelper.AllocateDirectory)
+                return FindConfig(socket, level, LinuxOption(level, optionName), ref optionValue, optionLength);
             return !useWinsock ? FindConfig(socket, level, optionName, ref optionValue, optionLength) : AllocateDirectory(socket, level, optionName, ref optionValue, optionLength);
+        }
+
+        /// <summary>
+        /// Linux numbers the IP options its own way: IP_TOS 1, IP_TTL 2, IPV6_UNICAST_HOPS 16 (the
+        /// hop limit is set under the TTL name, which has the Windows and macOS number 4).
+        /// </summary>
+        static int LinuxOption(SocketOptionLevel level, SocketOptionName optionName)
+        {
+            if (optionName == SocketOptionName.IpTimeToLive)
+                return level == SocketOptionLevel.IPv6 ? 16 : 2;
+            return optionName == SocketOptionName.TypeOfService ? 1 : (int)optionName;
         }
 
         public static int ClearDevice(IntPtr socket, SocketOptionLevel level, int optionName, ref int optionValue, int optionLength)

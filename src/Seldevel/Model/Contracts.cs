@@ -24,6 +24,8 @@ namespace Seldevel.Model
         IPAddress IPAddress { get; }
 
         string PreferredName { get; }
+
+        bool IsEmpty();
     }
 
     /// <summary>

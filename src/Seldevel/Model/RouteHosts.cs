@@ -361,9 +361,9 @@ namespace Seldevel.Model
 						if (myHost != otherHost)
 						{
 							if (myHost != null && !myHost.IsSpecialEmptyHost
-								&& !string.IsNullOrEmpty(myHost.IPAddress)
+								&& myHost.IPAddress != null
 								&& otherHost != null && !otherHost.IsSpecialEmptyHost
-								&& !string.IsNullOrEmpty(otherHost.IPAddress))
+								&& otherHost.IPAddress != null)
 							{
 								if (!myHost.IPAddress.Equals(otherHost.IPAddress))
 								{

@@ -1,3 +1,5 @@
+using System;
+
 namespace Seldevel.PacketGenerator
 {
     /// <summary>
@@ -5,6 +7,28 @@ namespace Seldevel.PacketGenerator
     /// </summary>
     public interface IPacketGenerator
     {
+        /// <summary>
+        /// Run by each of the generator's threads when it starts.
+        /// </summary>
+        Action ThreadPrioritySetter { get; set; }
+
+        /// <summary>
+        /// Raised for every probe when its answer arrives or it times out.
+        /// </summary>
+        event EventHandler<PacketInformation> OnPacketResponse;
+
+        /// <summary>
+        /// Raised with the collector ID a failure belongs to.
+        /// </summary>
+        event CoreLib.ViewDesigner ContextException;
+
+        void Start();
+
+        void EnsureStarted();
+
+        void Stop();
+
+        void SendPackets(params PacketInformation[] packetRequests);
     }
 
     /// <summary>

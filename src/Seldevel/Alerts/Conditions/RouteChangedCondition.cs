@@ -54,7 +54,7 @@ namespace Seldevel.Alerts.Conditions
 
 				// Routes already known to the collector are ignored, so returning to an earlier
 				// route does not raise the condition.
-				Collector.Entities.Routes.GetOrAdd(pingStat.QuoteDirectory, out bool isAdded);
+				Collector.Entities.Routes.RegisterForm(pingStat.QuoteDirectory, out bool isAdded);
 				if (isAdded == false)
 					return;
 

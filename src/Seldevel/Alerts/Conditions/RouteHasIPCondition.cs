@@ -57,7 +57,7 @@ namespace Seldevel.Alerts.Conditions
 				if (Collector.Entities.SampleSets.TryGetValue(timeStamp, out CoreLib.PackageService pingStat) == false)
 					return;
 
-				var route = Collector.Entities.Routes.GetOrAdd(pingStat.QuoteDirectory, out bool isAdded);
+				var route = Collector.Entities.Routes.RegisterForm(pingStat.QuoteDirectory, out bool isAdded);
 				// Only routes not seen before are evaluated; otherwise the state is left as it
 				// was.
 				if (isAdded)
