@@ -586,11 +586,11 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// This sends the remote method name of SavePP2 with three arguments instead of five. The
-        /// server therefore receives a SavePP2 request without a time range.
+        /// Sends SavePP2 with default start and end times, which the server takes as no time
+        /// range, since its SavePP2 takes five arguments.
         /// </summary>
         public Task<byte[]> RebuildConfig(string collectorID,int maxSampleCount, ILicense license)
-            => DoRemoteFunctionAsync<byte[]>(nameof(SavePP2), collectorID, maxSampleCount,license);
+            => SavePP2(collectorID, default(DateTime), default(DateTime), maxSampleCount, license);
 
         /// <summary>
         /// Saves a session as a PP2 file and return the PP2 as a byte array

@@ -18,7 +18,8 @@ namespace Seldevel.Model
             /// </summary>
             public readonly CancellationTokenSource CancelTokenSource = new CancellationTokenSource();
 
-            public event Action CurrentOperationsCompleted;
+            // A plain delegate, not an event: StreamLoader raises it itself.
+            public Action CurrentOperationsCompleted;
 
             public string LoaderID
                 {
@@ -99,5 +100,21 @@ namespace Seldevel.Model
                 {
                 CancelTokenSource.Cancel();
     }
+
+            /// <summary>
+            /// Progress from the server's own readers; the same as UpdateProgress.
+            /// </summary>
+            public void Check(float percentComplete, string statusMessage = null)
+                {
+                UpdateProgress(percentComplete, statusMessage);
+                }
+
+            /// <summary>
+            /// Takes the object off the transport, so clients can no longer reach it.
+            /// </summary>
+            public void Detach()
+                {
+                Dispose();
+                }
         }
     }

@@ -43,6 +43,11 @@ namespace Seldevel.Model
             public ProgressInfoProxy()
                 { }
 
+            public void Cancel()
+                {
+                DoRemoteFunction(nameof(Cancel));
+                }
+
             /// <summary>
             /// Only the ContractID is copied across.
             /// </summary>
