@@ -45,7 +45,7 @@ namespace Seldevel.Model
 
             public void Cancel()
                 {
-                DoRemoteFunction(nameof(Cancel));
+                DoRemoteFunction(GetMemberName());
                 }
 
             /// <summary>
