@@ -16,6 +16,7 @@ namespace Seldevel.NetUtil
     public enum SerializationReturnCode
     {
         ReadSnapshotFailed,
-        ReadPCAP
+        ReadPCAP,
+        ReadSnapshot
     }
 }
