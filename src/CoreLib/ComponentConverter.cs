@@ -21,7 +21,7 @@ namespace CoreLib
     /// runs its ControlSerializer on the engine's schedule and answers the queries on them.
     /// </summary>
     [HasSurrogateType(typeof(CollectorProxy))]
-    public class ComponentConverter : RemotableService, ICollector
+    public partial class ComponentConverter : RemotableService, ICollector
     {
         /// <summary>
         /// A request that samples from LoadedTo on be kept in memory.
@@ -540,7 +540,7 @@ namespace CoreLib
         public IEnumerable<PackageService> FindMemory(WindowEventArgs range, int maxSamples)
         {
             List<PackageService> samples = SamplesIn(new DateTime(range.Start, DateTimeKind.Utc), new DateTime(range.End, DateTimeKind.Utc));
-            return samples.Skip(Math.Max(0, samples.Count - maxSamples));
+            return maxSamples > 0 ? samples.Skip(Math.Max(0, samples.Count - maxSamples)) : samples;
         }
 
         public IEnumerable<PackageService> FindMemory(int maxSamples)
@@ -664,49 +664,6 @@ namespace CoreLib
                 TotalCounts = buckets.Select(g => g.Count()).ToArray(),
                 LostCounts = buckets.Select((g, i) => g.Count() - good[i].Count).ToArray(),
             };
-        }
-
-        #endregion
-
-        #region Export
-
-        /// <summary>
-        /// Writes the samples as CSV: one row per sample and host (long format) or one row per
-        /// sample with a column per host (wide format); lost probes are empty cells.
-        /// </summary>
-        public void ProcessCommand(Stream stream, bool wideFormat, string dateFormat, WindowEventArgs focusRange)
-        {
-            List<PackageService> samples = (focusRange == null ? FindMemory(int.MaxValue) : FindMemory(focusRange, int.MaxValue)).ToList();
-            SymbolEditor[] hosts = Hosts.GetHosts().Where(h => h.HostID > 0).OrderBy(h => h.HostID).ToArray();
-            var writer = new StreamWriter(stream, new UTF8Encoding(false), 4096, true);
-            Func<PackageService, SymbolEditor, string> cell = (sample, host) =>
-            {
-                float latency = Latencies(new[] { sample }, host.HostID).Select(l => l.Value).DefaultIfEmpty(float.NaN).First();
-                return latency >= 0 ? latency.ToString(System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
-            };
-            if (wideFormat)
-            {
-                writer.WriteLine(string.Join(",", new[] { "Date" }.Concat(hosts.Select(h => h.FullDisplayName))));
-                foreach (PackageService sample in samples)
-                    writer.WriteLine(string.Join(",", new[] { sample.TraceDatime.ToString(dateFormat) }.Concat(hosts.Select(h => cell(sample, h)))));
-            }
-            else
-            {
-                writer.WriteLine("Date,Hop,Host,Latency");
-                foreach (PackageService sample in samples)
-                    foreach (KeyValuePair<ushort, SymbolEditor> hop in sample.QuoteDirectory.Hosts)
-                        writer.WriteLine(string.Join(",", sample.TraceDatime.ToString(dateFormat), hop.Key, hop.Value.FullDisplayName, cell(sample, hop.Value)));
-            }
-            writer.Flush();
-        }
-
-        public string GetCsvString(bool wideFormat, string dateFormat, long focusDateStart, long focusDateEnd)
-        {
-            using (var stream = new MemoryStream())
-            {
-                ProcessCommand(stream, wideFormat, dateFormat, new WindowEventArgs { Start = focusDateStart, End = focusDateEnd });
-                return Encoding.UTF8.GetString(stream.ToArray());
-            }
         }
 
         #endregion
