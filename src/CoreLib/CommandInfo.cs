@@ -12,5 +12,10 @@ namespace CoreLib
         public string Contents { get; set; }
         public DateTime Date { get; set; }
         public long UpdateNumber { get; set; }
+
+        /// <summary>
+        /// Deleted comments are left out of saved trace files (ConnectionProvider).
+        /// </summary>
+        public bool Deleted { get; set; }
     }
 }

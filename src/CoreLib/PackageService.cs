@@ -44,7 +44,7 @@ namespace CoreLib {
             // constructor assigns the field directly and does not count.
             QuoteDirectory = solution;
             // Latencies are keyed by hop number drawn from the route's host list.
-            HostLatencies = AssemblySet.QuoteDirectory(solution.Hosts);
+            HostLatencies = AssemblySet.Create(solution.Hosts);
         }
 
         public PackageService(SolutionConverter solution) {
@@ -54,7 +54,7 @@ namespace CoreLib {
             TraceDatime = DateTime.MinValue;
             TraceInterval = TimeSpan.Zero;
             _route = solution;
-            HostLatencies = AssemblySet.QuoteDirectory(solution.Hosts);
+            HostLatencies = AssemblySet.Create(solution.Hosts);
         }
         #endregion // constructors  
 
@@ -244,7 +244,7 @@ namespace CoreLib {
             // Once marked complete, the slice rejects further hops.
             if (IsComplete)
                 throw new Exception($"Cannot add position {currentPosition} because timeslice is already complete.");
-            HostLatencies.AllocateDirectory(currentPosition, latency);
+            HostLatencies.SetRouteLength(currentPosition, latency);
         }
         #endregion // private & protected methods & properties 
     }

@@ -493,7 +493,7 @@ namespace CoreLib
                                 latency = PackageInvoker.aqn;
 
                             // Hop numbers stored with each latency are 1-based.
-                            ss.HostLatencies.AllocateDirectory((ushort)(h + 1), latency);
+                            ss.HostLatencies.SetRouteLength((ushort)(h + 1), latency);
                         }
                     }
                 }
