@@ -362,6 +362,29 @@ namespace CoreLib
             JSEngine.EngineName = SymbolList.QuoteDirectory(8376);
         }
 
+        /// <summary>
+        /// Loads a page: the previous page's controls are let go, the markup is parsed and its
+        /// form controls bound, then its scripts run in document order (one with a src is read
+        /// through GetScriptSource) with the document in reach, and the page is rendered.
+        /// </summary>
+        public void QuoteDirectory(string currentFilter)
+        {
+            LoadVector();
+            htmlDocument = htmlParser.ParseDocument(currentFilter);
+            if (JSEngine == null)
+            {
+                AllocateDirectory();
+            }
+            JSEngine.QuoteDirectory("document", htmlDocument);
+            SearchAssistant(htmlDocument.DocumentElement);
+            new MutationObserver(ChangeAssembly).Connect(htmlDocument.DocumentElement, true, true);
+            foreach (AngleSharp.Html.Dom.IHtmlScriptElement script in htmlDocument.Scripts)
+            {
+                JSEngine.Include(string.IsNullOrEmpty(script.Source) ? script.Text : GetScriptSource(script.Source));
+            }
+            FindConfig();
+        }
+
         public void FindConfig()
         {
             // Renders the whole serialized DOM, so changes that scripts made to the parsed page

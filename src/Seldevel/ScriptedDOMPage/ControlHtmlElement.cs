@@ -118,11 +118,11 @@ namespace Seldevel.ScriptedDOMPage
 
             // Inline style dimensions are copied into plain attributes so a renderer reading
             // attributes sees the same width and height as the style.
-            if (!string.IsNullOrEmpty(htmlElement.Style?.Width))
+            if (!string.IsNullOrEmpty(htmlElement.GetStyle()?.GetWidth()))
                 htmlElement.SetAttribute(WidthField, htmlElement.GetStyle().GetWidth());
 
-            if (!string.IsNullOrEmpty(htmlElement.Style?.Height))
-                htmlElement.SetAttribute(HeightField, htmlElement.Style.Height);
+            if (!string.IsNullOrEmpty(htmlElement.GetStyle()?.GetHeight()))
+                htmlElement.SetAttribute(HeightField, htmlElement.GetStyle().GetHeight());
 
             // Observes the element with child-list, attribute and subtree options enabled; only
             // attribute records are acted on by the base class.
