@@ -72,7 +72,7 @@ namespace CoreLib
             {
                 if (currentSettings == null)
                 { currentSettings = manager.AllocateDirectory(); }
-                return currentSettings.CurrentLicenseStatus;
+                return currentSettings.LicenseMode;
             }
         }
 
@@ -108,7 +108,7 @@ namespace CoreLib
             commandService.TestDeployment(currentFilter);
         }
 
-        public bool CanApplyLicenseKey(string licenseKey, out FileInvoker parsedKey, out string error)
+        public bool CanApplyLicenseKey(string licenseKey, out LicenseDetails parsedKey, out string error)
         {
             return DriveSerializer.DisconnectImage(licenseKey, out parsedKey, out error);
         }
@@ -145,7 +145,7 @@ namespace CoreLib
         /// </summary>
         public void ChangeAssembly(LicenseStatusMode currentFilter)
         {
-            currentSettings.CurrentLicenseStatus = currentFilter;
+            currentSettings.LicenseMode = currentFilter;
             manager.QuoteDirectory(currentSettings);
         }
 
@@ -180,7 +180,7 @@ namespace CoreLib
             var license = SearchAssistant(licenseID);
             if (mode == LicenseStatusMode.NoChange)
             {
-                mode = RebuildConfig.CurrentLicenseStatus;
+                mode = RebuildConfig.LicenseMode;
             }
             license.BuildSelection(mode);
             currentLicense = license;
