@@ -43,6 +43,20 @@ namespace CoreLib
             GeneralSettings = settings;
         }
 
+        /// <summary>
+        /// The graph time options (focus range and interaction mode) every graph of this holder
+        /// shares.
+        /// </summary>
+        public ControlFactory graphOptions
+        {
+            get { return ho; }
+        }
+
+        public DisplaySettings DisplaySettings
+        {
+            get { return hl; }
+        }
+
         public GeneralSettings GeneralSettings
         {
             get { return generalSettings; }
