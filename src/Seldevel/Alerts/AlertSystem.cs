@@ -676,6 +676,32 @@ namespace Seldevel.Alerts
             }
         }
 
+        /// <summary>
+        /// Binds the alert to every host whose address the mask matches (maskID 0 adds a binding,
+        /// another ID replaces that one). The alert starts on such hosts as they are created, under
+        /// the licence check of Collector_HostCreated. Returns null, or the error for a bad mask.
+        /// </summary>
+        public string AddMaskToAlert(int alertID, int maskID, string mask)
+        {
+            HostMaskAlertBinding binding;
+            try
+            {
+                binding = new HostMaskAlertBinding { ID = maskID, AlertID = alertID, IPMask = Seldevel.Model.IPv4RangeSet.Parse(mask) };
+            }
+            catch (Exception e)
+            {
+                return e.Message;
+            }
+
+            _storage.AllocateDirectory(binding);
+            ModifyConfigsLocked(c =>
+            {
+                c.HostMaskAlertBindings.RemoveAll(x => maskID != 0 && x.ID == maskID);
+                c.HostMaskAlertBindings.Add(binding);
+            });
+            return null;
+        }
+
         public void RemoveHostsFromAlert(int alertID, object rawTargets)
         {
             IEnumerable<AlertTarget> targets = ((IEnumerable)rawTargets).Cast<object>().Select(x => ConvertExpando<AlertTarget>(x));

@@ -648,5 +648,6 @@ namespace Seldevel.Alerts
     {
         public string FileName { get; set; }
         public Stream DataStream { get; set; }
+        public string ContentID { get; set; }
     }
 }

@@ -27,7 +27,7 @@ namespace Seldevel.Alerts
 			return sslPolicyErrors == SslPolicyErrors.None;
 		}
 
-		public static async Task SendEmail(EmailSettings emailSettings, string to, string subject, string body, string htmlBody, IEnumerable<SmtpAttachment> attachments = null)
+		public static async Task SendEmail(EmailSettings emailSettings, string to, string subject, string body, string htmlBody = null, IEnumerable<SmtpAttachment> attachments = null)
 		{
 			if (String.IsNullOrEmpty(emailSettings.ReturnAddress))
 				throw new XFriendlyException("No return email address specified for this profile! Go to the My Settings screen to configure your email settings.");

@@ -6,11 +6,11 @@ using Seldevel.Common;
 using Seldevel.Model;
 using Seldevel.Settings;
 using Newtonsoft.Json;
-using Seldevel.Server;
 using Utils;
 
 namespace Seldevel.Alerts.Actions
 {
+	using Seldevel.Server;
 	/// <summary>
 	/// Runs a user JavaScript file through Jint, calling the OnTrigger, OnTest, OnStart and OnStop
 	/// hooks.
