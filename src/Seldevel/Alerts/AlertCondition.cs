@@ -7,20 +7,11 @@ namespace Seldevel.Alerts
 {
     /// <summary>
     /// Base of the alert conditions. Each sample of the watched host goes to NewSample, which sets
-    /// CurrentConditionState; Alert compares the state before and after to fire its actions.
+    /// CurrentConditionState (idToken failing, logMap passing, currentFilter before the first
+    /// sample); Alert compares the state before and after to fire its actions.
     /// </summary>
     public abstract class AlertCondition : SettingsBase
     {
-        /// <summary>
-        /// The condition's two states: On (failing, StubScope.idToken) and Off (passing,
-        /// StubScope.logMap). StubScope.currentFilter is the state before the first sample.
-        /// </summary>
-        public static class ConditionState
-        {
-            public const StubScope On = StubScope.idToken;
-            public const StubScope Off = StubScope.logMap;
-        }
-
         public abstract string TypeID { get; }
 
         public abstract string TypeName { get; }
