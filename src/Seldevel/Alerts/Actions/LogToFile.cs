@@ -193,8 +193,8 @@ namespace Seldevel.Alerts.Actions {
 			var dataSource = CreateLogTemplateDataSource(sample);
 
 			if (sample != null) {
-				dataSource.RouteChanged = sample.Route.RouteID != lastRouteID;
-				lastRouteID = sample.Route.RouteID;
+				dataSource.RouteChanged = sample.QuoteDirectory.RouteID != lastRouteID;
+				lastRouteID = sample.QuoteDirectory.RouteID;
 			}
 			var templatedFileName = GetTemplatedFilePath(dataSource);
 			var templatedEntry = GetTemplatedEntryLines(dataSource);
