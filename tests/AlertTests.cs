@@ -1,0 +1,359 @@
+using System;
+using Newtonsoft.Json;
+using Seldevel.Server;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The script engine ScriptedAlertAction runs its hooks in.
+    /// </summary>
+    public class ScriptEngineTests
+    {
+        [Fact]
+        public void InvokesTheScriptsFunctionsWithTheValuesSetAndItsTypes()
+        {
+            var engine = new ScriptEngine("function OnTrigger(state, changed) { return prefix + state + ':' + changed; }", new[] { typeof(JsonSerializer) });
+            engine.SetValue("prefix", "alert ");
+            Assert.Equal("alert 2:true", engine.Invoke("OnTrigger", 2, true));
+
+            engine.Execute("function OnTest() { return typeof JsonSerializer.Create; }");
+            Assert.Equal("function", engine.Invoke("OnTest"));
+        }
+
+        [Fact]
+        public void AMissingHookThrows()
+        {
+            var engine = new ScriptEngine(null, new[] { typeof(JsonSerializer) });
+            Assert.ThrowsAny<Exception>(() => engine.Invoke("OnTrigger"));
+        }
+    }
+}
+
+#if ALERT_TESTS // remove this guard once AlertSystem, Alert, the actions and conditions, StreamLoader and the collector compile
+namespace Tests
+{
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Net;
+    using System.Net.Sockets;
+    using System.Text;
+    using System.Threading;
+    using System.Threading.Tasks;
+    using CoreLib;
+    using Remoting;
+    using Seldevel.Alerts;
+    using Seldevel.Alerts.Actions;
+    using Seldevel.Alerts.Conditions;
+    using Seldevel.Alerts.ResponseActions;
+    using Seldevel.Licensing;
+    using Seldevel.Model;
+    using Seldevel.Model.Impl;
+    using Seldevel.Settings;
+
+    /// <summary>
+    /// Alerts through AlertSystem as the start joins it, on a trace of 127.0.0.1: the conditions
+    /// and actions registered as the start registers them, web and SMTP servers on loopback.
+    /// </summary>
+    public class AlertTests : IDisposable
+    {
+        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "alert-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly List<IDisposable> started = new List<IDisposable>();
+        private readonly List<string> sounds = new List<string>();
+        private StreamLoader engine;
+        private AlertSystem alerts;
+        private TreeNodeAttribute licence;
+        private string sessionID = "alerts-1";
+        private int hostID;
+
+        public void Dispose()
+        {
+            for (int i = started.Count - 1; i >= 0; i--)
+                started[i].Dispose();
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            if (Directory.Exists(dataFolder))
+                Directory.Delete(dataFolder, true);
+        }
+
+        private static string ReadResource(string name, bool required)
+        {
+            if (required)
+                throw new FileNotFoundException(name);
+            return null;
+        }
+
+        /// <summary>
+        /// A condition that goes through a fixed list of states, one per sample, then stays Off.
+        /// </summary>
+        public class StatesCondition : AlertCondition
+        {
+            private static readonly StubScope[] States = { StubScope.idToken, StubScope.idToken, StubScope.logMap, StubScope.logMap, StubScope.idToken };
+            public int Samples;
+            public override string TypeID => "states";
+            public override string TypeName => "States";
+            protected override void PerformStart() { }
+            protected override void PerformStop() { }
+            public override void NewSample(float sample, DateTime timeStamp)
+            {
+                CurrentConditionState = Samples < States.Length ? States[Samples] : StubScope.logMap;
+                Samples++;
+            }
+        }
+
+        private void Start(bool trace = true)
+        {
+            Directory.CreateDirectory(dataFolder);
+            licence = new TreeNodeAttribute(new ActivationStore(dataFolder));
+            started.Add(licence);
+            var storage = new SettingStorage(dataFolder, ReadResource);
+            storage.EnsureDefaultSettingsCreated(licence.GetCurrent().EffectiveMode);
+            var settings = storage.GetServerSettings();
+            settings.DatabaseFolder = Path.Combine(dataFolder, "db");
+            storage.SaveServerSettings(settings);
+            var store = new SessionStore(settings.DatabaseFolder);
+            started.Add(store);
+            var server = new InProcessServerTransport();
+            engine = new StreamLoader(server, "PingServer", store, storage, false) { EffectiveMode = () => licence.GetCurrent().EffectiveMode };
+            started.Add(engine);
+            alerts = new AlertSystem(store.AlertConfigStorage, engine, licence, server);
+            started.Add(alerts);
+            alerts.ContextException += e => Console.WriteLine("alert error: " + e.Message);
+
+            alerts.RegisterConditionFactory<LatencySampleCountCondition>("latencycount", "Latency - Number of Samples Over");
+            alerts.RegisterConditionFactory<LatencyOverTimeCondition>("latencyovertime", "Latency - Percent Over Window");
+            alerts.RegisterConditionFactory<RouteChangedCondition>("routechange", "Route Changed");
+            alerts.RegisterConditionFactory<RouteHasIPCondition>("routecontains", "Route Contains IP Address");
+            alerts.RegisterConditionFactory<StatesCondition>("states", "States");
+            foreach (Func<AlertAction> create in new Func<AlertAction>[] { () => new LogToFile(), () => new WebRestCall(), () => new EmailAlertAction(), () => new ScriptedAlertAction(),
+                () => new PlaySound { HandleSoundCallback = file => { lock (sounds) sounds.Add(file); } } })
+                alerts.AlertActions.Add(create().TypeID, new AlertActionType { Name = create().TypeName, Constructor = create });
+
+            if (trace)
+            {
+                engine.CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, null, TimeSpan.FromSeconds(1), sessionID, true);
+                var collector = engine.CleanWindow(sessionID);
+                WaitFor(() => collector.TargetHost != null && collector.GetHost(collector.TargetHost.HostID) != null);
+                hostID = collector.TargetHost.HostID;
+            }
+        }
+
+        private static void WaitFor(Func<bool> condition, int seconds = 20)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition() && DateTime.UtcNow < until)
+                Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        private Alert NewAlert(string actionType, string conditionType, Action<Alert> configure, ConditionStateTrigger trigger = null)
+        {
+            Alert alert = alerts.CreateNewAlert(actionType, conditionType);
+            alert.Name = actionType + " on " + conditionType;
+            if (trigger != null)
+                alert.Actions[0].StateTrigger = trigger;
+            configure(alert);
+            alerts.FinishAlert(alert, new[] { new AlertTarget { SessionID = sessionID, HostID = hostID } });
+            return alert;
+        }
+
+        private List<AlertLogEntry> Log(Alert alert) => alerts.GetAlertLogEntries().Where(e => e.AlertID == alert.AlertID).OrderBy(e => e.ID).ToList();
+
+        [Fact]
+        public void LatencyOverNFiresBelowTheRealLatencyAndStaysQuietAbove()
+        {
+            Start();
+            string fires = Path.Combine(dataFolder, "fires.log"), quiet = Path.Combine(dataFolder, "quiet.log");
+            Alert firing = NewAlert("log_to_file_alert", "latencycount", a =>
+            {
+                var c = (LatencySampleCountCondition)a.Condition; c.OverMS = 0; c.SamplesToExamine = 2; c.SamplesOver = 2;
+                ((LogToFile)a.Actions[0]).LogFile = fires;
+            });
+            Alert silent = NewAlert("log_to_file_alert", "latencycount", a =>
+            {
+                var c = (LatencySampleCountCondition)a.Condition; c.OverMS = 10000; c.SamplesToExamine = 2; c.SamplesOver = 2;
+                ((LogToFile)a.Actions[0]).LogFile = quiet;
+            });
+
+            WaitFor(() => File.Exists(fires) && File.ReadAllText(fires).Contains("127.0.0.1"));
+            var entry = Assert.Single(Log(firing));
+            Assert.Equal(ConditionTriggeredState.FailChanged, entry.ConditionState);
+            Assert.Equal("File: " + fires, entry.ActionDesc);
+            Assert.False(File.Exists(quiet));
+            Assert.Empty(Log(silent));
+        }
+
+        [Fact]
+        public void LatencyOverTimeFiresWhenTheWindowIsOverThreshold()
+        {
+            Start();
+            Alert alert = NewAlert("play_sound_alert", "latencyovertime", a =>
+            {
+                var c = (LatencyOverTimeCondition)a.Condition; c.OverMS = 0; c.PercentOver = 1; c.SecondsToExamine = 10;
+            });
+            WaitFor(() => Log(alert).Any(e => e.ConditionState == ConditionTriggeredState.FailChanged));
+        }
+
+        [Fact]
+        public void RouteHasIPFiresFor127001AndTheScriptRunsItsOnTrigger()
+        {
+            Start();
+            var calls = new List<string>();
+            alerts.AlertActions["script_alert"].Constructor = () =>
+            {
+                var action = new ScriptedAlertAction();
+                action.Engine.SetValue("report", new Action<string>(s => { lock (calls) calls.Add(s); }));
+                action.Engine.Execute("function OnStart() {} function OnStop() {} function OnTrigger(state, changed, args) { report(host.PreferredName + ' ' + state + ' ' + changed); }");
+                return action;
+            };
+            NewAlert("script_alert", "routecontains", a => ((RouteHasIPCondition)a.Condition).UserEnteredIP = "127.0.0.1");
+            WaitFor(() => { lock (calls) return calls.Count > 0; });
+            Assert.EndsWith(" 2 True", calls[0], StringComparison.OrdinalIgnoreCase);
+        }
+
+        [Fact]
+        public void RouteChangedKeepsTheFirstRouteAsBaseline()
+        {
+            Start();
+            Alert alert = NewAlert("play_sound_alert", "routechange", a => { });
+            Thread.Sleep(4000);
+            Assert.DoesNotContain(Log(alert), e => e.ConditionState == ConditionTriggeredState.FailChanged);
+        }
+
+        [Fact]
+        public void TriggerRulesStartEndEachFailEachPass()
+        {
+            Start();
+            var start = NewAlert("play_sound_alert", "states", a => { }, ConditionStateTrigger.WhenAlertConditionsStart);
+            var end = NewAlert("play_sound_alert", "states", a => { }, ConditionStateTrigger.WhenAlertConditionsEnd);
+            var fail = NewAlert("play_sound_alert", "states", a => { }, ConditionStateTrigger.EachTimeAlertConditionsFail);
+            var pass = NewAlert("play_sound_alert", "states", a => { }, ConditionStateTrigger.EachTimeAlertConditionsPass);
+            WaitFor(() => Log(pass).Count >= 3, 30);
+
+            Func<Alert, ConditionTriggeredState[]> states = a => Log(a).Select(e => e.ConditionState).ToArray();
+            Assert.Equal(new[] { ConditionTriggeredState.FailChanged, ConditionTriggeredState.FailChanged }, states(start));
+            Assert.Equal(new[] { ConditionTriggeredState.PassChanged }, states(end));
+            Assert.Equal(new[] { ConditionTriggeredState.FailChanged, ConditionTriggeredState.Fail, ConditionTriggeredState.FailChanged }, states(fail));
+            Assert.Equal(new[] { ConditionTriggeredState.PassChanged, ConditionTriggeredState.Pass, ConditionTriggeredState.Pass }, states(pass).Take(3));
+        }
+
+        [Fact]
+        public void WebCallReachesALocalListenerWithTheAlertsData()
+        {
+            Start();
+            int port = FreePort();
+            using var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            var request = Task.Run(async () =>
+            {
+                var context = await listener.GetContextAsync();
+                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                context.Response.Close();
+                return context.Request.Url + " " + body;
+            });
+            NewAlert("52231BDA-0166-4C8D-AC4F-9C837B4BEA11", "latencycount", a =>
+            {
+                var c = (LatencySampleCountCondition)a.Condition; c.OverMS = 0; c.SamplesToExamine = 1; c.SamplesOver = 1;
+                var web = (WebRestCall)a.Actions[0]; web.RestAddress = $"http://127.0.0.1:{port}/alert?host={{{{Host.IPAddress}}}}"; web.RestMethod = "POST";
+            });
+            Assert.True(request.Wait(20000));
+            Assert.Contains("host=127.0.0.1", request.Result);
+            Assert.Contains("example_only=true", request.Result);
+        }
+
+        [Fact]
+        public void EmailGoesToALocalSmtpListenerAndABadAddressGivesTheCodesError()
+        {
+            Start();
+            var smtp = new TcpListener(IPAddress.Loopback, 0);
+            smtp.Start();
+            var message = Task.Run(() => ReceiveOneMail(smtp));
+            var email = alerts.EmailSettings;
+            email.SmtpServer = "127.0.0.1"; email.ServerPort = ((IPEndPoint)smtp.LocalEndpoint).Port; email.ReturnAddress = "engine@example.test"; email.UseStartTls = false;
+            Alert alert = NewAlert("email_alert", "latencycount", a =>
+            {
+                var c = (LatencySampleCountCondition)a.Condition; c.OverMS = 0; c.SamplesToExamine = 1; c.SamplesOver = 1;
+                ((EmailAlertAction)a.Actions[0]).To = "ops@example.test";
+            });
+            Assert.True(message.Wait(30000));
+            Assert.Contains("RCPT TO:<ops@example.test>", message.Result);
+            Assert.Contains(alert.Name, message.Result);
+            smtp.Stop();
+
+            Alert bad = alerts.CreateNewAlert("email_alert", "latencycount");
+            ((EmailAlertAction)bad.Actions[0]).To = "not an address((";
+            Assert.StartsWith("One of the email addresses speficied is invalid", alerts.TestAlert(bad.Actions[0], bad, new AlertTarget { SessionID = sessionID, HostID = hostID }));
+        }
+
+        /// <summary>
+        /// Masks through the client proxy; a new host under the mask gets the alert only outside
+        /// Free mode (the licence gate of AlertSystem).
+        /// </summary>
+        [Fact]
+        public void MasksAreSavedAndNewHostsUnderThemFollowTheLicenceGate()
+        {
+            Start(trace: false);
+            var proxy = new IconContext("AlertSystem", new InProcessClientTransport((InProcessServerTransport)alerts.Transport));
+            started.Add(proxy);
+            Alert alert = alerts.CreateNewAlert("play_sound_alert", "routecontains");
+            alert.Name = "mask";
+            alert.Actions[0].StateTrigger = ConditionStateTrigger.EachTimeAlertConditionsFail;
+            ((RouteHasIPCondition)alert.Condition).UserEnteredIP = "127.0.0.1";
+            alerts.FinishAlert(alert, null);
+            Assert.Equal(1, proxy.GetAlertConfigCount());
+
+            Assert.NotNull(proxy.AddMaskToAlert(alert.AlertID, 0, "not a mask"));
+            Assert.Null(proxy.AddMaskToAlert(alert.AlertID, 0, "127.0.0.0/8"));
+            Assert.Single(alerts.GetAlertConfigsWithTargetInfo(new AlertTarget[0]).Single(c => c.Config.ID == alert.AlertID).Masks);
+
+            engine.CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, null, TimeSpan.FromSeconds(1), sessionID, true);
+            if (licence.GetCurrent().IsFreeMode())
+            {
+                Thread.Sleep(5000);
+                Assert.Empty(Log(alert));
+            }
+            else
+                WaitFor(() => Log(alert).Any());
+        }
+
+        private static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// A minimal SMTP server for one message: returns the commands and the message text.
+        /// </summary>
+        private static string ReceiveOneMail(TcpListener listener)
+        {
+            using var client = listener.AcceptTcpClient();
+            var stream = client.GetStream();
+            var reader = new StreamReader(stream);
+            var writer = new StreamWriter(stream) { AutoFlush = true, NewLine = "\r\n" };
+            var seen = new StringBuilder();
+            writer.WriteLine("220 localhost ESMTP");
+            string line;
+            while ((line = reader.ReadLine()) != null)
+            {
+                seen.AppendLine(line);
+                if (line.StartsWith("EHLO")) { writer.WriteLine("250-localhost"); writer.WriteLine("250 8BITMIME"); }
+                else if (line.StartsWith("DATA"))
+                {
+                    writer.WriteLine("354 end with .");
+                    while ((line = reader.ReadLine()) != null && line != ".")
+                        seen.AppendLine(line);
+                    writer.WriteLine("250 queued");
+                }
+                else if (line.StartsWith("QUIT")) { writer.WriteLine("221 bye"); break; }
+                else writer.WriteLine("250 ok");
+            }
+            return seen.ToString();
+        }
+    }
+}
+#endif
