@@ -163,7 +163,7 @@ namespace Seldevel.Alerts
 
         /// <summary>
         /// Renders each path part on its own and replaces characters a file name cannot hold, so a
-        /// value such as an IPv6 address cannot add folders. An empty result takes defaultFileName.
+        /// rendered value cannot add folders. An empty result takes defaultFileName.
         /// </summary>
         protected string RenderTemplateFilePath(string pathTemplate, AlertTemplateDataSource dataSource, string defaultFileName)
         {
