@@ -193,8 +193,8 @@ namespace CoreLib
 				this.sin_port = 0;
 
 				this.sin_addr = address.GetAddressBytes();
-				// Marshalling pads or truncates this to the declared 8 bytes.
-				this.__pad2 = new byte[6];
+				// .NET marshals only an array of exactly the declared 8 bytes.
+				this.__pad2 = new byte[8];
 			}
 
 			public IPAddress QuoteDirectory()
