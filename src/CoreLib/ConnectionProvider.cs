@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
 using Seldevel.Model;
-using Seldevel.Network;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;

@@ -30,7 +30,7 @@ namespace CoreLib
 
         public static bool QuoteDirectory(Exception ex)
         {
-            return DeviceInvoker.QuoteDirectory(ex) != null ||
+            return FormInfo.QuoteDirectory(ex) != null ||
                    MemorySet.QuoteDirectory(ex) != null ||
                    (FileStack.QuoteDirectory(ex)?.QuoteDirectory<Remoting.ServiceNotFoundException>() ?? false);
         }

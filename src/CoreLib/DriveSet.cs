@@ -25,12 +25,12 @@ namespace CoreLib
         {
             string fpm = null;
             var gcd = new ZipFile(p);
-            fpm = BuilderScope.AllocateDirectory(gcd, SymbolList.QuoteDirectory(4428));
+            fpm = ZipFileExtensions.ReadString(gcd, SymbolList.QuoteDirectory(4428));
 
             var cth = WorkspaceState.FromJson(fpm);
             var squad = ghc.StartNewSquad(cth.SquadDescription);
 
-            var fnd = BuilderScope.DisposeAddin(gcd).Where(s => ProjectResolver.QuoteDirectory(Path.GetExtension(s.Name), SymbolList.QuoteDirectory(73474))).ToList();
+            var fnd = ZipFileExtensions.GetFiles(gcd).Where(s => ProjectResolver.QuoteDirectory(Path.GetExtension(s.Name), SymbolList.QuoteDirectory(73474))).ToList();
             var mod = new ToolboxOptions { Count = fnd.Count };
             var cancelToken = mod.CancelToken;
 
@@ -51,7 +51,7 @@ namespace CoreLib
                             var entry = fnd[i];
                             var logType = Path.GetFileNameWithoutExtension(entry.Name);
                             string staticNamePrefix = logType;
-                            var json = BuilderScope.QuoteDirectory(gcd, entry);
+                            var json = ZipFileExtensions.ReadBytes(gcd, entry);
                             var ph = ghc.CreateProgressInfo();
                             try
                             {

@@ -1,5 +1,4 @@
 using System;
-using GroupTree;
 using Seldevel.Controller;
 
 namespace CoreLib

@@ -1,6 +1,5 @@
 using System;
 using Seldevel.Controller;
-using Seldevel.Logs;
 using Seldevel.Model;
 
 namespace CoreLib

@@ -1,0 +1,21 @@
+namespace CoreLib
+{
+    /// <summary>
+    /// The command line and the output markers of the external ping generator (StoreTree).
+    /// </summary>
+    internal static class Constants
+    {
+        // Executable and arguments in one string; BuildPingCommand fills the placeholders and
+        // splits at the first space.
+        internal const string PingExecutable = "ping -n -c 1 -t {hop} -W {timeout} {target}";
+        internal const string TimeoutReplaceString = "{timeout}";
+        internal const string HopReplaceString = "{hop}";
+        internal const string IPReplaceString = "{target}";
+        internal const string PacketSizeReplaceString = "{size}";
+        // Reply lines: "From a.b.c.d ... Time to live exceeded" and "... time=12.3 ms".
+        internal const string PingResolveStringForFail = "Time to live exceeded";
+        internal const string PingResolveStringForSuccess = "From ";
+        internal const string PingLatencyStringForSuccess = "time=";
+        internal const string PingLatencyMsString = " ms";
+    }
+}
