@@ -1,15 +1,14 @@
-using Seldevel.Licensing;
-
 namespace CoreLib
 {
     /// <summary>
-    /// Casts the service's current licence back to the server-side licence object.
+    /// Holds one helper that views a licence as the local DriveSerializer.
     /// </summary>
     internal sealed class AssemblyAttribute
     {
-        internal static DriveSerializer QuoteDirectory(ILicense currentFilter)
+        internal static DriveSerializer QuoteDirectory(Seldevel.Licensing.ILicense currentFilter)
         {
-            return (DriveSerializer)currentFilter;
+            // Gives null for a licence of another type.
+            return currentFilter as DriveSerializer;
         }
     }
 }
