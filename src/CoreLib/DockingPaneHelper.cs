@@ -29,7 +29,7 @@ namespace CoreLib
 
         public bool IsTarget { get; private set; }
 
-        public IRouteHostStat Stats { get; private set; }
+        public StubStream Stats { get; private set; }
 
         public ICollector Collector { get; set; }
 
@@ -112,7 +112,7 @@ namespace CoreLib
         public bool ViewOutline(IRouteHostStat stats)
         {
             var before = (LastLatency, Average, Minimum, Maximum, TotalPacketCount, LostPacketCount);
-            Stats = stats;
+            Stats = (StubStream)stats;
             return !before.Equals((LastLatency, Average, Minimum, Maximum, TotalPacketCount, LostPacketCount));
         }
 
