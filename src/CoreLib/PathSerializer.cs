@@ -193,7 +193,7 @@ namespace CoreLib
 				this.sin_port = 0;
 
 				this.sin_addr = address.GetAddressBytes();
-				// .NET marshals only an array of exactly the declared 8 bytes.
+				// Marshalling pads or truncates this to the declared 8 bytes.
 				this.__pad2 = new byte[8];
 			}
 
