@@ -9,10 +9,14 @@ namespace Seldevel.Persistence
     public interface ISessionSnapshot
     {
         [Member(1)]
-        SessionState State { get; }
+        SessionState State { get; set; }
 
         [Member(2)]
         string OriginalTarget { get; }
+
+        string SessionID { get; }
+
+        SessionPersistenceMode PersistenceMode { get; }
     }
 
     /// <summary>
