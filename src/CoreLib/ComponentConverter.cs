@@ -575,7 +575,8 @@ namespace CoreLib
 
         /// <summary>
         /// The host's latencies in the samples, in time order; timeouts and refusals are -1 and -2,
-        /// samples in which the host has no latency are left out.
+        /// and a target probe the target did not answer is PackageInvoker.aqn: all three count as
+        /// lost. Samples in which the host has no latency are left out.
         /// </summary>
         static List<KeyValuePair<PackageService, float>> Latencies(IEnumerable<PackageService> samples, int hostID)
         {
@@ -588,7 +589,7 @@ namespace CoreLib
                 lock (sample.HostLatencies)
                     if (!sample.HostLatencies.TryGetValue(hop, out latency))
                         continue;
-                if (latency >= 0 || latency == -1 || latency == -2)
+                if (latency >= 0 || latency == -1 || latency == -2 || PackageInvoker.AllocateDirectory(latency))
                     result.Add(new KeyValuePair<PackageService, float>(sample, latency));
             }
             return result;
