@@ -1,10 +1,11 @@
 using System;
 using Newtonsoft.Json;
-using Seldevel.Server;
 using Xunit;
 
 namespace Tests
 {
+    using Seldevel.Server;
+
     /// <summary>
     /// The script engine ScriptedAlertAction runs its hooks in.
     /// </summary>
