@@ -3,6 +3,7 @@ using System.Net;
 using System.Linq;
 using System.Collections.Specialized;
 using System.Net.Sockets;
+using IPVersionSuffix = CoreLib.XmlFileTable;
 
 namespace CoreLib
 {

@@ -163,7 +163,9 @@ namespace CoreLib
     {
         currentFilter,
         logMap,
-        idToken
+        idToken,
+        // The names ConditionSettings uses (through its IPVersionSuffix alias).
+        Default = currentFilter, IPv4 = logMap, IPv6 = idToken
     }
 }
 

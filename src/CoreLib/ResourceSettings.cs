@@ -10,7 +10,7 @@ namespace CoreLib
     /// </summary>
     public static class ResourceSettings
     {
-        public static NameValueCollection QuoteDirectory(string url)
+        public static NameValueCollection QuoteDirectory(this string url)
         {
             NameValueCollection nameValueCollection = new NameValueCollection();
             // Takes the text after the last '?', so a string without '?' is parsed whole.
@@ -31,7 +31,7 @@ namespace CoreLib
             return nameValueCollection;
         }
 
-        public static string AllocateDirectory(NameValueCollection query)
+        public static string AllocateDirectory(this NameValueCollection query)
         {
             // Writes one pair for each value, so keys with several values repeat.
             return string.Join(SymbolList.QuoteDirectory(55580), from key in query.AllKeys from value in query.GetValues(key) select WebUtility.UrlEncode(key) + SymbolList.QuoteDirectory(5300) + WebUtility.UrlEncode(value));
