@@ -9,6 +9,11 @@ namespace CoreLib
 {
 	public class ConfigScope
 	{
+		/// <summary>
+		/// Where reports go; runs and tests set a listener on 127.0.0.1.
+		/// </summary>
+		public static string ReportUrl { get; set; } = "https://queue.service.example/enqueue";
+
 		public class ReferenceEditor
 		{
 			public byte[] Content { get ; private set ; }
@@ -64,7 +69,7 @@ namespace CoreLib
 					// the boundary.
 					formData.Headers.ContentType.CharSet = "";
 
-					var requestMessage = new HttpRequestMessage( HttpMethod.Post, "https://queue.service.example/enqueue" );
+					var requestMessage = new HttpRequestMessage( HttpMethod.Post, ReportUrl );
 					requestMessage.Content = formData ;
 					requestMessage.Headers.Add( "Authorization", "Basic " + Convert.ToBase64String( Encoding.ASCII.GetBytes( "USERNAME:PASSWORD" ) ) );
 					requestMessage.Headers.Add( "User-Agent", reportType.Platform + " " + reportType.ToString() );
