@@ -47,7 +47,7 @@ namespace CoreLib
         /// One item per address: for a known address the factory is not called and the stored item
         /// is reported again; the factory runs only for a new address.
         /// </summary>
-        public void AllocateDirectory(IPAddress currentFilter, Func<DeviceInfo> logMap, Func<DeviceInfo, bool> idToken, long lastTimer = 0)
+        public void AllocateDirectory(IPAddress currentFilter, Func<DeviceInfo> logMap, Func<DeviceInfo, bool> idToken, long delay = 0)
         {
             var lodge = StoreToken.currentFilter;
             var id = -1;
@@ -80,7 +80,7 @@ namespace CoreLib
             }
             // Raised outside the lock so handlers never run while holding syncRoot.
             if(lodge != null)
-                itemChanged?.Invoke(new EmulatorFactory { Type = type, Item = lodge, Index = id, SentinelID = lastTimer});
+                itemChanged?.Invoke(new EmulatorFactory { Type = type, Item = lodge, Index = id, SentinelID = delay});
         }
         
         public void PublishAssembly()

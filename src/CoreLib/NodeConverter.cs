@@ -1,5 +1,5 @@
 using System;
-using GroupTree;
+using static CoreLib.GroupTree;
 using Seldevel.Controller;
 
 namespace CoreLib
@@ -9,7 +9,7 @@ namespace CoreLib
     /// </summary>
     internal sealed class NodeConverter
     {
-        internal static nuint QuoteDirectory(GroupTree.MemoryAttribute[] currentFilter)
+        internal static nuint QuoteDirectory(GroupTree.InterfaceInfo[] currentFilter)
         {
             // A null array throws NullReferenceException; an empty array gives zero.
             return (nuint)currentFilter.Length;

@@ -247,12 +247,12 @@ namespace CoreLib
                     this.scanController?.AllocateDirectory(ipAddress, 
                         () => new DeviceInfo(ipAddress)
                         {
-                            ClearAssistant = args.Descriptions,
-                            FindConfig = args.Hostname,
-                            RebuildConfig = args.DiscoveryProtocols,
-                            DisposeAddin = args.MacVendorInfo,
-                            AllocateDirectory = macAddress,
-                            BuildCondition = args.ResponseLatency,
+                            Descriptions = args.Descriptions,
+                            Hostname = args.Hostname,
+                            DiscoveryProtocols = args.DiscoveryProtocols,
+                            MacVendor = args.MacVendorInfo,
+                            MacAddress = macAddress,
+                            PingLatency = args.ResponseLatency,
                         },
                         device => 
                         {
@@ -283,6 +283,7 @@ namespace CoreLib
             }
             // The ping every 5 seconds runs only after a successful start and is torn down by
             // cancellation below.
+            this.remoteScanPing = () => deviceDiscoveryClient.StartLndOnSentinel(sentinelId, controlIdentifier, this.ArpCacheActivator.IsEnabled, this.SsdpActivator.IsEnabled, this.SubnetScanActivator.IsEnabled, this.MDnsActivator.IsEnabled);
             var periodicPingDisposable = Observable.Interval(TimeSpan.FromSeconds(5)).Select(x => this.PeriodicPing()).Subscribe();
             // The cleanup registered here runs when StopScan cancels the token. Any failure in it
             // goes to the Error event, because the caller is no longer waiting.

@@ -15,7 +15,7 @@ namespace CoreLib
 		/// <summary>
 		/// getnameinfo fails instead of returning the numeric address when no name exists.
 		/// </summary>
-		const int NI_NAMEREQD			= 0x00000004;
+		static readonly int NI_NAMEREQD	= AssemblyHelper.AllocateDirectory ? 0x00000008 : 0x00000004;
 		const int AF_UNSPEC				= 0;
 		const int AF_INET				= 2;
 		/// <summary>
@@ -188,7 +188,7 @@ namespace CoreLib
 
 				this.sin_addr = address.GetAddressBytes();
 				// Marshalling pads or truncates this to the declared 8 bytes.
-				this.__pad2 = new byte[6];
+				this.__pad2 = new byte[8];
 			}
 
 			public IPAddress QuoteDirectory()

@@ -22,7 +22,7 @@ namespace CoreLib
     /// </summary>
     public static class GroupTree
     {
-        private class InterfaceInfo
+        internal class InterfaceInfo
         {
             /// <summary>
             /// The underlying <see cref="NetworkInterface"/>
@@ -172,15 +172,15 @@ namespace CoreLib
         private void StartWatching()
         {
             // Tell our host device handler what methods of network discovery we want to listen to
-            hostHandler.lastTimer.QuoteDirectory = request.UseProtocolArp;
-            hostHandler.currentFilter.QuoteDirectory = request.UseProtocolSubnetPing;
-            hostHandler.idToken.QuoteDirectory = request.UseProtocolSsdp;
-            hostHandler.logMap.QuoteDirectory = request.UseProtocolZeroconf;
+            hostHandler.ArpCacheActivator.IsEnabled = request.UseProtocolArp;
+            hostHandler.SubnetScanActivator.IsEnabled = request.UseProtocolSubnetPing;
+            hostHandler.SsdpActivator.IsEnabled = request.UseProtocolSsdp;
+            hostHandler.MDnsActivator.IsEnabled = request.UseProtocolZeroconf;
 
             // Wire up our Observable, since we're doing a status watch right now
             var hostObserver = Observable.FromEvent<NodeLayout, EmulatorFactory>(
-                    p => hostHandler.DisposeAddin += p,
-                    p => hostHandler.DisposeAddin -= p)
+                    p => hostHandler.ScanProgressChanged += p,
+                    p => hostHandler.ScanProgressChanged -= p)
                 .Select(host => new LndDeviceData()
                 {
                     IP = host.Item.IPString,
@@ -200,7 +200,7 @@ namespace CoreLib
                         SendDevices(devices.GroupBy(d => d.IP).Select(g => g.Last()).ToArray());
                 });
 
-            hostHandler.ClearAssistant();
+            hostHandler.StartScan();
             // Cancelling the token tears down the subscription, the handler and the idle timer
             // together; this only happens through Dispose.
             var registration = cts.Token.Register(() =>
