@@ -1,5 +1,4 @@
 using System;
-using static CoreLib.GroupTree;
 using Seldevel.Controller;
 
 namespace CoreLib
