@@ -22,7 +22,16 @@ namespace CoreLib
             using (var ping = new Ping())
             {
                 var watch = Stopwatch.StartNew();
-                var reply = await ping.SendPingAsync(currentFilter, TimeSpan.FromMilliseconds(namesHeader), variableHandle, new PingOptions(idToken, true), previousWindow);
+                PingReply reply;
+                try
+                {
+                    reply = await ping.SendPingAsync(currentFilter, TimeSpan.FromMilliseconds(namesHeader), variableHandle, new PingOptions(idToken, true), previousWindow);
+                }
+                catch (PingException)
+                {
+                    // The system refused to send (e.g. an address it cannot route): no reply.
+                    return new ProcessContext();
+                }
                 watch.Stop();
                 return new ProcessContext
                 {
