@@ -22,14 +22,17 @@ namespace CoreLib
 
         /// <summary>
         /// A controller for scans from this machine, as the start creates it: the system's ping for
-        /// the sweep, the kernel's address table, and the reverse name lookup of this platform.
+        /// the sweep, the kernel's address table, the reverse name lookup of this platform, and the
+        /// vendor table loading (as DirectoryAttribute starts it for an agent's scan).
         /// </summary>
         public static PageTree CreateLocal()
         {
-            return new PageTree(
+            var tree = new PageTree(
                 () => new PingLineConverter(),
                 () => new ArpTableReader(),
                 () => AssemblyHelper.QuoteDirectory ? (TextFileResolver)ReverseDnsResolver.Instance : PathSerializer.aqu);
+            tree.DeviceDiscoveryEngine.AllocateDirectory();
+            return tree;
         }
     }
 }
