@@ -4,7 +4,6 @@ using System.Linq;
 using AngleSharp.Dom;
 using AngleSharp.Html.Dom;
 using NGraphics;
-using About = Utils.VectorProvider;
 
 // ReSharper disable once CheckNamespace
 

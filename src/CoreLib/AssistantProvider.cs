@@ -1,5 +1,4 @@
 using NGraphics;
-using About = Utils.VectorProvider;
 
 namespace CoreLib {
     public static class AssistantProvider {

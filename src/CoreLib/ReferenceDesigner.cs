@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using Remoting;
-using Remoting.Progress;
 using System.Threading;
 using Seldevel.Controller;
 using Seldevel.ExceptionManagement;

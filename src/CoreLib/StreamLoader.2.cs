@@ -18,7 +18,6 @@ using Seldevel.Controller;
 using Seldevel.Licensing;
 using Seldevel.NetUtil;
 using Seldevel.Persistence;
-using Utils.UpgradeServices;
 
 namespace CoreLib
 {

@@ -10,6 +10,8 @@ using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
 using Seldevel.Licensing;
 using Seldevel.Model;
+using Seldevel.NetUtil;
+using Seldevel.Commands;
 using Seldevel.Persistence;
 using Seldevel.Settings;
 

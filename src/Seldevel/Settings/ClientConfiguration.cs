@@ -4,7 +4,6 @@ using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Settings.Server;
 using MagHub;
-using Remoting.ExpressOCL.AST;
 
 namespace Seldevel.Settings
 {

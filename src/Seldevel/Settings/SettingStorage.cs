@@ -3,7 +3,6 @@ using System.Linq;
 using Seldevel.Licensing;
 using System.Collections.Generic;
 using Seldevel.Settings;
-using Seldevel.Settings.Client;
 using Seldevel.Settings.Server;
 using System.IO;
 using MagHubShared;
