@@ -33,6 +33,11 @@ namespace CoreLib
         public const string parentSession = "LostPacketCount";
         public const string wrapperCollection = "HostHopNumber";
 
+        /// <summary>
+        /// The twelve built-in stats with their IDs, for holders that have no server's set yet.
+        /// </summary>
+        public static readonly ConnectionLayout StatU = new ConnectionLayout(true);
+
 
 
         #region Fields

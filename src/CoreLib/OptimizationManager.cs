@@ -16,7 +16,6 @@ namespace CoreLib
 	{
 	    // Commands stay alive when the connection closes, so callers that still hold a command
 	    // must dispose it themselves.
-	    base.AutoDisposeCommandsOnClose = false;
 	}
 
 	public override SqliteCommand CreateCommand()

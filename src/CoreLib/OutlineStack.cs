@@ -1,5 +1,6 @@
 using System;
 using Seldevel.Licensing;
+using Seldevel.Providers;
 
 namespace CoreLib
 {
@@ -35,14 +36,5 @@ namespace CoreLib
             }
             return result;
         }
-    }
-
-    /// <summary>
-    /// The names of the two column sets OutlineStack builds.
-    /// </summary>
-    public static class PrecisionConverter
-    {
-        public const string TARGETCOLUMNS = "TargetColumns";
-        public const string SUMMARYCOLUMNS = "SummaryColumns";
     }
 }

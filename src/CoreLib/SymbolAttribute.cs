@@ -602,6 +602,7 @@ namespace CoreLib
         public event Action<SessionPersistenceMode> FindControl;
 
         private ICollector _collector;
+        private bool HasCollector => _collector != null;
         
         public CollectorStatus Status => _collector?.GetStatus() ?? CollectorStatus.Uninitialized;
 

@@ -32,9 +32,9 @@ namespace CoreLib
         // Descending order swaps the arguments instead of negating the result. Null tokens pass
         // null helpers on to the comparers.
         if (ascending)
-          result = comparer.Compare(a?.DockingPaneHelper, b?.DockingPaneHelper);
+          result = comparer.Compare(a?.PaneHelper, b?.PaneHelper);
         else
-          result = comparer.Compare(b?.DockingPaneHelper, a?.DockingPaneHelper);
+          result = comparer.Compare(b?.PaneHelper, a?.PaneHelper);
 
         if (result != 0)
           break;

@@ -184,7 +184,7 @@ namespace CoreLib
 		{
 			get
 			{
-				return this.hostsTable.ClearAssistant(r => !string.IsNullOrEmpty(r?.kr.SentinelName));
+				return this.hostsTable.ClearAssistant(r => !string.IsNullOrEmpty(r?.PaneHelper.SentinelName));
 			}
 		}
 
@@ -449,11 +449,11 @@ namespace CoreLib
 			var dialogSettings = new DialogSettings();
 			dialogSettings.Change = SummaryChangeType.HostIPChanged;
 
-			var host = this.hostsTable.RebuildConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID) && r.ks.HostID == currentFilter.HostID);
+			var host = this.hostsTable.RebuildConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID) && r.Host.HostID == currentFilter.HostID);
 
 			if (host != null)
 			{
-				host.ks.IPAddress = currentFilter.IPAddress;
+				host.Host.IPAddress = currentFilter.IPAddress;
 				dialogSettings.TargetItem = host;
 
 				this.scheduleInRenderQueue?.Invoke(() => this.applyItemChange(dialogSettings));
@@ -538,7 +538,7 @@ namespace CoreLib
 		private int ClearDevice(IHost currentFilter, string logMap)
 		{
 			var host = this.RebuildToolbox(logMap, currentFilter.HostID);
-			return host?.kr?.Hop ?? 0;
+			return host?.PaneHelper?.Hop ?? 0;
 		}
 
 		private void ChangePath(TemplateStream currentFilter)
@@ -570,9 +570,9 @@ namespace CoreLib
 
 		private void ReplacePlugin(Seldevel.Controller.IConfigurationChangedArgs currentFilter)
 		{
-			foreach (var host in this.hostsTable.FindConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID) && r.kr.ConfigName != currentFilter.ConfigurationName))
+			foreach (var host in this.hostsTable.FindConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID) && r.PaneHelper.ConfigName != currentFilter.ConfigurationName))
 			{
-				host.kr.ConfigName = currentFilter.ConfigurationName;
+				host.PaneHelper.ConfigName = currentFilter.ConfigurationName;
 
 				this.OrderNode(host);
 			}
@@ -582,9 +582,9 @@ namespace CoreLib
 
 		private void BuildSelection(Seldevel.Controller.ICollectorStatusEventArgs currentFilter)
 		{
-			foreach (var host in this.hostsTable.FindConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID) && r.kr.CollectorStatus != currentFilter.NewStatus))
+			foreach (var host in this.hostsTable.FindConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID) && r.PaneHelper.CollectorStatus != currentFilter.NewStatus))
 			{
-				host.kr.CollectorStatus = currentFilter.NewStatus;
+				host.PaneHelper.CollectorStatus = currentFilter.NewStatus;
 
 				this.OrderNode(host);
 			}
@@ -627,7 +627,7 @@ namespace CoreLib
 					{
 						this.hostsTable.QuoteDirectory().ForEach(r =>
 						{
-							if (r.ks.HostID == currentFilter.HostID && ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID))
+							if (r.Host.HostID == currentFilter.HostID && ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID))
 							{
 								this.InsertDisk(r, false);
 								changedHosts.Add(r);
@@ -636,7 +636,7 @@ namespace CoreLib
 					}
 					else if (currentFilter.HostID > 0)
 					{
-						var updatedHost = this.hostsTable.RebuildConfig(r => r.ks.HostID == currentFilter.HostID && ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID));
+						var updatedHost = this.hostsTable.RebuildConfig(r => r.Host.HostID == currentFilter.HostID && ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID));
 						if (updatedHost != null)
 						{
 							changedHosts.Add(updatedHost);
@@ -677,7 +677,7 @@ namespace CoreLib
 		{
 			if (currentFilter != null)
 			{
-				summary.RemoveHost(currentFilter.CollectorID, currentFilter.ks.HostID);
+				summary.RemoveHost(currentFilter.CollectorID, currentFilter.Host.HostID);
 			}
 		}
 
@@ -857,7 +857,7 @@ namespace CoreLib
 					// PublishAssembly returns the matching rows, or adds the row built by the
 					// factory when none match. So a repeated add for the same session and host
 					// reuses the existing row.
-					addedHost = this.hostsTable.PublishAssembly(r => ProjectResolver.QuoteDirectory(r.SessionID, currentFilter.SessionID) && r.ks.HostID == logMap.HostID, () => new WindowToken[1] { new WindowToken(logMap, currentFilter, found, collectorID, collectorStatus, collectorSentinelID) }).FirstOrDefault();
+					addedHost = this.hostsTable.PublishAssembly(r => ProjectResolver.QuoteDirectory(r.SessionID, currentFilter.SessionID) && r.Host.HostID == logMap.HostID, () => new WindowToken[1] { new WindowToken(logMap, currentFilter, found, collectorID, collectorStatus, collectorSentinelID) }).FirstOrDefault();
 
 					if (SolutionAttribute.QuoteDirectory(this.ho.MostRecentTrace, currentFilter.GetDataTemporals().End))
 					{
@@ -882,7 +882,7 @@ namespace CoreLib
 		public void DeployNode(WindowToken currentFilter)
 		{
 			var collectorStatus = currentFilter.Collector.Close(false);
-			this.TgvmCollection.RegisterMenu(currentFilter.ks);
+			this.TgvmCollection.RegisterMenu(currentFilter.Host);
 		}
 
 		/// <summary>
@@ -927,7 +927,7 @@ namespace CoreLib
 
 		public ProjectHelper DetachReference(WindowToken currentFilter)
 		{
-			return this.DetachReference(currentFilter.Collector, currentFilter.ks);
+			return this.DetachReference(currentFilter.Collector, currentFilter.Host);
 		}
 
 		public ProjectHelper DetachReference(ICollector currentFilter, IHost logMap)
@@ -957,7 +957,7 @@ namespace CoreLib
 
 			try
 			{
-				return this.hostsTable.RebuildConfig(r => r.CollectorID == currentFilter && r.ks.HostID == logMap);
+				return this.hostsTable.RebuildConfig(r => r.CollectorID == currentFilter && r.Host.HostID == logMap);
 			}
 			catch (InvalidOperationException e)
 			{
@@ -1004,7 +1004,7 @@ namespace CoreLib
 		{
 			if (this.IsAllTargets)
 			{
-				foreach (var existingHost in this.hostsTable.FindConfig(r => r.kr.CollectorStatus == CollectorStatus.Closed))
+				foreach (var existingHost in this.hostsTable.FindConfig(r => r.PaneHelper.CollectorStatus == CollectorStatus.Closed))
 				{
 					this.FindResource(existingHost);
 				}
@@ -1078,7 +1078,7 @@ namespace CoreLib
 					youngest = DateTime.MinValue;
 				}
 
-				var hostStats = host.Collector.GetTraceStatsByHostIDs(new int[1] { host.ks.HostID }, youngest, mostRecent, this.ColDefs.StatDefs.ChangeDomain());
+				var hostStats = host.Collector.GetTraceStatsByHostIDs(new int[1] { host.Host.HostID }, youngest, mostRecent, this.ColDefs.StatDefs.ChangeDomain());
 
 				// A closed collector that returns no statistics is skipped. A host counts as
 				// updated only when exactly one stat row comes back for its single host ID.
@@ -1105,7 +1105,7 @@ namespace CoreLib
 			// the current sort is reapplied.
 			if (hosts.Any())
 			{
-				var maxRRT = this.hostsTable.SaveMethod(r => r.kr.Maximum);
+				var maxRRT = this.hostsTable.SaveMethod(r => r.PaneHelper.Maximum);
 				if (maxRRT != this.ka)
 				{
 					this.ka = maxRRT;
@@ -1170,15 +1170,15 @@ namespace CoreLib
 			ushort? hopNumberUShort = logMap?.StatDefs?.HostHopNumber[logMap, 0];
 			ushort hopNumber = hopNumberUShort.HasValue ? hopNumberUShort.GetValueOrDefault() : (ushort)0;
 
-			if (currentFilter.ks != null )
+			if (currentFilter.Host != null )
 			{
-				needsRefresh = currentFilter.kr.QuoteDirectory(hopNumber, currentFilter.ku, currentFilter.ks);
+				needsRefresh = currentFilter.PaneHelper.QuoteDirectory(hopNumber, currentFilter.Flag, currentFilter.Host);
 			}
 
 			if (logMap != null)
 			{
-				autoResize = currentFilter.kr.ViewOutline(logMap);
-				currentFilter.kr.Hop = hopNumber;
+				autoResize = currentFilter.PaneHelper.ViewOutline(logMap);
+				currentFilter.PaneHelper.Hop = hopNumber;
 			}
 
 			if (autoResize || needsRefresh)
@@ -1269,7 +1269,7 @@ namespace CoreLib
 
 		private bool CheckAssistant(WindowToken currentFilter)
 		{
-			return currentFilter.kr.TestDeployment(this.ka);
+			return currentFilter.PaneHelper.TestDeployment(this.ka);
 		}
 
 		private void DisconnectDirectory(WindowToken currentFilter)

@@ -38,6 +38,13 @@ namespace Seldevel.Model
         bool AnyRequireEntireDataAggregation();
     }
 
+    /// <summary>
+    /// A summary that follows its hosts through events and is disposed with its view.
+    /// </summary>
+    public interface ISummaryUpdateByEvents
+    {
+    }
+
     [Contract(1)]
     public interface ISummaryItem
     {

@@ -9,10 +9,16 @@ namespace Seldevel.Persistence
     public interface ISessionSnapshot
     {
         [Member(1)]
-        SessionState State { get; }
+        SessionState State { get; set; }
 
         [Member(2)]
         string OriginalTarget { get; }
+
+        [Member(3)]
+        string SessionID { get; }
+
+        [Member(4)]
+        SessionPersistenceMode PersistenceMode { get; }
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 using MetaUI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using CoreLib;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -68,10 +69,10 @@ namespace Seldevel.Alerts.Actions {
 		public string DefaultLogFileName { get; set; }
 
 		protected override void PerformStart() {
-			(Collector as HardCollector).TraceCompleteEvent += HardCollector_TraceCompleteEvent;
+			(Collector as ComponentConverter).TraceCompleteEvent += HardCollector_TraceCompleteEvent;
 		}
 		protected override void PerformStop() {
-			(Collector as HardCollector).TraceCompleteEvent -= HardCollector_TraceCompleteEvent;
+			(Collector as ComponentConverter).TraceCompleteEvent -= HardCollector_TraceCompleteEvent;
 		}
 
 		private string GetTemplatedFilePath(AlertTemplateDataSource dataSource) {
@@ -126,7 +127,7 @@ namespace Seldevel.Alerts.Actions {
 		public override string PerformTestAlert() {
 			var result = new JObject();
 
-			var collector = Collector as HardCollector;
+			var collector = Collector as ComponentConverter;
 			if (collector == null)
 				throw new Exception("No collector is available to provide test data.");
 
@@ -188,7 +189,7 @@ namespace Seldevel.Alerts.Actions {
 		private void WriteLogEntry(ITraceEventArgs traceEventArgs) {
 			// Matches on the exact trace time; if nothing matches, the entry is written without
 			// trace data.
-			var sample = (Collector as HardCollector).Entities.SampleSets.Items.AsEnumerable().Reverse().FirstOrDefault(t => t.TraceDatime == traceEventArgs.TraceDate);
+			var sample = (Collector as ComponentConverter).Entities.SampleSets.Items.AsEnumerable().Reverse().FirstOrDefault(t => t.TraceDatime == traceEventArgs.TraceDate);
 
 			var dataSource = CreateLogTemplateDataSource(sample);
 

@@ -1,6 +1,7 @@
 using MetaUI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using CoreLib;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -46,13 +47,13 @@ namespace Seldevel.Alerts.Actions {
 		public double SecondsToSave { get; set; }
 
 		protected override void PerformStart() {
-			var collector = this.Collector as HardCollector;
+			var collector = this.Collector as ComponentConverter;
 			if (collector != null) {
 				collector.TraceCompleteEvent += HardCollector_TraceCompleteEvent;
 			}
 		}
 		protected override void PerformStop() {
-			var collector = this.Collector as HardCollector;
+			var collector = this.Collector as ComponentConverter;
 			if (collector != null) {
 				collector.TraceCompleteEvent -= HardCollector_TraceCompleteEvent;
 			}
@@ -72,7 +73,7 @@ namespace Seldevel.Alerts.Actions {
 		public override string PerformTestAlert() {
 			var result = new JObject();
 
-			if ((Collector as HardCollector) == null)
+			if ((Collector as ComponentConverter) == null)
 				throw new Exception("No collector is available to provide test data.");
 
 			var dataSource = base.CreateDefaultTemplateDataSource();
