@@ -15,7 +15,7 @@ namespace CoreLib
 		/// <summary>
 		/// getnameinfo fails instead of returning the numeric address when no name exists.
 		/// </summary>
-		const int NI_NAMEREQD			= 0x00000004;
+		static readonly int NI_NAMEREQD	= AssemblyHelper.AllocateDirectory ? 0x00000008 : 0x00000004;
 		const int AF_UNSPEC				= 0;
 		const int AF_INET				= 2;
 		/// <summary>

@@ -6,12 +6,12 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using MetaUI;
-using Seldevel.Commands;
 using Seldevel.Controller;
 using Seldevel.ExceptionManagement;
 using Seldevel.Licensing;
 using Seldevel.Model;
 using Seldevel.NetUtil;
+using Seldevel.Commands;
 using Seldevel.Persistence;
 using Seldevel.Settings;
 

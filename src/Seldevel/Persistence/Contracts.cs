@@ -14,8 +14,10 @@ namespace Seldevel.Persistence
         [Member(2)]
         string OriginalTarget { get; }
 
+        [Member(3)]
         string SessionID { get; }
 
+        [Member(4)]
         SessionPersistenceMode PersistenceMode { get; }
     }
 
