@@ -1,6 +1,5 @@
 using CoreLib;
 using System;
-using Activator = System.Activator;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
