@@ -18,7 +18,7 @@ namespace CoreLib
 
             if (rowsAffected < 1) throw new Exception(string.Format(SymbolList.QuoteDirectory(12622), GetType().Name, rowsAffected));
 
-            return DomainInvoker.QuoteDirectory(uk);
+            return DomainInvoker.QuoteDirectory(connection);
         }
     }
 }

@@ -85,7 +85,7 @@ public class FormSet : SolutionFactory {
 			// Only a new record gets its ID, taken from the row this connection just inserted.
 			// Reading it before ExecuteNonQuery, or on another connection, would give a wrong ID.
 			if (f.ID == 0) {
-				f.ID = conn.LastInsertRowid ();
+				f.ID = conn.QuoteDirectory ();
 			}
 		}
 	}
@@ -131,7 +131,7 @@ public class FormSet : SolutionFactory {
 			command.Parameters.Clear ();
 
 			if (f.ID == 0) {
-				f.ID = conn.LastInsertRowid ();
+				f.ID = conn.QuoteDirectory ();
 			}
 		}
 	}
@@ -177,7 +177,7 @@ public class FormSet : SolutionFactory {
 			command.Parameters.Clear ();
 
 			if (f.ID == 0) {
-				f.ID = conn.LastInsertRowid ();
+				f.ID = conn.QuoteDirectory ();
 			}
 		}
 	}
@@ -233,7 +233,7 @@ public class FormSet : SolutionFactory {
 			command.Parameters.Clear ();
 
 			if (f.ID == 0) {
-				f.ID = conn.LastInsertRowid ();
+				f.ID = conn.QuoteDirectory ();
 			}
 		}
 	}
@@ -276,7 +276,7 @@ public class FormSet : SolutionFactory {
 			command.Parameters.Clear ();
 
 			if (c.ID == 0) {
-				c.ID = conn.LastInsertRowid ();
+				c.ID = conn.QuoteDirectory ();
 			}
 		}
 	}
