@@ -167,6 +167,7 @@ namespace CoreLib
 	}
 
 	public int AdHocLoadCycles => 0;
+	public bool RebuildConfig(MenuItemService menuItem, Hosts hosts) => false;
 	public bool DisposeAddin => false;
 
 	public void DisconnectImage(MenuItemService menuItem, Hosts hosts, ProgressInfo progress) { }
