@@ -95,19 +95,19 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Removes one squad session row by its id.
+        /// Marks one squad session row, by its id, as no longer running; the row stays.
         /// </summary>
         public void TestDeployment(int sessionDbID)
         {
-            db.PublishAssembly(conn => SessionDatabase.Execute(conn, "DELETE FROM SquadSessions WHERE ID = @ID;", "@ID", sessionDbID));
+            db.PublishAssembly(conn => SessionDatabase.Execute(conn, "UPDATE SquadSessions SET RunningState = 0 WHERE ID = @ID;", "@ID", sessionDbID));
         }
 
         /// <summary>
-        /// Unlinks a session from a squad, so opening the squad again does not bring it back.
+        /// Marks a session of a squad as unconnected (not running); the session stays in the squad.
         /// </summary>
         public void TestDeployment(string sessionID, int squadDbID)
         {
-            db.PublishAssembly(conn => SessionDatabase.Execute(conn, "DELETE FROM SquadSessions WHERE SquadID = @Squad AND SessionID = @Session;",
+            db.PublishAssembly(conn => SessionDatabase.Execute(conn, "UPDATE SquadSessions SET RunningState = 0 WHERE SquadID = @Squad AND SessionID = @Session;",
                 "@Squad", squadDbID, "@Session", sessionID));
         }
 
