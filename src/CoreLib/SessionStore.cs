@@ -72,15 +72,15 @@ namespace CoreLib
             {
                 long now = DateTime.UtcNow.Ticks;
                 int id = (int)db.PublishAssembly(conn => SessionDatabase.Scalar(conn, @"
-                    INSERT INTO Sessions (SessionID, OriginalTarget, MagnetoID, SentinelID, HubSessionID, HubSentinelID, CollectorMode, StartTime, EndTime)
-                    VALUES (@ID, @Target, @Magneto, @Sentinel, @HubSession, @HubSentinel, @Mode, @Now, @Now)
+                    INSERT INTO Sessions (SessionID, OriginalTarget, MagnetoID, SentinelID, HubSessionID, HubSentinelID, CollectorMode, PersistenceMode, StartTime, EndTime)
+                    VALUES (@ID, @Target, @Magneto, @Sentinel, @HubSession, @HubSentinel, @Mode, @AdHoc, @Now, @Now)
                     ON CONFLICT (SessionID) DO UPDATE SET OriginalTarget = excluded.OriginalTarget, MagnetoID = excluded.MagnetoID,
                         SentinelID = excluded.SentinelID, HubSessionID = excluded.HubSessionID, HubSentinelID = excluded.HubSentinelID,
-                        CollectorMode = excluded.CollectorMode, PersistenceMode = 0, AdHocLoadCycles = 0, SampleCount = 0,
+                        CollectorMode = excluded.CollectorMode, PersistenceMode = excluded.PersistenceMode, AdHocLoadCycles = 0, SampleCount = 0,
                         StartTime = excluded.StartTime, EndTime = excluded.EndTime
                     RETURNING ID;",
                     "@ID", sessionID, "@Target", originalTarget ?? string.Empty, "@Magneto", magnetoID ?? string.Empty, "@Sentinel", sentinelID ?? string.Empty,
-                    "@HubSession", hubSessionID, "@HubSentinel", hubSentinelID, "@Mode", (int)collectorMode, "@Now", now));
+                    "@HubSession", hubSessionID, "@HubSentinel", hubSentinelID, "@Mode", (int)collectorMode, "@AdHoc", (int)SessionPersistenceMode.AdHoc, "@Now", now));
                 return new DialogStream(id, ViewOutline, SessionPersistenceMode.AdHoc, default, 0)
                 {
                     SessionID = sessionID,
