@@ -65,3 +65,224 @@ namespace Tests
         }
     }
 }
+
+#if STORE_ENGINE_TESTS // remove this guard once StreamLoader, the collector, SessionStore and the settings/licence classes compile
+namespace Tests
+{
+    using System.Collections.Generic;
+    using System.Net;
+    using System.Threading;
+    using System.Threading.Tasks;
+    using Remoting;
+    using Seldevel.Controller;
+    using Seldevel.Licensing;
+    using Seldevel.Model;
+    using Seldevel.Settings;
+
+    /// <summary>
+    /// Sessions, squads and summaries through IPingServer as the start joins it: the settings and
+    /// the licence on the data folder, the SQLite session store in the database folder (or the
+    /// do-nothing store when persistence is off), StreamLoader on the in-process server transport
+    /// and its proxy on the client transport.
+    /// </summary>
+    public class StoreEngineTests : IDisposable
+    {
+        private const string ServerName = "PingServer";
+        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "store-engine-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly List<IDisposable> started = new List<IDisposable>();
+        private StreamLoader engine;
+
+        public void Dispose()
+        {
+            for (int i = started.Count - 1; i >= 0; i--)
+                started[i].Dispose();
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            if (Directory.Exists(dataFolder))
+                Directory.Delete(dataFolder, true);
+        }
+
+        private static string ReadResource(string name, bool required)
+        {
+            if (required)
+                throw new FileNotFoundException(name);
+            return null;
+        }
+
+        private IPingServer Start(bool persistence = true)
+        {
+            Directory.CreateDirectory(dataFolder);
+            var licence = new TreeNodeAttribute(new ActivationStore(dataFolder));
+            started.Add(licence);
+            var storage = new SettingStorage(dataFolder, ReadResource);
+            storage.EnsureDefaultSettingsCreated(licence.GetCurrent().EffectiveMode);
+            var settings = storage.GetServerSettings();
+            settings.DatabaseFolder = Path.Combine(dataFolder, "db");
+            storage.SaveServerSettings(settings);
+
+            ServerType store = persistence ? new SessionStore(settings.DatabaseFolder) : new MenuCollection();
+            started.Add(store);
+            var server = new InProcessServerTransport();
+            engine = new StreamLoader(server, ServerName, store, storage, false) { EffectiveMode = () => licence.GetCurrent().EffectiveMode };
+            started.Add(engine);
+            var ping = new ReferenceDesigner(ServerName, new InProcessClientTransport(server));
+            started.Add(ping);
+            return ping;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var until = DateTime.UtcNow.AddSeconds(10);
+            while (!condition() && DateTime.UtcNow < until)
+                Thread.Sleep(50);
+            Assert.True(condition());
+        }
+
+        private string Trace(IPingServer ping, string target, string sessionID, bool autoStart = false)
+        {
+            return ping.CreateNewTrace(target, IPAddress.Parse(target), null, null, TimeSpan.FromSeconds(1), sessionID, autoStart);
+        }
+
+        [Fact]
+        public void SessionInMemoryWhenPersistenceIsOff()
+        {
+            var ping = Start(persistence: false);
+            Assert.False(ping.IsPersistenceInitialized());
+            var collectorID = Trace(ping, "127.0.0.1", "mem-1");
+            Assert.Equal(collectorID, ping.GetCollectorIDBySessionID("mem-1"));
+            Assert.ThrowsAny<Exception>(() => ping.GetAllStoredSessions());
+        }
+
+        [Fact]
+        public void SessionsAreStoredListedLoadedAndDeleted()
+        {
+            var ping = Start();
+            Assert.True(ping.IsPersistenceInitialized());
+            Assert.Equal(Path.Combine(dataFolder, "db"), ping.GetCustomDataFolder());
+            Assert.False(ping.HasStoredSessions());
+
+            var updates = new List<ISessionPersistenceUpdateArgs>();
+            ping.SessionPersistenceUpdated += args => { lock (updates) updates.Add(args); };
+
+            var collectorID = Trace(ping, "127.0.0.1", "sess-1");
+            Trace(ping, "127.0.0.2", "sess-2");
+            engine.GetCollectorByID(collectorID).SetPersistenceMode(SessionPersistenceMode.PersistLocally).Wait();
+            WaitFor(() => { lock (updates) return updates.Any(u => u.SessionID == "sess-1" && u.UpdateType == SessionPersistenceUpdateType.NewSessionPersisted); });
+
+            Assert.True(ping.HasStoredSessions());
+            Assert.Equal(new[] { "127.0.0.1", "127.0.0.2" }, ping.GetAllStoredSessions().Select(s => s.OriginalTarget).OrderBy(t => t));
+            Assert.Equal(0, ping.GetSampleCountForSession("sess-1"));
+            Assert.Equal(new[] { "ok" }, ping.GetDatabaseIntegrity());
+
+            ping.CloseCollector(collectorID);
+            Assert.Null(ping.GetCollectorIDBySessionID("sess-1"));
+            Assert.NotNull(ping.LoadSession("sess-1"));
+            Assert.Equal(SessionPersistenceMode.PersistLocally, engine.GetCollectorByID(ping.GetCollectorIDBySessionID("sess-1")).GetPersistenceMode());
+
+            Assert.Null(ping.DeleteSession("sess-1"));
+            Assert.Equal(new[] { "127.0.0.2" }, ping.GetAllStoredSessions().Select(s => s.OriginalTarget));
+            WaitFor(() => { lock (updates) return updates.Any(u => u.SessionID == "sess-1" && u.UpdateType == SessionPersistenceUpdateType.SessionDeleted); });
+
+            // A session that was never stored gets the store's own answer.
+            Assert.Equal(new SessionHasNotBeenPersistedException().Message, ping.DeleteSession("no-such-session"));
+        }
+
+        [Fact]
+        public void SquadsAreStartedRenamedOpenedAndDeleted()
+        {
+            var ping = Start();
+            var first = ping.StartNewSquad("Initiated 2026-01-01 10:00:00");
+            Assert.True(first.HasDefaultDescription);
+            ping.RenameSquad("Office");
+            Assert.Equal("Office", ping.GetRunningSquad().Description);
+            Trace(ping, "127.0.0.1", "squad-sess");
+
+            var second = ping.StartNewSquad("Branch");
+            Assert.Null(ping.GetCollectorIDBySessionID("squad-sess"));
+            ping.RenameOtherSquad(first.Guid.ToString(), "Office links");
+            Assert.Equal(new[] { "Office links", "Branch" }, ping.GetAllStoredSquads().Select(s => s.Description));
+
+            Assert.Equal(OpenSquadResultStatus.Success, ping.OpenSquad(first.Guid.ToString()).Status);
+            Assert.Equal(first.Guid, ping.GetRunningSquad().Guid);
+            Assert.NotNull(ping.GetCollectorIDBySessionID("squad-sess"));
+
+            ping.DeleteSquad(second.Guid.ToString());
+            Assert.Equal(first.Guid, Assert.Single(ping.GetAllStoredSquads()).Guid);
+            ping.CloseDownSquad();
+            Assert.Null(ping.GetRunningSquad());
+        }
+
+        [Fact]
+        public async Task SummariesAreCreatedFilledFoundAndDeleted()
+        {
+            var ping = Start();
+            var c1 = Trace(ping, "127.0.0.1", "sum-1");
+            var c2 = Trace(ping, "127.0.0.2", "sum-2");
+            var summary = ping.CreateNewSummary("Gateways");
+            var auto = ping.CreateNewSummaryAutoNamed();
+            Assert.NotEqual(summary.UniqueID, auto.UniqueID);
+            Assert.Equal(3, ping.GetAllSummaryDetails().Count);
+
+            // The collector's proxy names its remote members by hidden strings, so host ids are read
+            // on the server side.
+            int h1 = engine.GetCollectorByID(c1).TargetHost.HostID;
+            int h2 = engine.GetCollectorByID(c2).TargetHost.HostID;
+            ping.AddHostToSummary(summary.UniqueID, c1, h1);
+            ping.AddHostToSummary(summary.UniqueID, c2, h2);
+
+            var found = ping.FindSummaryByUniqueID(summary.UniqueID);
+            WaitFor(() => found.Hosts.Count == 2);
+            Assert.Equal(new[] { c1, c2 }.OrderBy(c => c), found.Hosts.Select(h => h.CollectorID).OrderBy(c => c));
+            found.RemoveHost(c1, h1);
+            Assert.Equal(c2, Assert.Single(found.Hosts).CollectorID);
+            found.Name = "Core links";
+            Assert.Equal("Core links", ping.FindSummaryByUniqueID(summary.UniqueID).Name);
+            await found.SetConfigIDAsync("config-1");
+            Assert.Equal("config-1", found.ConfigurationID);
+
+            ping.DeleteSummary(summary.UniqueID);
+            Assert.Null(ping.FindSummaryByUniqueID(summary.UniqueID));
+            ping.DeleteAllSummaries();
+            Assert.Single(ping.GetAllSummaryDetails());
+        }
+
+        /// <summary>
+        /// Ad-hoc clean-up: each call counts one more load cycle for every ad-hoc session; those
+        /// that reach the threshold are closed and deleted, persisted ones stay.
+        /// </summary>
+        [Fact]
+        public void AdHocSessionsGoAtTheCleanUpThreshold()
+        {
+            var ping = Start();
+            var adHoc = Trace(ping, "127.0.0.1", "adhoc-1");
+            var kept = Trace(ping, "127.0.0.2", "kept-1");
+            engine.GetCollectorByID(adHoc).SetPersistenceMode(SessionPersistenceMode.AdHoc).Wait();
+            engine.GetCollectorByID(kept).SetPersistenceMode(SessionPersistenceMode.PersistLocally).Wait();
+
+            ping.IncrementAdHocLoadCycles(2);
+            Assert.Equal(2, ping.GetAllStoredSessions().Length);
+            ping.IncrementAdHocLoadCycles(2);
+            Assert.Equal(new[] { "127.0.0.2" }, ping.GetAllStoredSessions().Select(s => s.OriginalTarget));
+            Assert.Null(ping.GetCollectorIDBySessionID("adhoc-1"));
+            Assert.Equal(kept, ping.GetCollectorIDBySessionID("kept-1"));
+        }
+
+        /// <summary>
+        /// The all-targets summary takes the target host of every trace that starts, and drops it
+        /// when the trace closes.
+        /// </summary>
+        [Fact]
+        public void AllTargetsSummaryFollowsNewTraces()
+        {
+            var ping = Start();
+            var all = ping.GetAllTargetsSummary();
+            Assert.True(all.IsAllTargets);
+            Assert.Empty(all.Hosts);
+
+            var collectorID = Trace(ping, "127.0.0.1", "all-1", autoStart: true);
+            WaitFor(() => all.Hosts.Any(h => h.CollectorID == collectorID));
+            ping.CloseCollector(collectorID);
+            WaitFor(() => all.Hosts.All(h => h.CollectorID != collectorID));
+        }
+    }
+}
+#endif
