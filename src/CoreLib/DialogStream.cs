@@ -53,12 +53,13 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Counts the trace sample and moves the session's end time to it.
+        /// Persisting the session's entities records how many samples it holds and moves its end
+        /// time to now; the samples themselves are written by statements whose SQL is hidden.
         /// </summary>
-        public new void SortAction(PackageService sample, MenuItemService entities, Hosts hosts, long traceNumber)
+        public new void DisconnectImage(MenuItemService entities, Hosts hosts, ProgressInfo progress)
         {
-            persist(conn => SessionDatabase.Execute(conn, "UPDATE Sessions SET SampleCount = SampleCount + 1, EndTime = MAX(EndTime, @Time) WHERE ID = @ID;",
-                "@Time", sample.TraceDatime.ToUniversalTime().Ticks, "@ID", dbId), this, false);
+            persist(conn => SessionDatabase.Execute(conn, "UPDATE Sessions SET SampleCount = @Count, EndTime = @Now WHERE ID = @ID;",
+                "@Count", entities.SampleSets.Count, "@Now", DateTime.UtcNow.Ticks, "@ID", dbId), this, false);
         }
 
         public new void ChangeDomain(MenuItemService entities, Hosts hosts, out DateTime start, out DateTime end)
