@@ -1,4 +1,5 @@
 using System;
+using Seldevel.Model;
 using Seldevel.Persistence;
 
 namespace CoreLib

@@ -6,7 +6,7 @@ namespace CoreLib {
     /// Declares two parameter properties but no AllocateDirectory override, so this class never
     /// assigns them.
     /// </summary>
-    internal class TextFileService : PcitureInfo {
+    internal abstract class TextFileService : PcitureInfo {
 
         public TextFileService(SqliteConnection dbConnection) : base(dbConnection) { }
 

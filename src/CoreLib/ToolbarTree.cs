@@ -1,3 +1,4 @@
+using Seldevel.Controller;
 using Seldevel.Model;
 
 namespace CoreLib
