@@ -179,6 +179,10 @@ namespace CoreLib
         public event PackageCollection TraceIntervalChanged;
         public event AspectList TargetHostChanged;
         public event Action<string> UINotice;
+        /// <summary>
+        /// Samples were loaded into the session or dropped from it.
+        /// </summary>
+        public event Action LoadUnLoadCollectors;
 
         /// <summary>
         /// Status changes, with the collector, for the engine.
@@ -193,7 +197,7 @@ namespace CoreLib
         /// <summary>
         /// A trace completed; raised for its target hop.
         /// </summary>
-        public event DeviceStream RegisterForm;
+        public event DeviceStream TraceCompleteEvent;
 
         /// <summary>
         /// Errors of the tracer.
@@ -216,7 +220,7 @@ namespace CoreLib
             if (hostEvents.TryGetValue(args.HostID, out StoreInfo events))
                 events.PublishAssembly(args);
             if (args.TraceComplete && args.HostID == Hosts.TargetHost?.HostID)
-                RegisterForm?.Invoke(args);
+                TraceCompleteEvent?.Invoke(args);
         }
 
         void OnHostNameChanged(SymbolEditor host)
@@ -565,12 +569,13 @@ namespace CoreLib
         /// <summary>
         /// Keeps the range loaded for a while and asks the persistence for it.
         /// </summary>
-        public void EnsureSampleRangeLoaded(DateTime startTime, DateTime endTime, int extraSamplesBefore, int maxSamplesToLoad)
+        public void EnsureSampleRangeLoaded(DateTime startTime, DateTime endTime, int extraSamplesBefore, int maxSamplesToLoad = int.MaxValue)
         {
             lock (sAddinPostErrorQueue)
                 sAddinPostErrorQueue.Add(new LoadRequest { DateRequested = DateTime.UtcNow, LoadedTo = startTime });
             lock (Entities)
                 DisposeAddin.LoadVector(Entities, Hosts, startTime, endTime, extraSamplesBefore, maxSamplesToLoad);
+            LoadUnLoadCollectors?.Invoke();
         }
 
         /// <summary>

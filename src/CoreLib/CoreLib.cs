@@ -611,6 +611,7 @@ namespace Seldevel.Controller
         event PackageCollection TraceIntervalChanged;
         event AspectList TargetHostChanged;
         event Action<string> UINotice;
+        event Action LoadUnLoadCollectors;
 
         Task<SessionPersistenceMode> GetPersistenceModeAsync();
         SessionPersistenceMode GetPersistenceMode();

@@ -23,7 +23,7 @@ namespace CoreLib
             Hop = hop;
         }
 
-        public int Hop { get; private set; }
+        public int Hop { get; set; }
 
         public IHost Host { get; set; }
 

@@ -248,7 +248,7 @@ namespace CoreLib
                     }
 
                     // Subscribe to collector events
-                    collectorRaw.SubscribeEventFirstCalled(nameof(ICollector.CollectionStatusEvent), new FileLoader(their =>
+                    collectorRaw.SubscribeEventFirstCalled(nameof(ICollector.StatusChanged), new FileLoader(their =>
                     {
                         collectorRaw.FormatComponent(their.NewStatus);
                     }));
@@ -859,7 +859,7 @@ namespace CoreLib
                 {
                     // autoCloseAsCrash is passed as true here. The single close in CloseCollector
                     // passes false instead.
-                    var closeStatus = collectorRaw.Close(autoCloseAsCrash:true);
+                    var closeStatus = collectorRaw.Close(true);
                 }
 
             }

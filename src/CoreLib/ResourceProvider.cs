@@ -175,7 +175,6 @@ namespace CoreLib
 	public void ToggleDeployment(PackageService package, MenuItemService menuItem, Hosts hosts) { }
 	public void SortAction(PackageService package, MenuItemService menuItem, Hosts hosts, long operationId) { }
 	public SolutionConverter RegisterForm(MenuItemService menuItem, Hosts hosts, long id) => null;
-	public bool RebuildConfig(MenuItemService menuItem, Hosts hosts) => false;
 	/// <summary>
 	/// Both bounds are read from the clock separately, so end can be a few ticks later than start
 	/// rather than exactly equal.

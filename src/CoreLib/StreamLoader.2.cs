@@ -41,7 +41,7 @@ namespace CoreLib
             lListService.FindConfig += NavigateContext;
             lListService.TraceHopEvent += QuoteDirectory;
             lListService.SaveMethod += AllocateDirectory;
-            lListService.RegisterForm += PublishAssembly;
+            lListService.TraceCompleteEvent += PublishAssembly;
             lListService.BatchBuildRegistry += UpdateNetwork;
             lListService.ChangeAssembly += ClearDevice;
             lListService.ConfigurationChanged += RemoveNode;

@@ -200,6 +200,21 @@ namespace Seldevel.Controller
             remove { base.UnsubscribeEvent(value, SymbolList.QuoteDirectory(60816)); }
         }
 
+        public event Action LoadUnLoadCollectors
+        {
+            add { base.SubscribeEvent(value); }
+            remove { base.UnsubscribeEvent(value); }
+        }
+
+        /// <summary>
+        /// Drops the hosts read so far, so they are read again from the collector.
+        /// </summary>
+        public void RebuildToolbox()
+        {
+            lock (_Hosts)
+                _Hosts.Clear();
+        }
+
         private Dictionary<int, IHost> _Hosts = new Dictionary<int, IHost>();
         private bool _HandlingHostNameResolutionArgs;
 

@@ -21,7 +21,7 @@ namespace Seldevel.Model
         string AliasName { get; set; }
 
         [Member(4)]
-        IPAddress IPAddress { get; }
+        IPAddress IPAddress { get; set; }
 
         string PreferredName { get; }
 

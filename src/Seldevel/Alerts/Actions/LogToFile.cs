@@ -1,7 +1,6 @@
 using MetaUI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CoreLib;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -69,10 +68,10 @@ namespace Seldevel.Alerts.Actions {
 		public string DefaultLogFileName { get; set; }
 
 		protected override void PerformStart() {
-			(Collector as ComponentConverter).TraceCompleteEvent += HardCollector_TraceCompleteEvent;
+			(Collector as CoreLib.ComponentConverter).TraceCompleteEvent += HardCollector_TraceCompleteEvent;
 		}
 		protected override void PerformStop() {
-			(Collector as ComponentConverter).TraceCompleteEvent -= HardCollector_TraceCompleteEvent;
+			(Collector as CoreLib.ComponentConverter).TraceCompleteEvent -= HardCollector_TraceCompleteEvent;
 		}
 
 		private string GetTemplatedFilePath(AlertTemplateDataSource dataSource) {
@@ -127,7 +126,7 @@ namespace Seldevel.Alerts.Actions {
 		public override string PerformTestAlert() {
 			var result = new JObject();
 
-			var collector = Collector as ComponentConverter;
+			var collector = Collector as CoreLib.ComponentConverter;
 			if (collector == null)
 				throw new Exception("No collector is available to provide test data.");
 
@@ -189,7 +188,7 @@ namespace Seldevel.Alerts.Actions {
 		private void WriteLogEntry(ITraceEventArgs traceEventArgs) {
 			// Matches on the exact trace time; if nothing matches, the entry is written without
 			// trace data.
-			var sample = (Collector as ComponentConverter).Entities.SampleSets.Items.AsEnumerable().Reverse().FirstOrDefault(t => t.TraceDatime == traceEventArgs.TraceDate);
+			var sample = (Collector as CoreLib.ComponentConverter).Entities.SampleSets.Items.AsEnumerable().Reverse().FirstOrDefault(t => t.TraceDatime == traceEventArgs.TraceDate);
 
 			var dataSource = CreateLogTemplateDataSource(sample);
 

@@ -1,7 +1,6 @@
 using MetaUI;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using CoreLib;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,13 +46,13 @@ namespace Seldevel.Alerts.Actions {
 		public double SecondsToSave { get; set; }
 
 		protected override void PerformStart() {
-			var collector = this.Collector as ComponentConverter;
+			var collector = this.Collector as CoreLib.ComponentConverter;
 			if (collector != null) {
 				collector.TraceCompleteEvent += HardCollector_TraceCompleteEvent;
 			}
 		}
 		protected override void PerformStop() {
-			var collector = this.Collector as ComponentConverter;
+			var collector = this.Collector as CoreLib.ComponentConverter;
 			if (collector != null) {
 				collector.TraceCompleteEvent -= HardCollector_TraceCompleteEvent;
 			}
@@ -73,7 +72,7 @@ namespace Seldevel.Alerts.Actions {
 		public override string PerformTestAlert() {
 			var result = new JObject();
 
-			if ((Collector as ComponentConverter) == null)
+			if ((Collector as CoreLib.ComponentConverter) == null)
 				throw new Exception("No collector is available to provide test data.");
 
 			var dataSource = base.CreateDefaultTemplateDataSource();

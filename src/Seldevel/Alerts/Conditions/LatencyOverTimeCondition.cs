@@ -63,7 +63,7 @@ namespace Seldevel.Alerts.Conditions
 					if (sampleSet.TraceDatime < examineStart)
 						break;
 
-					var sampleService = sampleSet.GetLatency(Host);
+					var sampleService = sampleSet.PublishAssembly(Host);
 
 					// A failed latency result counts as over the limit even though its value may
 					// not exceed OverMS.

@@ -61,7 +61,7 @@ namespace Seldevel.Alerts.Conditions
 
 				Collector.Entities.SampleSets.Reverse().TakeWhile(s =>
 				{
-					var latency = s.Value.GetLatency(this.Host);
+					var latency = s.Value.PublishAssembly(this.Host);
 					// Zero or negative latencies other than a failure are skipped and do not use
 					// up the examined count.
 					if (latency > 0f || (latency == LatencyResult.LatencyFailure))
