@@ -206,7 +206,7 @@ namespace CoreLib
                 // This decides whether the label also carries the date, based on itemTime plus one
                 // day compared with the local day of DateTime.Now.
                 bool hasHead = ConditionTable.LocalDayEqual(itemTime.AddDays(1), DateTime.Now);
-                var line = this.timebar.CreateNormalOutline(itemTime, hasHead, () => this.CreateNormalOutline(itemTime, short2Detail, hasHead, widthCalculator));
+                var line = this.timebar.QuoteDirectory(itemTime, hasHead, () => this.CreateNormalOutline(itemTime, short2Detail, hasHead, widthCalculator));
                 line.IsShowing = true;
                 line.X = tempOffset - line.MarkOffset;
                 if (line.Width > cellWidth)

@@ -578,7 +578,7 @@ namespace CoreLib
 
       // The tick-mark builder measures labels through the same font and canvas, so the spacing it
       // chooses matches the text that is drawn.
-      var markSpans = hop.TickMarks.BuildCondition(
+      var markSpans = hop.TickMarks.Calculator(
         delegate (string text)
         {
           return QuoteDirectory(canvas, im, text);
@@ -841,10 +841,10 @@ namespace CoreLib
         // knock out boxes for the start and end values
         {
           canvas.DrawRectangle(xStartPx - 1, 0, intervals.Width + 1, il.lastTimer, null,
-            new SolidBrush(AssistantProvider.QuoteDirectory(AssemblyTable.ChangeAssembly(Colors.LightBlue, 0.22f))));
+            new SolidBrush(AssistantProvider.QuoteDirectory(RgbColor.FromColor(Colors.LightBlue, 0.22f))));
 
           canvas.DrawRectangle(xStartPx - 1, size.Height - il.currentFilter, intervals.Width + 1, il.lastTimer, null,
-            new SolidBrush(AssistantProvider.QuoteDirectory(AssemblyTable.ChangeAssembly(Colors.LightBlue, 0.22f))));
+            new SolidBrush(AssistantProvider.QuoteDirectory(RgbColor.FromColor(Colors.LightBlue, 0.22f))));
         }
 
         var linePositions = new List<PathOp>();
@@ -856,7 +856,7 @@ namespace CoreLib
         AllocateDirectory(linePositions,
           new Point(xEndPx - 0.5, il.lastTimer), new Point(xEndPx - 0.5, size.Height - il.currentFilter), 5, 0);
 
-        canvas.DrawPath(linePositions, new Pen(AssistantProvider.QuoteDirectory(AssemblyTable.ChangeAssembly(Colors.LightBlue, 0.3f)), 2), PaneAttribute.currentFilter);
+        canvas.DrawPath(linePositions, new Pen(AssistantProvider.QuoteDirectory(RgbColor.FromColor(Colors.LightBlue, 0.3f)), 2), PaneAttribute.currentFilter);
       }
     }
 

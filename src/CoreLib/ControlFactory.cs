@@ -375,8 +375,8 @@ namespace CoreLib
 
                     bool j = DeviceSet.QuoteDirectory(e - s, TimeSpan.FromHours(1));
 
-                    return String.Format("{0} {1}", BookmarkScope.DisposeAddin(s, TemplateSet.QuoteDirectory((DateTime.Now - s), TimeSpan.FromDays(1)), j),
-                                                    BookmarkScope.DisposeAddin(e, TemplateSet.QuoteDirectory((DateTime.Now - e), TimeSpan.FromDays(1)), j));
+                    return String.Format("{0} {1}", BookmarkScope.GetTimeScaleItemText(s, TemplateSet.QuoteDirectory((DateTime.Now - s), TimeSpan.FromDays(1)), j),
+                                                    BookmarkScope.GetTimeScaleItemText(e, TemplateSet.QuoteDirectory((DateTime.Now - e), TimeSpan.FromDays(1)), j));
                 }
             }
 

@@ -51,6 +51,12 @@ namespace CoreLib
             => FromRgb((byte)(red * 255f), (byte)(green * 255f), (byte)(blue * 255f), (byte)(alpha * 255f));
 
         /// <summary>
+        /// The channels of a drawing colour with the given alpha fraction.
+        /// </summary>
+        public static RgbColor FromColor(NGraphics.Color color, float alpha)
+            => FromRgb((float)color.Red, (float)color.Green, (float)color.Blue, alpha);
+
+        /// <summary>
         /// Hex takes no leading '#' or "0x"; alpha is a fraction truncated to a byte, so 1 gives
         /// 255.
         /// </summary>

@@ -658,6 +658,8 @@ namespace CoreLib
 
         public ICollector Collector => _collector;
 
+        public bool HasCollector => _collector != null;
+
         /// <summary>
         /// Without a collector this returns the pending mode, which is null if none was set.
         /// </summary>

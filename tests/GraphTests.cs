@@ -1,0 +1,105 @@
+#if GRAPH_TESTS // remove this guard once StreamLoader, the collector, DockingPaneHelper, ConnectionInfo, MenuInfo and CommandSite compile
+namespace Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Net;
+    using System.Threading;
+    using CoreLib;
+    using Remoting;
+    using Seldevel.Settings;
+    using SkiaSharp;
+    using Xunit;
+
+    /// <summary>
+    /// Graphs: the route table and the time graphs of a running trace of 127.0.0.1, drawn by
+    /// CommandSite into a PNG file.
+    /// </summary>
+    public class GraphTests : IDisposable
+    {
+        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "graph-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly List<IDisposable> started = new List<IDisposable>();
+
+        public void Dispose()
+        {
+            for (int i = started.Count - 1; i >= 0; i--)
+                started[i].Dispose();
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            if (Directory.Exists(dataFolder))
+                Directory.Delete(dataFolder, true);
+        }
+
+        private static string ReadResource(string name, bool required)
+        {
+            if (required)
+                throw new FileNotFoundException(name);
+            return null;
+        }
+
+        private static void WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition() && DateTime.UtcNow < until)
+                Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void TheGraphOfARunningTraceShowsItsRouteTableAndTimeGraphWithItsSamples()
+        {
+            Directory.CreateDirectory(dataFolder);
+            var licence = new TreeNodeAttribute(new ActivationStore(dataFolder));
+            started.Add(licence);
+            var storage = new SettingStorage(dataFolder, ReadResource);
+            storage.EnsureDefaultSettingsCreated(licence.GetCurrent().EffectiveMode);
+            var settings = storage.GetServerSettings();
+            settings.DatabaseFolder = Path.Combine(dataFolder, "db");
+            storage.SaveServerSettings(settings);
+            var store = new SessionStore(settings.DatabaseFolder);
+            started.Add(store);
+            var engine = new StreamLoader(new InProcessServerTransport(), "PingServer", store, storage, false) { EffectiveMode = () => licence.GetCurrent().EffectiveMode };
+            started.Add(engine);
+
+            engine.CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, null, TimeSpan.FromSeconds(1), "graph-1", true);
+            ComponentConverter collector = engine.CleanWindow("graph-1");
+            WaitFor(() => collector.TargetHost != null && collector.GetHost(collector.TargetHost.HostID) != null);
+            Thread.Sleep(6000);
+
+            var client = storage.GetClientSettings();
+            var columns = OutlineStack.AllocateDirectory(PrecisionConverter.TARGETCOLUMNS, licence.GetCurrent().EffectiveMode, ConnectionLayout.StatU);
+            columns.StatDefs = new ConnectionLayout(engine.GetAllHostStatDefs().Result);
+            var trace = new SymbolAttribute(engine, licence, client.GetDefaultConfiguration().DisplaySettings, client.General, columns, (action, timeout) => action());
+            started.Add(trace);
+            trace.ResolveWindow(collector, false);
+
+            string path = Path.Combine(dataFolder, "trace.png");
+            CommandSite.SavePng(trace, path, 900, 160);
+
+            // The route table holds the trace's one hop, 127.0.0.1, with the probes it sent.
+            var rows = trace.TraceGraphViewModel.TestDeployment();
+            Assert.Single(rows);
+            Assert.Equal(collector.TargetHost.HostID, rows[0].Host.HostID);
+            Assert.True(rows[0].TotalPacketCount >= 5);
+
+            // Its time graph holds the collector's samples: the buckets with data are the ones
+            // the collector gives for the host over the graph's window.
+            var graph = trace.TgvmCollection.BuildSelection().Single();
+            graph.PlotPointCount = 400;
+            var points = graph.GeneratePath().Where(b => b.HasData).ToList();
+            Assert.True(points.Count >= 5);
+            Assert.All(points, b => Assert.True(b.AverageLatency >= 0 && b.AverageLatency < 1000));
+
+            // The image is laid out as CommandSite sizes it: header, the table with its header and
+            // summary rows, one graph per hop, the notes and the footer.
+            using (var bitmap = SKBitmap.Decode(path))
+            {
+                Assert.NotNull(bitmap);
+                Assert.Equal(900, bitmap.Width);
+                Assert.Equal(66 + (1 + 2) * 22 + 160 + collector.GetComments().Count * 22 + 22, bitmap.Height);
+            }
+        }
+    }
+}
+#endif
