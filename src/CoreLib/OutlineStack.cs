@@ -1,5 +1,6 @@
 using System;
 using Seldevel.Licensing;
+using Seldevel.Model;
 
 namespace CoreLib
 {
