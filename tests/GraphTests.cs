@@ -9,6 +9,7 @@ namespace Tests
     using System.Threading;
     using CoreLib;
     using Remoting;
+    using Seldevel.Providers;
     using Seldevel.Settings;
     using SkiaSharp;
     using Xunit;

@@ -47,13 +47,15 @@ namespace CoreLib
         /// <summary>
         /// Draws a trace as its screenshot: the route table with the statistics of the trace's
         /// whole sampled range and one time graph per route host over that range, written to path
-        /// as a PNG image. The trace must be linked to its collector (ResolveWindow).
+        /// as a PNG image. The trace must be linked to its collector (ResolveWindow) and built on
+        /// the engine's own IPingServer, whose collectors are the server-side ones.
         /// </summary>
         public static void SavePng(SymbolAttribute trace, string path, double width = 1000, double hopGraphHeight = 160)
         {
             var range = trace.InsertControl();
             trace.ho.TimeGraphRightTime = range.End;
-            trace.ho.TimeGraphPeriod = range.End - range.Start;
+            // One trace interval more, so the first sample is not cut by the rounding of points.
+            trace.ho.TimeGraphPeriod = range.End - range.Start + trace.PublishAssembly();
             trace.TraceGraphViewModel.SortAction(trace.ho.FocusRightTime);
             foreach (var row in trace.TraceGraphViewModel.TestDeployment().ToList())
             {

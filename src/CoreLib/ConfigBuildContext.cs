@@ -62,6 +62,12 @@ namespace CoreLib
         private int lastPosition = -1;
 
         #endregion Fields
+        /// <summary>
+        /// The twelve built-in stats with their IDs, as a server starts with them; column sets are
+        /// built on it before the server's own set is known.
+        /// </summary>
+        public static readonly ConnectionLayout StatU = new ConnectionLayout(true);
+
         #region Public Constructors
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using Seldevel.Licensing;
 using Seldevel.Model;
+using Seldevel.Providers;
 
 namespace CoreLib
 {
@@ -36,14 +37,5 @@ namespace CoreLib
             }
             return result;
         }
-    }
-
-    /// <summary>
-    /// The names of the two column sets OutlineStack builds.
-    /// </summary>
-    public static class PrecisionConverter
-    {
-        public const string TARGETCOLUMNS = "TargetColumns";
-        public const string SUMMARYCOLUMNS = "SummaryColumns";
     }
 }

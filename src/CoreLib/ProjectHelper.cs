@@ -81,7 +81,10 @@ namespace CoreLib
         /// </summary>
         public float MaxLatency { get; private set; }
 
-        public string GraphTimeLabel => ViewPeriod.ToString();
+        /// <summary>
+        /// The viewed period in whole seconds, e.g. 00:10:00.
+        /// </summary>
+        public string GraphTimeLabel => TimeSpan.FromSeconds(Math.Round(ViewPeriod.TotalSeconds)).ToString();
 
         public string Key => UpdateNetwork(Collector.CollectorID, Host.HostID);
 
@@ -112,7 +115,8 @@ namespace CoreLib
         /// <summary>
         /// One bucket per point, numbered from the left, filled from the collector's data points
         /// of the host; a point whose probes all went unanswered gets PackageInvoker.lastTimer. A
-        /// bucket's connector is the latency of the point before it, so the marks join up.
+        /// bucket's connector is the latency of the last point before it with data, so the marks
+        /// join up.
         /// </summary>
         public DockingPaneEventArgs[] GeneratePath()
         {
@@ -130,6 +134,7 @@ namespace CoreLib
                 result[i] = new DockingPaneEventArgs { BucketNumber = i };
             }
             float max = 0;
+            var previous = float.NaN;
             if (ViewRightTime != DateTime.MinValue && count > 0 && ticks > 0)
             {
                 var start = end - TimeSpan.FromTicks(ticks * count);
@@ -153,13 +158,11 @@ namespace CoreLib
                         {
                             bucket.Jitter = data.Jitters[j];
                         }
-                        if (i > 0 && result[i - 1].HasData)
+                        bucket.AverageLatencyConnector = previous;
+                        if (good > 0)
                         {
-                            bucket.AverageLatencyConnector = result[i - 1].AverageLatency;
-                        }
-                        if (good > 0 && bucket.AverageLatency > max)
-                        {
-                            max = bucket.AverageLatency;
+                            previous = bucket.AverageLatency;
+                            max = Math.Max(max, bucket.AverageLatency);
                         }
                     }
                 }
