@@ -33,6 +33,11 @@ namespace CoreLib
         public const string parentSession = "LostPacketCount";
         public const string wrapperCollection = "HostHopNumber";
 
+        /// <summary>
+        /// The twelve built-in stats with their IDs, for holders that have no server's set yet.
+        /// </summary>
+        public static readonly ConnectionLayout StatU = new ConnectionLayout(true);
+
 
 
         #region Fields
@@ -62,12 +67,6 @@ namespace CoreLib
         private int lastPosition = -1;
 
         #endregion Fields
-        /// <summary>
-        /// The twelve built-in stats with their IDs, as a server starts with them; column sets are
-        /// built on it before the server's own set is known.
-        /// </summary>
-        public static readonly ConnectionLayout StatU = new ConnectionLayout(true);
-
         #region Public Constructors
 
         /// <summary>
