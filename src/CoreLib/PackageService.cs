@@ -95,10 +95,10 @@ namespace CoreLib {
                 // released.
                 if (!ReferenceEquals(_route, value)) {
                     if (_route != null) {
-                        --_route.QuoteDirectory;
+                        --_route.Popularity;
                     }
                     _route = value;
-                    ++_route.QuoteDirectory;
+                    ++_route.Popularity;
                 }
             }
         }
