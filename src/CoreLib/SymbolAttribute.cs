@@ -659,8 +659,6 @@ namespace CoreLib
 
         public ICollector Collector => _collector;
 
-        public bool HasCollector => _collector != null;
-
         /// <summary>
         /// Without a collector this returns the pending mode, which is null if none was set.
         /// </summary>
