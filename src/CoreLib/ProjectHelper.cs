@@ -34,8 +34,14 @@ namespace CoreLib
         /// </summary>
         public Func<ProjectHelper, float> mp;
 
+        /// <summary>
+        /// A failure while reading the collector's points.
+        /// </summary>
         public event NetworkList QuoteDirectory;
 
+        // Raised from the graph's view: a new right edge and period for every graph (MenuInfo
+        // aligns them), a request to close the graph, and the graph selected. Nothing in this
+        // program has that view, so they are only subscribed.
         public event Action<ProjectHelper, DateTime, TimeSpan> ViewOutline;
 
         public event Action<ProjectHelper> RegisterForm;
