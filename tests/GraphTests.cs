@@ -52,8 +52,11 @@ namespace Tests
             Assert.True(condition());
         }
 
-        [Fact]
-        public void TheGraphOfARunningTraceShowsItsRouteTableAndTimeGraphWithItsSamples()
+        /// <summary>
+        /// The engine as the start joins it, a trace of 127.0.0.1 every second, and the client's
+        /// view of that trace (SymbolAttribute) on the engine's own IPingServer.
+        /// </summary>
+        private SymbolAttribute StartTrace(out ComponentConverter collector, int seconds, bool subscribe)
         {
             Directory.CreateDirectory(dataFolder);
             var licence = new TreeNodeAttribute(new ActivationStore(dataFolder));
@@ -69,16 +72,49 @@ namespace Tests
             started.Add(engine);
 
             engine.CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, null, TimeSpan.FromSeconds(1), "graph-1", true);
-            ComponentConverter collector = engine.CleanWindow("graph-1");
-            WaitFor(() => collector.TargetHost != null && collector.GetHost(collector.TargetHost.HostID) != null);
-            Thread.Sleep(6000);
+            var traced = engine.CleanWindow("graph-1");
+            WaitFor(() => traced.TargetHost != null && traced.GetHost(traced.TargetHost.HostID) != null);
+            Thread.Sleep(seconds * 1000);
 
             var client = storage.GetClientSettings();
             var columns = OutlineStack.AllocateDirectory(PrecisionConverter.TARGETCOLUMNS, licence.GetCurrent().EffectiveMode, ConnectionLayout.StatU);
             columns.StatDefs = new ConnectionLayout(engine.GetAllHostStatDefs().Result);
             var trace = new SymbolAttribute(engine, licence, client.GetDefaultConfiguration().DisplaySettings, client.General, columns, (action, timeout) => action());
             started.Add(trace);
-            trace.ResolveWindow(collector, false);
+            trace.ResolveWindow(traced, subscribe);
+            collector = traced;
+            return trace;
+        }
+
+        [Fact]
+        public void ATimeGraphFollowsTheRunningTraceAndHoldsItsSamples()
+        {
+            var trace = StartTrace(out ComponentConverter collector, 3, true);
+            trace.ho.IsLiveScrolling = true;
+            ProjectHelper graph = trace.ExtractAction(collector.TargetHost);
+
+            // Each new trace of the host moves the graph's newest time and right edge, and gives
+            // it the host's hop.
+            WaitFor(() => graph.MostRecentTime != DateTime.MinValue);
+            var first = graph.MostRecentTime;
+            WaitFor(() => graph.MostRecentTime > first);
+            Assert.Equal(1, graph.HopNumber);
+            Assert.Equal(graph.MostRecentTime, graph.ViewRightTime);
+
+            // Over its ten-minute window, one point a second, the graph's points are the
+            // collector's samples of the host: each a real latency, joined to the one before.
+            graph.PlotPointCount = 600;
+            var points = graph.GeneratePath().Where(b => b.HasData).ToList();
+            Assert.True(points.Count >= 4);
+            Assert.All(points, b => Assert.True(b.AverageLatency >= 0 && b.AverageLatency < 1000));
+            Assert.All(points.Skip(1), b => Assert.False(float.IsNaN(b.AverageLatencyConnector)));
+            Assert.Equal(points.Max(b => b.AverageLatency), graph.MaxLatency);
+        }
+
+        [Fact]
+        public void TheGraphOfARunningTraceShowsItsRouteTableAndTimeGraphWithItsSamples()
+        {
+            var trace = StartTrace(out ComponentConverter collector, 6, false);
 
             string path = Path.Combine(dataFolder, "trace.png");
             CommandSite.SavePng(trace, path, 900, 160);
