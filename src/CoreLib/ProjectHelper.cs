@@ -146,7 +146,7 @@ namespace CoreLib
                 var start = end - TimeSpan.FromTicks(ticks * count);
                 try
                 {
-                    var data = (ComponentConverter.DataPointBuckets)Collector.GetDataPointBuckets(Host.HostID, start, end, ticks, IsJitterEnabled != null && IsJitterEnabled());
+                    var data = (ComponentConverter.DataPointBuckets)Collector.GetDataPointBuckets(Host.HostID, start, end, ticks, IsJitterEnabled());
                     for (var j = 0; j < data.Times.Length; j++)
                     {
                         var i = (int)((data.Times[j] - start).Ticks / ticks);
