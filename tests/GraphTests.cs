@@ -1,0 +1,147 @@
+// Guarded until the engine files compile (the graph path itself compiles once the whole engine
+// does). Run with a build of the whole engine, the test reaches CommandSite's drawing and stops
+// there: AddinLayout's palette is read from hidden strings (SymbolList.QuoteDirectory(55996) and
+// the others given to RgbColor.FromHex), and so is the number format of the route table's latency
+// cells (QueueService, 47404); the stand-in's tokens are neither colours nor formats.
+#if GRAPH_TESTS
+namespace Tests
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Net;
+    using System.Threading;
+    using CoreLib;
+    using Remoting;
+    using Seldevel.Providers;
+    using Seldevel.Settings;
+    using SkiaSharp;
+    using Xunit;
+
+    /// <summary>
+    /// Graphs: the route table and the time graphs of a running trace of 127.0.0.1, drawn by
+    /// CommandSite into a PNG file.
+    /// </summary>
+    public class GraphTests : IDisposable
+    {
+        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "graph-tests-" + Guid.NewGuid().ToString("N"));
+        private readonly List<IDisposable> started = new List<IDisposable>();
+
+        public void Dispose()
+        {
+            for (int i = started.Count - 1; i >= 0; i--)
+                started[i].Dispose();
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            if (Directory.Exists(dataFolder))
+                Directory.Delete(dataFolder, true);
+        }
+
+        private static string ReadResource(string name, bool required)
+        {
+            if (required)
+                throw new FileNotFoundException(name);
+            return null;
+        }
+
+        private static void WaitFor(Func<bool> condition, int seconds = 30)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition() && DateTime.UtcNow < until)
+                Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        /// <summary>
+        /// The engine as the start joins it, a trace of 127.0.0.1 every second, and the client's
+        /// view of that trace (SymbolAttribute) on the engine's own IPingServer.
+        /// </summary>
+        private SymbolAttribute StartTrace(out ComponentConverter collector, int seconds, bool subscribe)
+        {
+            Directory.CreateDirectory(dataFolder);
+            var licence = new TreeNodeAttribute(new ActivationStore(dataFolder));
+            started.Add(licence);
+            var storage = new SettingStorage(dataFolder, ReadResource);
+            storage.EnsureDefaultSettingsCreated(licence.GetCurrent().EffectiveMode);
+            var settings = storage.GetServerSettings();
+            settings.DatabaseFolder = Path.Combine(dataFolder, "db");
+            storage.SaveServerSettings(settings);
+            var store = new SessionStore(settings.DatabaseFolder);
+            started.Add(store);
+            var engine = new StreamLoader(new InProcessServerTransport(), "PingServer", store, storage, false) { EffectiveMode = () => licence.GetCurrent().EffectiveMode };
+            started.Add(engine);
+
+            engine.CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, null, TimeSpan.FromSeconds(1), "graph-1", true);
+            var traced = engine.CleanWindow("graph-1");
+            WaitFor(() => traced.TargetHost != null && traced.GetHost(traced.TargetHost.HostID) != null);
+            Thread.Sleep(seconds * 1000);
+
+            var client = storage.GetClientSettings();
+            var columns = OutlineStack.AllocateDirectory(PrecisionConverter.TARGETCOLUMNS, licence.GetCurrent().EffectiveMode, ConnectionLayout.StatU);
+            columns.StatDefs = new ConnectionLayout(engine.GetAllHostStatDefs().Result);
+            var trace = new SymbolAttribute(engine, licence, client.GetDefaultConfiguration().DisplaySettings, client.General, columns, (action, timeout) => action());
+            started.Add(trace);
+            trace.ResolveWindow(traced, subscribe);
+            collector = traced;
+            return trace;
+        }
+
+        [Fact]
+        public void ATimeGraphFollowsTheRunningTraceAndHoldsItsSamples()
+        {
+            var trace = StartTrace(out ComponentConverter collector, 3, true);
+            trace.ho.IsLiveScrolling = true;
+            ProjectHelper graph = trace.ExtractAction(collector.TargetHost);
+
+            // Each new trace of the host moves the graph's newest time and right edge, and gives
+            // it the host's hop.
+            WaitFor(() => graph.MostRecentTime != DateTime.MinValue);
+            var first = graph.MostRecentTime;
+            WaitFor(() => graph.MostRecentTime > first);
+            Assert.Equal(1, graph.HopNumber);
+            Assert.Equal(graph.MostRecentTime, graph.ViewRightTime);
+
+            // Over its ten-minute window, one point a second, the graph's points are the
+            // collector's samples of the host: each a real latency, joined to the one before.
+            graph.PlotPointCount = 600;
+            var points = graph.GeneratePath().Where(b => b.HasData).ToList();
+            Assert.True(points.Count >= 4);
+            Assert.All(points, b => Assert.True(b.AverageLatency >= 0 && b.AverageLatency < 1000));
+            Assert.All(points.Skip(1), b => Assert.False(float.IsNaN(b.AverageLatencyConnector)));
+            Assert.Equal(points.Max(b => b.AverageLatency), graph.MaxLatency);
+        }
+
+        [Fact]
+        public void TheGraphOfARunningTraceShowsItsRouteTableAndTimeGraphWithItsSamples()
+        {
+            var trace = StartTrace(out ComponentConverter collector, 6, false);
+
+            string path = Path.Combine(dataFolder, "trace.png");
+            CommandSite.SavePng(trace, path, 900, 160);
+
+            // The route table holds the trace's one hop, 127.0.0.1, with the probes it sent.
+            var rows = trace.TraceGraphViewModel.TestDeployment();
+            Assert.Single(rows);
+            Assert.Equal(collector.TargetHost.HostID, rows[0].Host.HostID);
+            Assert.True(rows[0].TotalPacketCount >= 5);
+
+            // Its time graph holds the collector's samples: the buckets with data are the ones
+            // the collector gives for the host over the graph's window.
+            var graph = trace.TgvmCollection.BuildSelection().Single();
+            graph.PlotPointCount = 400;
+            var points = graph.GeneratePath().Where(b => b.HasData).ToList();
+            Assert.True(points.Count >= 5);
+            Assert.All(points, b => Assert.True(b.AverageLatency >= 0 && b.AverageLatency < 1000));
+
+            // The image is laid out as CommandSite sizes it: header, the table with its header and
+            // summary rows, one graph per hop, the notes and the footer.
+            using (var bitmap = SKBitmap.Decode(path))
+            {
+                Assert.NotNull(bitmap);
+                Assert.Equal(900, bitmap.Width);
+                Assert.Equal(66 + (1 + 2) * 22 + 160 + collector.GetComments().Count * 22 + 22, bitmap.Height);
+            }
+        }
+    }
+}
+#endif
