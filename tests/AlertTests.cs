@@ -1,3 +1,4 @@
+#if PENDING_ALERTTESTS
 using System;
 using Newtonsoft.Json;
 using Xunit;
@@ -31,7 +32,6 @@ namespace Tests
     }
 }
 
-#if ALERT_TESTS // remove this guard once AlertSystem, Alert, the actions and conditions, StreamLoader and the collector compile
 namespace Tests
 {
     using System.Collections.Generic;

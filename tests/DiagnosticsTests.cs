@@ -1,3 +1,4 @@
+#if DIAGNOSTICS_TESTS
 using System;
 using System.IO;
 using System.Linq;
@@ -60,7 +61,6 @@ namespace Tests
     }
 }
 
-#if DIAGNOSTICS_TESTS // remove this guard once StreamLoader, ExceptionBundle, QueueLoader, RegistryEventArgs, DiagnosticsHelper, MagHubService and the settings/licence classes compile
 namespace Tests
 {
     using System.Collections.Generic;

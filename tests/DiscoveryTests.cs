@@ -32,7 +32,6 @@ namespace Tests
         }
     }
 
-#if DISCOVERY_TESTS // remove this guard once CoreLib.cs compiles (PageTree needs its IPingServer, TextFileResolver, ToolbarContext)
     public partial class DiscoveryTests
     {
         const string Setup = "ip link set lo up; ip link add v0 type veth peer name v1; ip link set v1 up; "
@@ -119,5 +118,4 @@ namespace Tests
             Assert.Equal("0.05", line[6]);
         }
     }
-#endif
 }

@@ -1,4 +1,3 @@
-#if ENGINE_TESTS // remove this guard once StreamLoader, the collector and SessionStore compile (they wait on the stores, hub and graph merges)
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -172,4 +171,3 @@ namespace Tests
         }
     }
 }
-#endif

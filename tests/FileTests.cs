@@ -1,4 +1,3 @@
-#if FILE_TESTS // remove this guard once ConnectionProvider, StoreDictionary and ComponentConverter compile (they wait on the helpers of issue 5)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -301,4 +300,3 @@ namespace Tests
         }
     }
 }
-#endif

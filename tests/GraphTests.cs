@@ -1,9 +1,9 @@
+#if PENDING_GRAPHTESTS
 // Guarded until the engine files compile (the graph path itself compiles once the whole engine
 // does). Run with a build of the whole engine, the test reaches CommandSite's drawing and stops
 // there: AddinLayout's palette is read from hidden strings (SymbolList.QuoteDirectory(55996) and
 // the others given to RgbColor.FromHex), and so is the number format of the route table's latency
 // cells (QueueService, 47404); the stand-in's tokens are neither colours nor formats.
-#if GRAPH_TESTS
 namespace Tests
 {
     using System;

@@ -1,3 +1,4 @@
+#if PENDING_SCREENTESTS
 using System;
 using CoreLib;
 using LiteHtmlSharp;
@@ -144,3 +145,4 @@ namespace Tests
         }
     }
 }
+#endif

@@ -1,4 +1,3 @@
-#if SETTINGS_LICENSE_TESTS // remove this guard once SettingStorage, TreeNodeAttribute and FunctionInfo compile (they wait on the contract types and helpers)
 using System;
 using System.IO;
 using System.Linq;
@@ -328,4 +327,3 @@ namespace Tests
         }
     }
 }
-#endif

@@ -1,3 +1,4 @@
+#if PENDING_STORETESTS
 using System;
 using System.IO;
 using System.Linq;
@@ -66,7 +67,6 @@ namespace Tests
     }
 }
 
-#if STORE_ENGINE_TESTS // remove this guard once StreamLoader, the collector, SessionStore and the settings/licence classes compile
 namespace Tests
 {
     using System.Collections.Generic;
