@@ -819,9 +819,8 @@ namespace CoreLib
             {
                 var closeStatus = collectorRaw.Close(false);
             }
-            // The remote CloseCollector call is made without the collector ID, and it runs whether
-            // or not a local proxy was found.
-            DoRemoteFunction(nameof(CloseCollector));
+            // The remote CloseCollector call runs whether or not a local proxy was found.
+            DoRemoteFunction(nameof(CloseCollector), collectorID);
         }
 
         public Task ClearAssistant(string collectorID)
