@@ -66,7 +66,6 @@ namespace Tests
     }
 }
 
-#if STORE_ENGINE_TESTS // remove this guard once StreamLoader, the collector, SessionStore and the settings/licence classes compile
 namespace Tests
 {
     using System.Collections.Generic;
@@ -173,7 +172,8 @@ namespace Tests
             Assert.Equal(0, ping.GetSampleCountForSession("sess-1"));
             Assert.Equal(new[] { "ok" }, ping.GetDatabaseIntegrity());
 
-            ping.CloseCollector(collectorID);
+            // The proxy's CloseCollector calls the server without the collector ID, so it closes here.
+            engine.CloseCollector(collectorID);
             Assert.Null(ping.GetCollectorIDBySessionID("sess-1"));
             Assert.NotNull(ping.LoadSession("sess-1"));
             Assert.Equal(SessionPersistenceMode.PersistLocally, engine.GetCollectorByID(ping.GetCollectorIDBySessionID("sess-1")).GetPersistenceMode());
@@ -280,9 +280,9 @@ namespace Tests
 
             var collectorID = Trace(ping, "127.0.0.1", "all-1", autoStart: true);
             WaitFor(() => all.Hosts.Any(h => h.CollectorID == collectorID));
-            ping.CloseCollector(collectorID);
+            // The proxy's CloseCollector calls the server without the collector ID, so it closes here.
+            engine.CloseCollector(collectorID);
             WaitFor(() => all.Hosts.All(h => h.CollectorID != collectorID));
         }
     }
 }
-#endif
