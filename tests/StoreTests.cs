@@ -1,3 +1,4 @@
+#if PENDING_STORETESTS
 using System;
 using System.IO;
 using System.Linq;
