@@ -1,4 +1,3 @@
-#if PENDING_STORETESTS
 using System;
 using System.IO;
 using System.Linq;
