@@ -5,8 +5,8 @@ namespace Seldevel.Persistence
     [Contract(1)]
     public enum SessionPersistenceMode
     {
-        AdHoc,
-        PersistLocally
+        PersistLocally,
+        AdHoc
     }
 
     [Contract(1)]
