@@ -1,9 +1,3 @@
-#if PENDING_GRAPHTESTS
-// Guarded until the engine files compile (the graph path itself compiles once the whole engine
-// does). Run with a build of the whole engine, the test reaches CommandSite's drawing and stops
-// there: AddinLayout's palette is read from hidden strings (SymbolList.QuoteDirectory(55996) and
-// the others given to RgbColor.FromHex), and so is the number format of the route table's latency
-// cells (QueueService, 47404); the stand-in's tokens are neither colours nor formats.
 namespace Tests
 {
     using System;
@@ -111,6 +105,11 @@ namespace Tests
             Assert.Equal(points.Max(b => b.AverageLatency), graph.MaxLatency);
         }
 
+#if PENDING_GRAPHTESTS
+        // Held out: the drawing stops at CommandSite's first colour. AddinLayout's palette is read
+        // from hidden strings (SymbolList.QuoteDirectory(55996) and the others given to
+        // RgbColor.FromHex), and so is the number format of the route table's latency cells
+        // (QueueService, 47404); the stand-in's tokens are neither colours nor formats.
         [Fact]
         public void TheGraphOfARunningTraceShowsItsRouteTableAndTimeGraphWithItsSamples()
         {
@@ -142,6 +141,6 @@ namespace Tests
                 Assert.Equal(66 + (1 + 2) * 22 + 160 + collector.GetComments().Count * 22 + 22, bitmap.Height);
             }
         }
+#endif
     }
 }
-#endif
