@@ -1,6 +1,5 @@
 using System;
 using Seldevel.Licensing;
-using Seldevel.Model;
 using Seldevel.Providers;
 
 namespace CoreLib
@@ -16,21 +15,15 @@ namespace CoreLib
         public static event Action OptionsChanged;
 
         /// <summary>
-        /// The name column first, then one right-aligned column per numeric stat, in the order
-        /// the stat set lists them; the summary grid also shows the agent column.
+        /// The tree's column classes: the name column, the probe counts and loss, then the
+        /// latencies (current, average, minimum, maximum, jitter); each says whether it shows by
+        /// default. The summary grid also has the agent column.
         /// </summary>
         public static TreeNodeConverter AllocateDirectory(string columns, LicenseStatusMode mode, ConnectionLayout statDefs)
         {
             var result = new TreeNodeConverter { StatDefs = statDefs };
-            result.Add(new ClientStack());
-            foreach (IHostStatDef def in new IHostStatDef[] { statDefs.LastLatency, statDefs.Jitter, statDefs.Average, statDefs.Minimum, statDefs.Maximum })
-            {
-                result.Add(new QueueService { Name = def.Name, Caption = def.Name, MenuCaption = def.Name, StatsNeeded = new[] { def.Name }, Visible = true, CanChangeVisible = true, PublishAssembly = 60f });
-            }
-            foreach (IHostStatDef def in new IHostStatDef[] { statDefs.TotalPacketCount, statDefs.LostPacketCount })
-            {
-                result.Add(new ResourceInfo { Name = def.Name, Caption = def.Name, MenuCaption = def.Name, StatsNeeded = new[] { def.Name }, Visible = true, CanChangeVisible = true, PublishAssembly = 60f });
-            }
+            result.AddRange(new PageQueue[] { new ClientStack(), new FileType(), new ImageQueue(), new ComponentManager(),
+                new NodeService(), new DiskHelper(), new DriveToken(), new SolutionOptions(), new ClientCollection() });
             if (columns == PrecisionConverter.SUMMARYCOLUMNS)
             {
                 result.Add(new ToolbarLayout());
