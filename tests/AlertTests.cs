@@ -1,4 +1,3 @@
-#if PENDING_ALERTTESTS
 using System;
 using Newtonsoft.Json;
 using Xunit;
@@ -102,6 +101,66 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// The alert store in memory: one dictionary of saved configs by ID (IDs assigned as
+        /// FormSet's saves assign them) and the alert log.
+        /// </summary>
+        private class MemoryAlertStore : SolutionFactory
+        {
+            private readonly Dictionary<int, object> configs = new Dictionary<int, object>();
+            private readonly List<AlertLogEntry> log = new List<AlertLogEntry>();
+            private int lastID;
+
+            private int Save(int id, object config)
+            {
+                lock (configs)
+                    configs[id = id == 0 ? ++lastID : id] = config;
+                return id;
+            }
+
+            private void Delete(string id)
+            {
+                lock (configs)
+                    configs.Remove(int.Parse(id));
+            }
+
+            public void QuoteDirectory(AlertComponentConfigBundle bundle)
+            {
+                BuildCondition(bundle.ConditionConfig);
+                bundle.ActionConfigs.ForEach(ViewOutline);
+                bundle.AlertConfig.ConditionID = bundle.ConditionConfig.ID;
+                bundle.AlertConfig.ActionIDs = bundle.ActionConfigs.Select(a => a.ID).ToList();
+                DisposeAddin(bundle.AlertConfig);
+            }
+
+            public void AllocateDirectory(HostMaskAlertBinding f) => f.ID = Save(f.ID, f);
+            public void PublishAssembly(SessionHostAlertBinding f) => f.ID = Save(f.ID, f);
+            public void DisposeAddin(AlertConfig f) => f.ID = Save(f.ID, f);
+            public void BuildCondition(AlertConditionConfig f) => f.ID = Save(f.ID, f);
+            public void ViewOutline(AlertActionConfig f) => f.ID = Save(f.ID, f);
+            public void TestDeployment(string id) => Delete(id);
+            public void RebuildConfig(string id) => Delete(id);
+            public void ChangeDomain(string id) => Delete(id);
+            public void RegisterForm(string id) => Delete(id);
+            public void ClearAssistant(string id) => Delete(id);
+            public AlertConfigCollections FindConfig() => new AlertConfigCollections();
+
+            public void LoadVector(AlertLogEntry entry, int max)
+            {
+                lock (configs)
+                {
+                    entry.ID = ++lastID;
+                    log.Add(entry);
+                }
+            }
+
+            public IEnumerable<AlertLogEntry> DisconnectImage()
+            {
+                lock (configs)
+                    return log.ToList();
+            }
+        }
+
         private void Start(bool trace = true)
         {
             Directory.CreateDirectory(dataFolder);
@@ -117,7 +176,7 @@ namespace Tests
             var server = new InProcessServerTransport();
             engine = new StreamLoader(server, "PingServer", store, storage, false) { EffectiveMode = () => licence.GetCurrent().EffectiveMode };
             started.Add(engine);
-            alerts = new AlertSystem(store.AlertConfigStorage, engine, licence, server);
+            alerts = new AlertSystem(new MemoryAlertStore(), engine, licence, server);
             started.Add(alerts);
             alerts.ContextException += e => Console.WriteLine("alert error: " + e.Message);
 
@@ -127,6 +186,7 @@ namespace Tests
             alerts.RegisterConditionFactory<RouteHasIPCondition>("routecontains", "Route Contains IP Address");
             alerts.RegisterConditionFactory<StatesCondition>("states", "States");
             foreach (Func<AlertAction> create in new Func<AlertAction>[] { () => new LogToFile(), () => new WebRestCall(), () => new EmailAlertAction(), () => new ScriptedAlertAction(),
+                () => new ModifySummary(), () => new SavePP2Action(), () => new TrayNotification(),
                 () => new PlaySound { HandleSoundCallback = file => { lock (sounds) sounds.Add(file); } } })
                 alerts.AlertActions.Add(create().TypeID, new AlertActionType { Name = create().TypeName, Constructor = create });
 
@@ -160,6 +220,22 @@ namespace Tests
 
         private List<AlertLogEntry> Log(Alert alert) => alerts.GetAlertLogEntries().Where(e => e.AlertID == alert.AlertID).OrderBy(e => e.ID).ToList();
 
+        /// <summary>
+        /// The start joins AlertSystem on the program's store, FormSet: saving a new alert asks it
+        /// for the new row's ID through DomainInvoker.QuoteDirectory, whose SQL is a hidden
+        /// string; the job ends there. The alert log still reads.
+        /// </summary>
+        [Fact]
+        public void SavingThroughTheStartEndsAtTheHiddenRowIdQuery()
+        {
+            var program = Seldevel.Program.Start(dataFolder, TextWriter.Null).Result;
+            started.Add(program);
+            var bundle = new AlertComponentConfigBundle { AlertConfig = new AlertConfig { Name = "hidden" }, ConditionConfig = new LatencySampleCountCondition().GetConfig() };
+            var error = Assert.ThrowsAny<Microsoft.Data.Sqlite.SqliteException>(() => program.Connection.AlertSystem.SaveAlertConfigs(new[] { bundle }));
+            Assert.Contains(SymbolList.QuoteDirectory(24389), error.Message);
+            Assert.Empty(program.Connection.AlertSystem.GetAlertLogEntries());
+        }
+
         [Fact]
         public void LatencyOverNFiresBelowTheRealLatencyAndStaysQuietAbove()
         {
@@ -192,7 +268,12 @@ namespace Tests
             {
                 var c = (LatencyOverTimeCondition)a.Condition; c.OverMS = 0; c.PercentOver = 1; c.SecondsToExamine = 10;
             });
+            Alert quiet = NewAlert("play_sound_alert", "latencyovertime", a =>
+            {
+                var c = (LatencyOverTimeCondition)a.Condition; c.OverMS = 10000; c.PercentOver = 1; c.SecondsToExamine = 10;
+            });
             WaitFor(() => Log(alert).Any(e => e.ConditionState == ConditionTriggeredState.FailChanged));
+            Assert.Empty(Log(quiet));
         }
 
         [Fact]
@@ -229,13 +310,14 @@ namespace Tests
             var end = NewAlert("play_sound_alert", "states", a => { }, ConditionStateTrigger.WhenAlertConditionsEnd);
             var fail = NewAlert("play_sound_alert", "states", a => { }, ConditionStateTrigger.EachTimeAlertConditionsFail);
             var pass = NewAlert("play_sound_alert", "states", a => { }, ConditionStateTrigger.EachTimeAlertConditionsPass);
-            WaitFor(() => Log(pass).Count >= 3, 30);
+            WaitFor(() => Log(end).Count >= 2 && Log(pass).Count >= 4, 30);
 
+            // A new alert starts passing; the states then go fail, fail, pass, pass, fail, pass, pass...
             Func<Alert, ConditionTriggeredState[]> states = a => Log(a).Select(e => e.ConditionState).ToArray();
             Assert.Equal(new[] { ConditionTriggeredState.FailChanged, ConditionTriggeredState.FailChanged }, states(start));
-            Assert.Equal(new[] { ConditionTriggeredState.PassChanged }, states(end));
+            Assert.Equal(new[] { ConditionTriggeredState.PassChanged, ConditionTriggeredState.PassChanged }, states(end));
             Assert.Equal(new[] { ConditionTriggeredState.FailChanged, ConditionTriggeredState.Fail, ConditionTriggeredState.FailChanged }, states(fail));
-            Assert.Equal(new[] { ConditionTriggeredState.PassChanged, ConditionTriggeredState.Pass, ConditionTriggeredState.Pass }, states(pass).Take(3));
+            Assert.Equal(new[] { ConditionTriggeredState.PassChanged, ConditionTriggeredState.Pass, ConditionTriggeredState.PassChanged, ConditionTriggeredState.Pass }, states(pass).Take(4));
         }
 
         [Fact]
@@ -282,9 +364,57 @@ namespace Tests
             Assert.Contains(alert.Name, message.Result);
             smtp.Stop();
 
-            Alert bad = alerts.CreateNewAlert("email_alert", "latencycount");
-            ((EmailAlertAction)bad.Actions[0]).To = "not an address((";
-            Assert.StartsWith("One of the email addresses speficied is invalid", alerts.TestAlert(bad.Actions[0], bad, new AlertTarget { SessionID = sessionID, HostID = hostID }));
+            const string invalid = "One of the email addresses speficied is invalid";
+            Alert bad = NewAlert("email_alert", "latencycount", a =>
+            {
+                var c = (LatencySampleCountCondition)a.Condition; c.OverMS = 0; c.SamplesToExamine = 1; c.SamplesOver = 1;
+                ((EmailAlertAction)a.Actions[0]).To = "not an address((";
+            });
+            WaitFor(() => Log(bad).Any(e => e.ActionDesc.StartsWith(invalid)));
+            Assert.StartsWith(invalid, alerts.TestAlert(bad.Actions[0], bad, new AlertTarget { SessionID = sessionID, HostID = hostID }));
+        }
+
+        [Fact]
+        public void ModifySummaryAddsTheHostAndSavePP2WritesTheTrace()
+        {
+            Start();
+            ISummary summary = engine.CreateNewSummary("alerted");
+            string file = Path.Combine(dataFolder, "saved.pp2");
+            NewAlert("modify_summary", "latencycount", a =>
+            {
+                var c = (LatencySampleCountCondition)a.Condition; c.OverMS = 0; c.SamplesToExamine = 1; c.SamplesOver = 1;
+                ((ModifySummary)a.Actions[0]).SummaryID = summary.UniqueID;
+            });
+            NewAlert("save_pp2_alert", "latencycount", a =>
+            {
+                var c = (LatencySampleCountCondition)a.Condition; c.OverMS = 0; c.SamplesToExamine = 1; c.SamplesOver = 1;
+                var save = (SavePP2Action)a.Actions[0]; save.PP2Path = file; save.SecondsToSave = 60;
+            });
+            WaitFor(() => summary.Hosts.Any(h => h.HostID == hostID));
+            WaitFor(() => File.Exists(file) && new FileInfo(file).Length > 0);
+        }
+
+        /// <summary>
+        /// The tray note is a client-side action: the server only logs it and sends it to the
+        /// client through the IconContext proxy's event.
+        /// </summary>
+        [Fact]
+        public void TrayNotificationReachesTheClientProxy()
+        {
+            Start();
+            var proxy = new IconContext("AlertSystem", new InProcessClientTransport((InProcessServerTransport)alerts.Transport));
+            started.Add(proxy);
+            var fired = new List<IClientAlertActionEventArgs>();
+            proxy.ClientAlertActionFired += e => { lock (fired) fired.Add(e); };
+            Alert alert = NewAlert("DAA1BAB9-785F-4E71-AA10-87C6AEBF8AB6", "latencycount", a =>
+            {
+                var c = (LatencySampleCountCondition)a.Condition; c.OverMS = 0; c.SamplesToExamine = 1; c.SamplesOver = 1;
+            });
+            WaitFor(() => { lock (fired) return fired.Any(); });
+            Assert.Equal(alert.AlertID, fired[0].AlertID);
+            Assert.False(fired[0].ConditionStatePassed);
+            Assert.Contains("ChangeIconRed", fired[0].SerializedAlertAction);
+            Assert.StartsWith("Cancelling host stub testing", Log(alert)[0].ActionDesc);
         }
 
         /// <summary>
@@ -357,4 +487,3 @@ namespace Tests
         }
     }
 }
-#endif

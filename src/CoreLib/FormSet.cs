@@ -577,7 +577,7 @@ public class FormSet : SolutionFactory {
 	}
 
 	public IEnumerable<AlertLogEntry> DisconnectImage () {
-		return db.QuoteDirectory(DisconnectImage);
+		return db.QuoteDirectory(conn => DisconnectImage(conn).ToList());
 	}
 
 	/// <summary>
