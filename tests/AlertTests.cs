@@ -274,6 +274,8 @@ namespace Tests
             });
             WaitFor(() => Log(alert).Any(e => e.ConditionState == ConditionTriggeredState.FailChanged));
             Assert.Empty(Log(quiet));
+            Assert.Equal("Played 'buzzer.mp3'", Log(alert)[0].ActionDesc);
+            lock (sounds) Assert.Contains("buzzer.mp3", sounds);
         }
 
         [Fact]
