@@ -1,4 +1,3 @@
-#if PENDING_SCREENTESTS
 using System;
 using CoreLib;
 using LiteHtmlSharp;
@@ -59,6 +58,7 @@ namespace Tests
             Assert.Equal("<ul><li>alpha</li><li>beta</li></ul>", html);
         }
 
+        [MetaUI.MetaSettingOption(MetaUI.MemberInclusion.OptOut)]
         public class PageSettings
         {
             public string Target { get; set; } = "127.0.0.1";
@@ -145,4 +145,3 @@ namespace Tests
         }
     }
 }
-#endif
