@@ -150,7 +150,33 @@ namespace Seldevel
                 ["validate"] = a => licenceProxy.CanApplyLicenseKey(a[1], out LicenseDetails details, out string error) ? "valid" : error,
                 ["apply"] = a => { licenceProxy.ApplyLicense(a[1], Enum.Parse<LicenseStatusMode>(a[2], true)); return Connection.License.EffectiveMode; },
                 ["mode"] = a => licenceProxy.ChangeEffectiveMode(Enum.Parse<LicenseStatusMode>(a[1], true)).EffectiveMode,
+                ["save"] = a => { File.WriteAllBytes(a[2], Server.SavePP2(a[1], default, default, -1, Connection.License).Result); return $"{a[2]} samples={Collector(a[1]).Entities.SampleSets.Count}"; },
+                ["load"] = a => Load(File.ReadAllBytes(a[1]), a.Length > 2 ? a[2] : null),
+                ["csv"] = a => { using (var file = File.Create(a[2])) Engine.SaveCsv(a[1], file, a.Length > 3 && a[3] == "wide"); return a[2]; },
+                ["workspace"] = a => Workspace(a[1]),
             };
+        }
+
+        /// <summary>
+        /// Imports a trace file or pcap capture as a new session and returns its collector ID. The
+        /// proxy's progress event is named by a hidden string, so progress is read on the server side.
+        /// </summary>
+        string Load(byte[] file, string sessionID)
+        {
+            IProgressInfo progress = Server.CreateProgressInfo();
+            Engine.DetachPackage(progress.LoaderID).ProgressChanged += p => output.WriteLine($"progress {p.ProgressPercent:0}%");
+            string id = Server.LoadPP2(file, progress.LoaderID, -1, true, sessionID, string.Empty).Result;
+            return $"{id} {Collector(id).OriginalTarget} samples={Server.GetSampleCountForSession(Collector(id).SessionID)}";
+        }
+
+        /// <summary>
+        /// Imports a workspace (a zip of trace files with its workspace JSON) as a new squad.
+        /// </summary>
+        object Workspace(string path)
+        {
+            DriveFactory import = DriveSet.QuoteDirectory(Server, path, true, e => output.WriteLine(e.Message));
+            DomainOptions result = import.ImportTask.Value.Result;
+            return $"{result.NewSquad.Guid} {result.NewSquad.Description} files={((ToolboxOptions)import.ImportOperation).Count}";
         }
 
         /// <summary>

@@ -298,5 +298,63 @@ namespace Tests
             Assert.False(outline.DynamicContext.Failed, outline.DynamicContext.Message);
             Assert.NotEmpty(progress);
         }
+
+        /// <summary>
+        /// Drives the start (Program.Start and Run) in a new data folder; returns its output lines.
+        /// </summary>
+        static string[] RunStart(Action<Seldevel.Program, string, StringWriter> script)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "file-tests-" + Guid.NewGuid().ToString("N"));
+            var output = new StringWriter();
+            using (var program = Seldevel.Program.Start(folder, output).Result)
+            {
+                script(program, folder, output);
+            }
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            Directory.Delete(folder, true);
+            return output.ToString().Split('\n').Select(l => l.Trim()).ToArray();
+        }
+
+        [Fact]
+        public void TraceSavedFromTheStartLoadsAsANewSessionAndADamagedOneIsRefused()
+        {
+            int count = 0;
+            var lines = RunStart((program, folder, output) =>
+            {
+                string file = Path.Combine(folder, "trace");
+                program.Run("trace 127.0.0.1 1");
+                string id = output.ToString().Trim();
+                System.Threading.Thread.Sleep(3000);
+                program.Run("pause " + id);
+                program.Run($"save {id} {file}");
+                var bytes = File.ReadAllBytes(file);
+                count = Load(bytes).Entities.SampleSets.Count;
+                program.Run("load " + file);
+                bytes[1] ^= 0x01;
+                File.WriteAllBytes(file, bytes);
+                program.Run("load " + file);
+            });
+            Assert.Contains("progress 100%", lines);
+            Assert.Contains(lines, l => l.StartsWith("ICollector/") && l.EndsWith(" 127.0.0.1 samples=" + count));
+            Assert.Contains("SerializeInvalidPP2Format", lines);
+        }
+
+        [Fact]
+        public void WorkspaceZipOfTraceFilesImportsAsANewSquad()
+        {
+            var lines = RunStart((program, folder, output) =>
+            {
+                string zip = Path.Combine(folder, "workspace.zip");
+                using (var archive = new ZipArchive(File.Create(zip), ZipArchiveMode.Create))
+                {
+                    using (var json = new StreamWriter(archive.CreateEntry(SymbolList.QuoteDirectory(4428)).Open()))
+                        json.Write("{\"SquadDescription\":\"loopback\"}");
+                    using (var trace = archive.CreateEntry("trace.pp2").Open())
+                        trace.Write(Save(TraceOfLoopback(3)));
+                }
+                program.Run("workspace " + zip);
+            });
+            Assert.Contains(lines, l => Guid.TryParse(l.Split(' ')[0], out _) && l.Contains(" loopback files="));
+        }
     }
 }
