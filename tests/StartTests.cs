@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using Xunit;
 
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>
