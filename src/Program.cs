@@ -14,6 +14,7 @@ using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Licensing;
 using Seldevel.Model;
+using Seldevel.Persistence;
 using Seldevel.Settings;
 
 namespace Seldevel
@@ -33,6 +34,7 @@ namespace Seldevel
         public TreeNodeAttribute Licence;
         public ServerConnection Connection;
         FunctionInfo licenceProxy;
+        PageTree scanner;
 
         public static async Task Main(string[] args)
         {
@@ -117,6 +119,23 @@ namespace Seldevel
             return Engine.GetCollectorByID(id) as ComponentConverter ?? throw new ArgumentException("no collector " + id);
         }
 
+        static string Squad(ISquad s) => s == null ? "no squad" : $"{s.Guid} {s.Description}{(s.IsCurrentlyRunning ? " running" : "")}";
+
+        static string Summary(ISummary s) => s == null ? "no summary" : $"{s.UniqueID} {s.Name} hosts={string.Join(",", s.Hosts.Select(h => h.CollectorID + "/" + h.HostID))} config={s.ConfigurationID}";
+
+        /// <summary>
+        /// The discovery controller for scans from this machine, made on first use.
+        /// </summary>
+        PageTree Scanner()
+        {
+            if (scanner == null)
+            {
+                scanner = Add(PageTree.CreateLocal());
+                scanner.Error += e => output.WriteLine(e.Message);
+            }
+            return scanner;
+        }
+
         static TimeSpan Seconds(string text) => TimeSpan.FromSeconds(double.Parse(text));
 
         Dictionary<string, Func<string[], object>> Commands()
@@ -139,6 +158,37 @@ namespace Seldevel
                 ["rename"] = a => { Collector(a[1]).RenameHost(int.Parse(a[2]), a[3]); return Collector(a[1]).GetHost(int.Parse(a[2])).PreferredName; },
                 ["comment"] = a => Collector(a[1]).UpdateComment(new CommandInfo { Date = DateTime.UtcNow, Contents = string.Join(" ", a.Skip(2)) }, CommentAction.Add).Contents,
                 ["comments"] = a => Collector(a[1]).GetComments().Select(c => $"{c.Date:u} {c.Contents}"),
+                ["sessions"] = a => Server.GetAllStoredSessions().Select(s => $"{s.SessionID} {s.OriginalTarget} {s.State} {s.PersistenceMode}"),
+                ["load"] = a => Server.LoadSession(a[1]),
+                ["delete"] = a => Server.DeleteSession(a[1]) ?? "deleted",
+                ["samples"] = a => Server.GetSampleCountForSession(a[1]),
+                ["persist"] = a => { Collector(a[1]).SetPersistenceMode(Enum.Parse<SessionPersistenceMode>(a[2], true)).Wait(); return Collector(a[1]).GetPersistenceMode(); },
+                ["closeadhoc"] = a => { Server.CloseAdHocsSessions(); return Server.CollectorCount(); },
+                ["integrity"] = a => Server.GetDatabaseIntegrity(),
+                ["datafolder"] = a => Server.GetCustomDataFolder(),
+                ["squad"] = a => Squad(Server.StartNewSquad(string.Join(" ", a.Skip(1)))),
+                ["squadrename"] = a => { Server.RenameSquad(string.Join(" ", a.Skip(1))); return Squad(Server.GetRunningSquad()); },
+                ["squadrenameother"] = a => { Server.RenameOtherSquad(a[1], string.Join(" ", a.Skip(2))); return "renamed"; },
+                ["squadopen"] = a => Server.OpenSquad(a[1]).Status,
+                ["squaddelete"] = a => { Server.DeleteSquad(a[1]); return "deleted"; },
+                ["squads"] = a => Server.GetAllStoredSquads().Select(Squad),
+                ["squadrunning"] = a => Squad(Server.GetRunningSquad()),
+                ["squadclose"] = a => { Server.CloseDownSquad(); return "closed"; },
+                ["alltargets"] = a => Summary(Server.GetAllTargetsSummary()),
+                ["summary"] = a => Summary(Server.CreateNewSummary(string.Join(" ", a.Skip(1)))),
+                ["summaryauto"] = a => Summary(Server.CreateNewSummaryAutoNamed()),
+                ["summaries"] = a => Server.GetAllSummaryDetails().Cast<SummaryDetails>().Select(d => $"{d.UniqueID} {d.Name} hosts={d.Hosts?.Count} config={d.ConfigurationID}"),
+                ["summaryfind"] = a => Summary(Server.FindSummaryByUniqueID(a[1])),
+                ["summaryadd"] = a => { Server.AddHostToSummary(a[1], a[2], int.Parse(a[3])); return "added"; },
+                ["summaryremove"] = a => { Server.FindSummaryByUniqueID(a[1]).RemoveHost(a[2], int.Parse(a[3])); return Summary(Server.FindSummaryByUniqueID(a[1])); },
+                ["summaryremovesession"] = a => { Server.FindSummaryByUniqueID(a[1]).RemoveAllHostsFromSession(a[2]); return Summary(Server.FindSummaryByUniqueID(a[1])); },
+                ["summaryrename"] = a => { Server.FindSummaryByUniqueID(a[1]).Name = string.Join(" ", a.Skip(2)); return Summary(Server.FindSummaryByUniqueID(a[1])); },
+                ["summaryconfig"] = a => { Server.FindSummaryByUniqueID(a[1]).SetConfigIDAsync(a[2]).Wait(); return Summary(Server.FindSummaryByUniqueID(a[1])); },
+                ["summarydelete"] = a => { Server.DeleteSummary(a[1]); return "deleted"; },
+                ["summariesdelete"] = a => { Server.DeleteAllSummaries(); return "deleted"; },
+                ["scan"] = a => { Scanner().StartScan(); return Scanner().IsRunning ? "scanning" : "not started"; },
+                ["scanstop"] = a => { Scanner().StopScan(); return Scanner().IsRunning ? "scanning" : "stopped"; },
+                ["devices"] = a => Scanner().GetProgressLog()?.Select(l => l.Replace((char)179, ' ')) ?? new[] { "no scan running" },
                 ["statdefs"] = a => Server.GetAllHostStatDefs().Result.Select(d => d.Name),
                 ["settings"] = a => Server.GetSettingMetaUI(a.Length > 1 ? a[1] : null).Settings,
                 ["set"] = a => SaveSetting(a[1], string.Join(" ", a.Skip(2))),

@@ -1257,6 +1257,7 @@ namespace CoreLib
 
             CloseDownSquad();
             lSquad.IsCurrentlyRunning = true;
+            serverType.SquadStorage.PublishAssembly(lSquad);
             firstSquad = lSquad;
             foreach (var lSession in serverType.SquadStorage.DisposeAddin(lSquad.DbID))
             {
@@ -1280,7 +1281,10 @@ namespace CoreLib
         {
             CloseCollectors();
             if (firstSquad != null)
+            {
                 firstSquad.IsCurrentlyRunning = false;
+                serverType.SquadStorage.PublishAssembly(firstSquad);
+            }
             firstSquad = null;
         }
 
