@@ -1,4 +1,3 @@
-#if DIAGNOSTICS_TESTS
 using System;
 using System.IO;
 using System.Linq;
@@ -118,7 +117,7 @@ namespace Tests
             engine = new StreamLoader(server, ServerName, store, storage, false)
             {
                 EffectiveMode = () => licence.GetCurrent().EffectiveMode,
-                GetCurrentLicense = () => licence.GetCurrent()
+                GetCurrentLicense = () => (DriveSerializer)licence.GetCurrent()
             };
             started.Add(engine);
             var ping = new ReferenceDesigner(ServerName, new InProcessClientTransport(server));
@@ -176,7 +175,9 @@ namespace Tests
             var log = Path.Combine(dataFolder, "exceptions.json");
             using (var queue = new QueueLoader(log, path => { }))
                 queue.AllocateDirectory(bundle);
-            var saved = Assert.Single(ReadLog(log).Bundles);
+            ExceptionLogState state = null;
+            WaitFor(() => (state = ReadLog(log)) != null);
+            var saved = Assert.Single(state.Bundles);
             Assert.Equal(typeof(EmptySupportException).FullName, saved.ExceptionType);
             Assert.Contains("Collectors: 0 total / 0 running", saved.SystemState);
             Assert.Contains(saved.SystemState, line => line.StartsWith("OS: "));
@@ -259,16 +260,17 @@ namespace Tests
         }
 
         /// <summary>
-        /// The bundle's hash covers the exception types and stack traces, not the messages; the log
-        /// keeps the newest bundle per hash and every occurrence time, and the cloud-id filter gives
-        /// only bundles above the id.
+        /// The bundle's hash covers the chain of nested exceptions, not the messages; the log keeps
+        /// the newest bundle per hash and every occurrence time, and the cloud-id filter gives only
+        /// bundles above the id. Each exception's part of the hash is a hidden format string, so
+        /// here the other bundle differs by its chain.
         /// </summary>
         [Fact]
         public void BundleHashAndDedupeInTheLog()
         {
             var first = new ExceptionBundle(Thrown("first"));
             var again = new ExceptionBundle(Thrown("second"));
-            var other = new ExceptionBundle(new ArgumentException("never thrown"));
+            var other = new ExceptionBundle(new ArgumentException("never thrown", Thrown("inner")));
             Assert.Equal(first.StackTraceHash, again.StackTraceHash);
             Assert.NotEqual(first.StackTraceHash, other.StackTraceHash);
 
@@ -327,4 +329,3 @@ namespace Tests
         }
     }
 }
-#endif

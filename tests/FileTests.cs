@@ -200,6 +200,7 @@ namespace Tests
             public LicenseStatusMode EffectiveMode => LicenseStatusMode.Free;
             public EntitlementSource Source => default;
             public Seldevel.ExceptionManagement.ExceptionBundle ExceptionBundle => null;
+            public bool CloudConnectEnabled => false;
             public bool IsFreeMode() => true;
             public bool IsProMode() => false;
         }

@@ -21,6 +21,9 @@ namespace Seldevel.Licensing
         [Member(4)]
         ExceptionBundle ExceptionBundle { get; }
 
+        [Member(5)]
+        bool CloudConnectEnabled { get; }
+
         bool IsFreeMode();
 
         bool IsProMode();

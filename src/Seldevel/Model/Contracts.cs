@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using CoreLib;
+using MagHubClient;
 using Remoting;
 
 namespace Seldevel.Model
@@ -156,11 +157,21 @@ namespace Seldevel.Model
     [Contract(1)]
     public interface ISentinelConnectionInfo
     {
+        [Member(1)]
+        MagHubClientConnectionState ConnectionState { get; }
+
+        [Member(2)]
+        string LastConnectionErrorMessage { get; }
     }
 
     [Contract(1)]
     public interface IMagnetoConnectionInfo
     {
+        [Member(1)]
+        MagHubClientConnectionState ConnectionState { get; }
+
+        [Member(2)]
+        string LastConnectionErrorMessage { get; }
     }
 
     /// <summary>
