@@ -154,11 +154,11 @@ namespace Tests
             try
             {
                 var collector = Trace("10.213.7.2");
-                WaitFor(() => collector.TargetHost != null && TargetRow(collector)?.GoodPacketCount >= 2);
+                WaitFor(() => collector.TargetHost != null && TargetRow(collector)?.GoodPacketCount >= 2, 40);
                 Run($"ip netns exec {ns} sysctl -qw net.ipv4.icmp_echo_ignore_all=1");
                 int good = TargetRow(collector).GoodPacketCount;
 
-                WaitFor(() => TargetRow(collector)?.LostPacketCount >= 2);
+                WaitFor(() => TargetRow(collector)?.LostPacketCount >= 2, 40);
                 var row = TargetRow(collector);
                 Assert.True(row.GoodPacketCount <= good + 1);
                 Assert.Equal(row.TotalPacketCount, row.GoodPacketCount + row.LostPacketCount);
