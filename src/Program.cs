@@ -10,11 +10,16 @@ using MetaUI;
 using Remoting;
 using ScreenService;
 using Seldevel.Alerts;
+using Seldevel.Alerts.Actions;
+using Seldevel.Alerts.Conditions;
+using Seldevel.Alerts.ResponseActions;
 using Seldevel.Common;
 using Seldevel.Controller;
 using Seldevel.Licensing;
 using Seldevel.Model;
+using Seldevel.Model.Impl;
 using Seldevel.Persistence;
+using Seldevel.Providers;
 using Seldevel.Settings;
 
 namespace Seldevel
@@ -34,6 +39,8 @@ namespace Seldevel
         public TreeNodeAttribute Licence;
         public ServerConnection Connection;
         FunctionInfo licenceProxy;
+        AlertSystem alerts;
+        ScreenServer screens;
         PageTree scanner;
 
         public static async Task Main(string[] args)
@@ -70,6 +77,7 @@ namespace Seldevel
             program.Licence = program.Add(new TreeNodeAttribute(new ActivationStore(dataFolder), server));
             var settings = new SettingStorage(dataFolder, ReadResource);
             settings.EnsureDefaultSettingsCreated(program.Licence.GetCurrent().EffectiveMode);
+            DialogScope.ActiveStatus = program.Licence.GetCurrent().EffectiveMode.ToString();
             ServerSettings serverSettings = settings.GetServerSettings();
             if (string.IsNullOrEmpty(serverSettings.DatabaseFolder))
             {
@@ -80,18 +88,33 @@ namespace Seldevel
             var store = program.Add(new SessionStore(serverSettings.DatabaseFolder));
             StreamLoader engine = program.Engine = program.Add(new StreamLoader(server, PingServerName, store, settings, false));
             engine.EffectiveMode = () => program.Licence.GetCurrent().EffectiveMode;
+            engine.GetCurrentLicense = () => (DriveSerializer)program.Licence.GetCurrent();
             engine.SetExceptionBundleSystemStates = ControlConverter.SystemStates(engine, program.Licence);
             engine.ChangeAssembly += e => boundary.QuoteDirectory(new Seldevel.ExceptionManagement.ExceptionBundle(e));
             boundary.StrandedServerException += bundle => output.WriteLine(string.Join(" ", bundle.ExceptionMessages));
-            var alerts = program.Add(new AlertSystem(store.AlertConfigStorage, engine, program.Licence, server));
+            var alerts = program.alerts = program.Add(new AlertSystem(store.AlertConfigStorage, engine, program.Licence, server));
             alerts.ContextException += e => output.WriteLine(e.Message);
-            var screens = program.Add(new ScreenServer(new FolderRegistryInfo(), server));
+            Register<LatencyOverTimeCondition>(alerts);
+            Register<LatencySampleCountCondition>(alerts);
+            Register<RouteChangedCondition>(alerts);
+            Register<RouteHasIPCondition>(alerts);
+            Register<MOSCondition>(alerts);
+            foreach (Func<AlertAction> create in new Func<AlertAction>[] { () => new LogToFile(), () => new EmailAlertAction(), () => new WebRestCall(), () => new ScriptedAlertAction(),
+                () => new ModifySummary(), () => new SavePP2Action(), () => new PlaySound { HandleSoundCallback = file => output.WriteLine("sound " + file) }, () => new TrayNotification() })
+                alerts.AlertActions.Add(create().TypeID, new AlertActionType { Name = create().TypeName, Constructor = create });
+            var screens = program.screens = program.Add(new ScreenServer(new FolderRegistryInfo(), server));
 
             program.licenceProxy = new FunctionInfo(program.Licence.ContractID, client);
             program.Connection = await ServerConnection.Create(client, new ReferenceDesigner(PingServerName, client), program.licenceProxy,
                 new IconContext(alerts.ContractID, client), new AssistantLayout(screens.ContractID, client));
+            program.Connection.AlertSystem.ClientAlertActionFired += e => output.WriteLine($"tray: {e.AlertName} host {e.HostID} passed={e.ConditionStatePassed}");
             return program;
         }
+
+        /// <summary>
+        /// A condition kind goes under its own type ID and name, the ones its configs carry.
+        /// </summary>
+        static void Register<T>(AlertSystem alerts) where T : AlertCondition, new() => alerts.RegisterConditionFactory<T>(new T().TypeID, new T().TypeName);
 
         /// <summary>
         /// Resource files ship in the Resources folder beside the program.
@@ -204,7 +227,51 @@ namespace Seldevel
                 ["load"] = a => Load(File.ReadAllBytes(a[1]), a.Length > 2 ? a[2] : null),
                 ["csv"] = a => { using (var file = File.Create(a[2])) Engine.SaveCsv(a[1], file, a.Length > 3 && a[3] == "wide"); return a[2]; },
                 ["workspace"] = a => Workspace(a[1]),
+                ["alerttypes"] = a => alerts.AlertConditions.Values.Select(t => $"condition {t.ID} {t.Name}").Concat(alerts.AlertActions.Select(t => $"action {t.Key} {t.Value.Name}")),
+                ["alertsave"] = a => { Connection.AlertSystem.SaveAlertConfigs(new[] { NewAlert(a[1], a[2], a.Length > 3 ? a[3] : alerts.DefaultAlertConditionType).GetComponentConfigBundle() }); return "saved"; },
+                ["alerthost"] = a => { Connection.AlertSystem.AddHostToAlert(int.Parse(a[1]), a[2], int.Parse(a[3])); return "added"; },
+                ["alertmask"] = a => Connection.AlertSystem.AddMaskToAlert(int.Parse(a[1]), int.Parse(a[2]), a[3]) ?? "added",
+                ["alerts"] = a => Connection.AlertSystem.GetAllAlertConfigsForSession(a[1]).Select(c => $"alert {c.AlertID} host {c.HostID}").Append("total alerts " + Connection.AlertSystem.GetAlertConfigCount()),
+                ["alertlog"] = a => Connection.AlertSystem.GetAlertLogEntries().Select(e => $"{e.AlertID} {e.ConditionState} {e.ActionDesc}"),
+                ["actionname"] = a => alerts.GetAlertActionName(a[1]),
+                ["alerttest"] = a => { Alert alert = NewAlert("test", a[1], alerts.DefaultAlertConditionType); return alerts.TestAlert(alert.Actions[0], alert, new AlertTarget { SessionID = Collector(a[2]).SessionID, HostID = int.Parse(a[3]) }) ?? "tested"; },
+                ["emailsave"] = a => { var email = new MetaSettings(alerts.EmailSettings); email.GetSetting(a[1]).SetValue(string.Join(" ", a.Skip(2))); alerts.SaveEmailSettings(email); return "saved"; },
+                ["emailtest"] = a => alerts.TestEmailSettings(new MetaSettings(alerts.EmailSettings), a[1]) ?? "sent",
+                ["page"] = a => screens.GetPage(new NetworkDictionary { Page = a[1], EditableSettings = MetaSettings.Deserialize(Server.GetSettingMetaUI(null).Settings) }).HTML,
+                ["resource"] = a => screens.GetStringResource(a[1]),
+                ["graph"] = a => Graph(Collector(a[1]), a[2]),
+                ["bundle"] = a => { using (var log = new QueueLoader(a[1], p => { })) log.AllocateDirectory(Server.CreateSupportTicketExceptionBundle()); return a[1]; },
+                ["throwtest"] = a => { Server.ThrowTextException(); return "thrown"; },
+                ["hublink"] = a => { Server.UseMagHubConfigUrl(a[1], false); return "linked"; },
+                ["hubtest"] = a => $"{Server.TestMagnetoConfiguration(a[1]).Result} / {Server.TestSentinelConfiguration(a[1]).Result}",
+                ["hubstate"] = a => $"{Server.GetMagnetoConnectionInfo().Result.ConnectionState} {Server.GetMagnetoConnectionInfo().Result.LastConnectionErrorMessage} / {Server.GetSentinelConnectionInfo().Result.ConnectionState} {Server.GetSentinelConnectionInfo().Result.LastConnectionErrorMessage}",
             };
+        }
+
+        /// <summary>
+        /// A new alert of one action and one condition kind, not yet saved.
+        /// </summary>
+        Alert NewAlert(string name, string actionType, string conditionType)
+        {
+            Alert alert = alerts.CreateNewAlert(actionType, conditionType);
+            alert.Name = name;
+            return alert;
+        }
+
+        /// <summary>
+        /// Draws the collector's route table and time graphs as the client sees them into a PNG.
+        /// </summary>
+        string Graph(ComponentConverter collector, string path)
+        {
+            ClientSettings client = Engine.SettingStorage.GetClientSettings();
+            var columns = OutlineStack.AllocateDirectory(PrecisionConverter.TARGETCOLUMNS, Licence.GetCurrent().EffectiveMode, ConnectionLayout.StatU);
+            columns.StatDefs = new ConnectionLayout(Engine.GetAllHostStatDefs().Result);
+            using (var trace = new SymbolAttribute(Engine, Licence, client.GetDefaultConfiguration().DisplaySettings, client.General, columns, (action, timeout) => action()))
+            {
+                trace.ResolveWindow(collector, false);
+                CommandSite.SavePng(trace, path, 900, 160);
+            }
+            return path;
         }
 
         /// <summary>

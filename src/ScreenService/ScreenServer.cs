@@ -113,8 +113,8 @@ namespace ScreenService
             helper.Result.WorkingStateData = request.WorkingStateData;
 
             // An empty or single-character result counts as a failed render, and the fallback page
-            // is rendered instead; if that page also renders empty this recursion does not end.
-            if (string.IsNullOrEmpty(helper.Result.HTML) || helper.Result.HTML.Length <= 1)
+            // is rendered instead, once: a fallback page that also renders empty is returned as it is.
+            if ((string.IsNullOrEmpty(helper.Result.HTML) || helper.Result.HTML.Length <= 1) && !request.Page.StartsWith(SymbolList.QuoteDirectory(1406)))
             {
                 request.Page = SymbolList.QuoteDirectory(1406);
                 return GetPage(request);
