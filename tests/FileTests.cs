@@ -320,6 +320,7 @@ namespace Tests
         public void TraceSavedFromTheStartLoadsAsANewSessionAndADamagedOneIsRefused()
         {
             int count = 0;
+            string[] savedHosts = null, loadedHosts = null;
             var lines = RunStart((program, folder, output) =>
             {
                 string file = Path.Combine(folder, "trace");
@@ -328,15 +329,22 @@ namespace Tests
                 System.Threading.Thread.Sleep(3000);
                 program.Run("pause " + id);
                 program.Run($"save {id} {file}");
+                count = int.Parse(output.ToString().Trim().Split('=').Last());
                 var bytes = File.ReadAllBytes(file);
-                count = Load(bytes).Entities.SampleSets.Count;
                 program.Run("load " + file);
+                // The loaded session starts without its samples and hosts in memory; its hosts are
+                // the ones the engine's reader takes from the file.
+                savedHosts = HostAddresses((ComponentConverter)program.Engine.GetCollectorByID(id));
+                loadedHosts = HostAddresses(Load(bytes));
                 bytes[1] ^= 0x01;
                 File.WriteAllBytes(file, bytes);
                 program.Run("load " + file);
             });
             Assert.Contains("progress 100%", lines);
+            Assert.True(count > 1);
             Assert.Contains(lines, l => l.StartsWith("ICollector/") && l.EndsWith(" 127.0.0.1 samples=" + count));
+            Assert.NotEmpty(savedHosts);
+            Assert.Equal(savedHosts, loadedHosts);
             Assert.Contains("SerializeInvalidPP2Format", lines);
         }
 

@@ -78,7 +78,7 @@ namespace CoreLib
                 // Traces starting less than 10 seconds after traceTime are always created as new
                 // traces instead of continuing the reference route; e.g. traceTime 4 s ago forces
                 // a new one.
-                if ((DateTime.UtcNow - traceTime) < TimeSpan.FromSeconds(10))
+                if ((DateTime.UtcNow - traceTime) > TimeSpan.FromSeconds(10))
                 {
                     // force new trace if the last trace happened too close to this one...
                     // there's probably a good reason why this PT was called already so close... so to be safe we force a new trace
