@@ -75,13 +75,11 @@ namespace CoreLib
                 //
                 CollectorSettings settings = currentCollectorSettings();
                 bool forceNewTrace = false;
-                // Traces starting less than 10 seconds after traceTime are always created as new
-                // traces instead of continuing the reference route; e.g. traceTime 4 s ago forces
-                // a new one.
+                // traceTime is the entry's forced-pause threshold: a trace that runs more than 10
+                // seconds past it (the schedule stalled) is created as a new trace instead of
+                // continuing the reference route.
                 if ((DateTime.UtcNow - traceTime) > TimeSpan.FromSeconds(10))
                 {
-                    // force new trace if the last trace happened too close to this one...
-                    // there's probably a good reason why this PT was called already so close... so to be safe we force a new trace
                     forceNewTrace = true;
                 }
 
