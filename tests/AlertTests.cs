@@ -56,32 +56,16 @@ namespace Tests
     /// Alerts through AlertSystem as the start joins it, on a trace of 127.0.0.1: the conditions
     /// and actions registered as the start registers them, web and SMTP servers on loopback.
     /// </summary>
-    public class AlertTests : IDisposable
+    public class AlertTests : EngineTestBase
     {
-        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "alert-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly List<IDisposable> started = new List<IDisposable>();
+        public AlertTests() : base("alert") { }
+
         private readonly List<string> sounds = new List<string>();
         private StreamLoader engine;
         private AlertSystem alerts;
         private TreeNodeAttribute licence;
         private string sessionID = "alerts-1";
         private int hostID;
-
-        public void Dispose()
-        {
-            for (int i = started.Count - 1; i >= 0; i--)
-                started[i].Dispose();
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            if (Directory.Exists(dataFolder))
-                Directory.Delete(dataFolder, true);
-        }
-
-        private static string ReadResource(string name, bool required)
-        {
-            if (required)
-                throw new FileNotFoundException(name);
-            return null;
-        }
 
         /// <summary>
         /// A condition that goes through a fixed list of states, one per sample, then stays Off.
@@ -197,14 +181,6 @@ namespace Tests
                 WaitFor(() => collector.TargetHost != null && collector.GetHost(collector.TargetHost.HostID) != null);
                 hostID = collector.TargetHost.HostID;
             }
-        }
-
-        private static void WaitFor(Func<bool> condition, int seconds = 20)
-        {
-            var until = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition() && DateTime.UtcNow < until)
-                Thread.Sleep(100);
-            Assert.True(condition());
         }
 
         private Alert NewAlert(string actionType, string conditionType, Action<Alert> configure, ConditionStateTrigger trigger = null)

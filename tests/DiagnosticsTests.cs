@@ -77,32 +77,17 @@ namespace Tests
     /// server transport, the boundary-exception service beside it, the proxy on the client
     /// transport.
     /// </summary>
-    public class DiagnosticsTests : IDisposable
+    public class DiagnosticsTests : EngineTestBase
     {
+        public DiagnosticsTests() : base("diagnostics") { }
+
         private const string ServerName = "PingServer";
         private const string OverlordUrl = "https://127.0.0.1:8443/overlord/controller-1";
         private const string UnderlingUrl = "https://127.0.0.1:8443/underling/sentinel-1";
-        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "diagnostics-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly List<IDisposable> started = new List<IDisposable>();
         private InProcessServerTransport server;
         private TreeNodeAttribute licence;
         private SettingStorage storage;
         private StreamLoader engine;
-
-        public void Dispose()
-        {
-            for (int i = started.Count - 1; i >= 0; i--)
-                started[i].Dispose();
-            if (Directory.Exists(dataFolder))
-                Directory.Delete(dataFolder, true);
-        }
-
-        private static string ReadResource(string name, bool required)
-        {
-            if (required)
-                throw new FileNotFoundException(name);
-            return null;
-        }
 
         private IPingServer Start()
         {
@@ -152,14 +137,6 @@ namespace Tests
             }
         }
 
-        private static void WaitFor(Func<bool> condition)
-        {
-            var until = DateTime.UtcNow.AddSeconds(10);
-            while (!condition() && DateTime.UtcNow < until)
-                Thread.Sleep(50);
-            Assert.True(condition());
-        }
-
         /// <summary>
         /// The support bundle: made by the engine, filled by the system-state callback, written by
         /// QueueLoader as a JSON log holding the exception, the system state and the licence mode.
@@ -176,7 +153,7 @@ namespace Tests
             using (var queue = new QueueLoader(log, path => { }))
                 queue.AllocateDirectory(bundle);
             ExceptionLogState state = null;
-            WaitFor(() => (state = ReadLog(log)) != null);
+            WaitFor(() => (state = ReadLog(log)) != null, 10);
             var saved = Assert.Single(state.Bundles);
             Assert.Equal(typeof(EmptySupportException).FullName, saved.ExceptionType);
             Assert.Contains("Collectors: 0 total / 0 running", saved.SystemState);
@@ -255,7 +232,7 @@ namespace Tests
             await ping.DisableLocalAgent();
             Assert.Null((await ping.GetSentinelConnectionInfo()).LastConnectionErrorMessage);
 
-            WaitFor(() => { lock (configured) return configured.Count == 2; });
+            WaitFor(() => { lock (configured) return configured.Count == 2; }, 10);
             Assert.Equal(new[] { false, false }, configured);
         }
 
@@ -283,7 +260,7 @@ namespace Tests
                 queue.AllocateDirectory(again);
                 other.CloudID = 6;
                 queue.QuoteDirectory(other);
-                WaitFor(() => ReadLog(log)?.Bundles.Count == 2);
+                WaitFor(() => ReadLog(log)?.Bundles.Count == 2, 10);
 
                 var state = ReadLog(log);
                 Assert.Equal(2, state.Bundles.Count);

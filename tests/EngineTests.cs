@@ -19,14 +19,12 @@ namespace Tests
     /// The engine as the start joins it: real ICMP probes (root) to 127.0.0.1, or to an address in
     /// a network namespace the test makes; statistics read through the grid row DockingPaneHelper.
     /// </summary>
-    public class EngineTests : IDisposable
+    public class EngineTests : EngineTestBase
     {
-        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "engine-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly List<IDisposable> started = new List<IDisposable>();
         private readonly string sessionID = "engine-1";
         private StreamLoader engine;
 
-        public EngineTests()
+        public EngineTests() : base("engine")
         {
             Directory.CreateDirectory(dataFolder);
             var licence = new TreeNodeAttribute(new ActivationStore(dataFolder));
@@ -42,26 +40,10 @@ namespace Tests
             started.Add(engine);
         }
 
-        public void Dispose()
-        {
-            for (int i = started.Count - 1; i >= 0; i--)
-                started[i].Dispose();
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            Directory.Delete(dataFolder, true);
-        }
-
         private ComponentConverter Trace(string target)
         {
             engine.CreateNewTrace(target, IPAddress.Parse(target), null, null, TimeSpan.FromSeconds(1), sessionID, true);
             return engine.CleanWindow(sessionID);
-        }
-
-        private static void WaitFor(Func<bool> condition, int seconds = 20)
-        {
-            var until = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition() && DateTime.UtcNow < until)
-                Thread.Sleep(100);
-            Assert.True(condition());
         }
 
         /// <summary>

@@ -17,34 +17,9 @@ namespace Tests
     /// Graphs: the route table and the time graphs of a running trace of 127.0.0.1, drawn by
     /// CommandSite into a PNG file.
     /// </summary>
-    public class GraphTests : IDisposable
+    public class GraphTests : EngineTestBase
     {
-        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "graph-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly List<IDisposable> started = new List<IDisposable>();
-
-        public void Dispose()
-        {
-            for (int i = started.Count - 1; i >= 0; i--)
-                started[i].Dispose();
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            if (Directory.Exists(dataFolder))
-                Directory.Delete(dataFolder, true);
-        }
-
-        private static string ReadResource(string name, bool required)
-        {
-            if (required)
-                throw new FileNotFoundException(name);
-            return null;
-        }
-
-        private static void WaitFor(Func<bool> condition, int seconds = 30)
-        {
-            var until = DateTime.UtcNow.AddSeconds(seconds);
-            while (!condition() && DateTime.UtcNow < until)
-                Thread.Sleep(100);
-            Assert.True(condition());
-        }
+        public GraphTests() : base("graph") { }
 
         /// <summary>
         /// The engine as the start joins it, a trace of 127.0.0.1 every second, and the client's
@@ -67,7 +42,7 @@ namespace Tests
 
             engine.CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, null, TimeSpan.FromSeconds(1), "graph-1", true);
             var traced = engine.CleanWindow("graph-1");
-            WaitFor(() => traced.TargetHost != null && traced.GetHost(traced.TargetHost.HostID) != null);
+            WaitFor(() => traced.TargetHost != null && traced.GetHost(traced.TargetHost.HostID) != null, 30);
             Thread.Sleep(seconds * 1000);
 
             var client = storage.GetClientSettings();
@@ -89,9 +64,9 @@ namespace Tests
 
             // Each new trace of the host moves the graph's newest time and right edge, and gives
             // it the host's hop.
-            WaitFor(() => graph.MostRecentTime != DateTime.MinValue);
+            WaitFor(() => graph.MostRecentTime != DateTime.MinValue, 30);
             var first = graph.MostRecentTime;
-            WaitFor(() => graph.MostRecentTime > first);
+            WaitFor(() => graph.MostRecentTime > first, 30);
             Assert.Equal(1, graph.HopNumber);
             Assert.Equal(graph.MostRecentTime, graph.ViewRightTime);
 

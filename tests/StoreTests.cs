@@ -84,28 +84,12 @@ namespace Tests
     /// do-nothing store when persistence is off), StreamLoader on the in-process server transport
     /// and its proxy on the client transport.
     /// </summary>
-    public class StoreEngineTests : IDisposable
+    public class StoreEngineTests : EngineTestBase
     {
+        public StoreEngineTests() : base("store-engine") { }
+
         private const string ServerName = "PingServer";
-        private readonly string dataFolder = Path.Combine(Path.GetTempPath(), "store-engine-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly List<IDisposable> started = new List<IDisposable>();
         private StreamLoader engine;
-
-        public void Dispose()
-        {
-            for (int i = started.Count - 1; i >= 0; i--)
-                started[i].Dispose();
-            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
-            if (Directory.Exists(dataFolder))
-                Directory.Delete(dataFolder, true);
-        }
-
-        private static string ReadResource(string name, bool required)
-        {
-            if (required)
-                throw new FileNotFoundException(name);
-            return null;
-        }
 
         private IPingServer Start(bool persistence = true)
         {
@@ -126,14 +110,6 @@ namespace Tests
             var ping = new ReferenceDesigner(ServerName, new InProcessClientTransport(server));
             started.Add(ping);
             return ping;
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            var until = DateTime.UtcNow.AddSeconds(10);
-            while (!condition() && DateTime.UtcNow < until)
-                Thread.Sleep(50);
-            Assert.True(condition());
         }
 
         private string Trace(IPingServer ping, string target, string sessionID, bool autoStart = false)
@@ -165,7 +141,7 @@ namespace Tests
             var collectorID = Trace(ping, "127.0.0.1", "sess-1");
             Trace(ping, "127.0.0.2", "sess-2");
             engine.GetCollectorByID(collectorID).SetPersistenceMode(SessionPersistenceMode.PersistLocally).Wait();
-            WaitFor(() => { lock (updates) return updates.Any(u => u.SessionID == "sess-1" && u.UpdateType == SessionPersistenceUpdateType.NewSessionPersisted); });
+            WaitFor(() => { lock (updates) return updates.Any(u => u.SessionID == "sess-1" && u.UpdateType == SessionPersistenceUpdateType.NewSessionPersisted); }, 10);
 
             Assert.True(ping.HasStoredSessions());
             Assert.Equal(new[] { "127.0.0.1", "127.0.0.2" }, ping.GetAllStoredSessions().Select(s => s.OriginalTarget).OrderBy(t => t));
@@ -180,7 +156,7 @@ namespace Tests
 
             Assert.Null(ping.DeleteSession("sess-1"));
             Assert.Equal(new[] { "127.0.0.2" }, ping.GetAllStoredSessions().Select(s => s.OriginalTarget));
-            WaitFor(() => { lock (updates) return updates.Any(u => u.SessionID == "sess-1" && u.UpdateType == SessionPersistenceUpdateType.SessionDeleted); });
+            WaitFor(() => { lock (updates) return updates.Any(u => u.SessionID == "sess-1" && u.UpdateType == SessionPersistenceUpdateType.SessionDeleted); }, 10);
 
             // A session that was never stored gets the store's own answer.
             Assert.Equal(new SessionHasNotBeenPersistedException().Message, ping.DeleteSession("no-such-session"));
@@ -230,7 +206,7 @@ namespace Tests
             ping.AddHostToSummary(summary.UniqueID, c2, h2);
 
             var found = ping.FindSummaryByUniqueID(summary.UniqueID);
-            WaitFor(() => found.Hosts.Count == 2);
+            WaitFor(() => found.Hosts.Count == 2, 10);
             Assert.Equal(new[] { c1, c2 }.OrderBy(c => c), found.Hosts.Select(h => h.CollectorID).OrderBy(c => c));
             found.RemoveHost(c1, h1);
             Assert.Equal(c2, Assert.Single(found.Hosts).CollectorID);
@@ -279,10 +255,10 @@ namespace Tests
             Assert.Empty(all.Hosts);
 
             var collectorID = Trace(ping, "127.0.0.1", "all-1", autoStart: true);
-            WaitFor(() => all.Hosts.Any(h => h.CollectorID == collectorID));
+            WaitFor(() => all.Hosts.Any(h => h.CollectorID == collectorID), 10);
             // The proxy's CloseCollector calls the server without the collector ID, so it closes here.
             engine.CloseCollector(collectorID);
-            WaitFor(() => all.Hosts.All(h => h.CollectorID != collectorID));
+            WaitFor(() => all.Hosts.All(h => h.CollectorID != collectorID), 10);
         }
     }
 }

@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// What the engine tests share: a fresh data folder, the services they start (disposed in
+    /// reverse order), the start's resource reader with no resources, and a bounded wait.
+    /// </summary>
+    public abstract class EngineTestBase : IDisposable
+    {
+        protected readonly string dataFolder;
+        protected readonly List<IDisposable> started = new List<IDisposable>();
+
+        protected EngineTestBase(string name)
+        {
+            dataFolder = Path.Combine(Path.GetTempPath(), name + "-tests-" + Guid.NewGuid().ToString("N"));
+        }
+
+        public void Dispose()
+        {
+            for (int i = started.Count - 1; i >= 0; i--)
+                started[i].Dispose();
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            if (Directory.Exists(dataFolder))
+                Directory.Delete(dataFolder, true);
+        }
+
+        protected static string ReadResource(string name, bool required)
+        {
+            if (required)
+                throw new FileNotFoundException(name);
+            return null;
+        }
+
+        protected static void WaitFor(Func<bool> condition, int seconds = 20)
+        {
+            var until = DateTime.UtcNow.AddSeconds(seconds);
+            while (!condition() && DateTime.UtcNow < until)
+                Thread.Sleep(50);
+            Assert.True(condition());
+        }
+    }
+}
