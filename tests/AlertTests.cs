@@ -147,19 +147,8 @@ namespace Tests
 
         private void Start(bool trace = true)
         {
-            Directory.CreateDirectory(dataFolder);
-            licence = new TreeNodeAttribute(new ActivationStore(dataFolder));
-            started.Add(licence);
-            var storage = new SettingStorage(dataFolder, ReadResource);
-            storage.EnsureDefaultSettingsCreated(licence.GetCurrent().EffectiveMode);
-            var settings = storage.GetServerSettings();
-            settings.DatabaseFolder = Path.Combine(dataFolder, "db");
-            storage.SaveServerSettings(settings);
-            var store = new SessionStore(settings.DatabaseFolder);
-            started.Add(store);
             var server = new InProcessServerTransport();
-            engine = new StreamLoader(server, "PingServer", store, storage, false) { EffectiveMode = () => licence.GetCurrent().EffectiveMode };
-            started.Add(engine);
+            engine = StartEngine(server, out licence, out _);
             alerts = new AlertSystem(new MemoryAlertStore(), engine, licence, server);
             started.Add(alerts);
             alerts.ContextException += e => Console.WriteLine("alert error: " + e.Message);

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using CoreLib;
+using Remoting;
+using Seldevel.Settings;
 using Xunit;
 
 namespace Tests
@@ -34,6 +37,27 @@ namespace Tests
             if (required)
                 throw new FileNotFoundException(name);
             return null;
+        }
+
+        /// <summary>
+        /// The licence and settings on the data folder, the SQLite session store in its database
+        /// folder (or the do-nothing store), and StreamLoader on the server transport.
+        /// </summary>
+        protected StreamLoader StartEngine(IServerTransport server, out TreeNodeAttribute licence, out SettingStorage storage, bool persistence = true)
+        {
+            Directory.CreateDirectory(dataFolder);
+            TreeNodeAttribute current = licence = new TreeNodeAttribute(new ActivationStore(dataFolder));
+            started.Add(licence);
+            storage = new SettingStorage(dataFolder, ReadResource);
+            storage.EnsureDefaultSettingsCreated(licence.GetCurrent().EffectiveMode);
+            var settings = storage.GetServerSettings();
+            settings.DatabaseFolder = Path.Combine(dataFolder, "db");
+            storage.SaveServerSettings(settings);
+            ServerType store = persistence ? new SessionStore(settings.DatabaseFolder) : new MenuCollection();
+            started.Add(store);
+            var engine = new StreamLoader(server, "PingServer", store, storage, false) { EffectiveMode = () => current.GetCurrent().EffectiveMode };
+            started.Add(engine);
+            return engine;
         }
 
         protected static void WaitFor(Func<bool> condition, int seconds = 20)

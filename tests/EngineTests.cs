@@ -26,18 +26,7 @@ namespace Tests
 
         public EngineTests() : base("engine")
         {
-            Directory.CreateDirectory(dataFolder);
-            var licence = new TreeNodeAttribute(new ActivationStore(dataFolder));
-            started.Add(licence);
-            var storage = new SettingStorage(dataFolder, (name, required) => required ? throw new FileNotFoundException(name) : null);
-            storage.EnsureDefaultSettingsCreated(licence.GetCurrent().EffectiveMode);
-            var settings = storage.GetServerSettings();
-            settings.DatabaseFolder = Path.Combine(dataFolder, "db");
-            storage.SaveServerSettings(settings);
-            var store = new SessionStore(settings.DatabaseFolder);
-            started.Add(store);
-            engine = new StreamLoader(new InProcessServerTransport(), "PingServer", store, storage, false) { EffectiveMode = () => licence.GetCurrent().EffectiveMode };
-            started.Add(engine);
+            engine = StartEngine(new InProcessServerTransport(), out _, out _);
         }
 
         private ComponentConverter Trace(string target)

@@ -27,18 +27,7 @@ namespace Tests
         /// </summary>
         private SymbolAttribute StartTrace(out ComponentConverter collector, int seconds, bool subscribe)
         {
-            Directory.CreateDirectory(dataFolder);
-            var licence = new TreeNodeAttribute(new ActivationStore(dataFolder));
-            started.Add(licence);
-            var storage = new SettingStorage(dataFolder, ReadResource);
-            storage.EnsureDefaultSettingsCreated(licence.GetCurrent().EffectiveMode);
-            var settings = storage.GetServerSettings();
-            settings.DatabaseFolder = Path.Combine(dataFolder, "db");
-            storage.SaveServerSettings(settings);
-            var store = new SessionStore(settings.DatabaseFolder);
-            started.Add(store);
-            var engine = new StreamLoader(new InProcessServerTransport(), "PingServer", store, storage, false) { EffectiveMode = () => licence.GetCurrent().EffectiveMode };
-            started.Add(engine);
+            var engine = StartEngine(new InProcessServerTransport(), out TreeNodeAttribute licence, out SettingStorage storage);
 
             engine.CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, null, TimeSpan.FromSeconds(1), "graph-1", true);
             var traced = engine.CleanWindow("graph-1");

@@ -93,20 +93,8 @@ namespace Tests
 
         private IPingServer Start(bool persistence = true)
         {
-            Directory.CreateDirectory(dataFolder);
-            var licence = new TreeNodeAttribute(new ActivationStore(dataFolder));
-            started.Add(licence);
-            var storage = new SettingStorage(dataFolder, ReadResource);
-            storage.EnsureDefaultSettingsCreated(licence.GetCurrent().EffectiveMode);
-            var settings = storage.GetServerSettings();
-            settings.DatabaseFolder = Path.Combine(dataFolder, "db");
-            storage.SaveServerSettings(settings);
-
-            ServerType store = persistence ? new SessionStore(settings.DatabaseFolder) : new MenuCollection();
-            started.Add(store);
             var server = new InProcessServerTransport();
-            engine = new StreamLoader(server, ServerName, store, storage, false) { EffectiveMode = () => licence.GetCurrent().EffectiveMode };
-            started.Add(engine);
+            engine = StartEngine(server, out _, out _, persistence);
             var ping = new ReferenceDesigner(ServerName, new InProcessClientTransport(server));
             started.Add(ping);
             return ping;
