@@ -244,8 +244,15 @@ namespace Seldevel
                 ["throwtest"] = a => { Server.ThrowTextException(); return "thrown"; },
                 ["hublink"] = a => { Server.UseMagHubConfigUrl(a[1], false); return "linked"; },
                 ["hubtest"] = a => $"{Server.TestMagnetoConfiguration(a[1]).Result} / {Server.TestSentinelConfiguration(a[1]).Result}",
-                ["hubstate"] = a => $"{Server.GetMagnetoConnectionInfo().Result.ConnectionState} {Server.GetMagnetoConnectionInfo().Result.LastConnectionErrorMessage} / {Server.GetSentinelConnectionInfo().Result.ConnectionState} {Server.GetSentinelConnectionInfo().Result.LastConnectionErrorMessage}",
+                ["hubstate"] = a => HubState(),
             };
+        }
+
+        string HubState()
+        {
+            IMagnetoConnectionInfo magneto = Server.GetMagnetoConnectionInfo().Result;
+            ISentinelConnectionInfo sentinel = Server.GetSentinelConnectionInfo().Result;
+            return $"{magneto.ConnectionState} {magneto.LastConnectionErrorMessage} / {sentinel.ConnectionState} {sentinel.LastConnectionErrorMessage}";
         }
 
         /// <summary>
