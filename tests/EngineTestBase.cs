@@ -7,6 +7,9 @@ using Remoting;
 using Seldevel.Settings;
 using Xunit;
 
+// The tests share this machine's ICMP and loopback, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Tests
 {
     /// <summary>

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Tests
 {
     /// <summary>
