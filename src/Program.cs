@@ -88,6 +88,7 @@ namespace Seldevel
             var store = program.Add(new SessionStore(serverSettings.DatabaseFolder));
             StreamLoader engine = program.Engine = program.Add(new StreamLoader(server, PingServerName, store, settings, false));
             engine.EffectiveMode = () => program.Licence.GetCurrent().EffectiveMode;
+            engine.DnsResolver = BitmapContext.currentFilter;
             engine.GetCurrentLicense = () => (DriveSerializer)program.Licence.GetCurrent();
             engine.SetExceptionBundleSystemStates = ControlConverter.SystemStates(engine, program.Licence);
             engine.ChangeAssembly += e => boundary.QuoteDirectory(new Seldevel.ExceptionManagement.ExceptionBundle(e));

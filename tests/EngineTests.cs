@@ -62,14 +62,16 @@ namespace Tests
             Assert.True(process.ExitCode == 0, command + ": " + process.StandardError.ReadToEnd());
         }
 
-        [Fact]
-        public void TraceOfLoopbackFindsTheTargetAtHopOneWithRealLatencies()
+        [Theory]
+        [InlineData("127.0.0.1")]
+        [InlineData("::1")]
+        public void TraceOfLoopbackFindsTheTargetAtHopOneWithRealLatencies(string target)
         {
-            var collector = Trace("127.0.0.1");
+            var collector = Trace(target);
             WaitFor(() => collector.Entities.SampleSets.Count >= 3);
 
             Assert.Equal(CollectorStatus.Running, collector.GetStatus());
-            Assert.Equal(IPAddress.Loopback, collector.TargetHost.IPAddress);
+            Assert.Equal(IPAddress.Parse(target), collector.TargetHost.IPAddress);
             var row = TargetRow(collector);
             Assert.Equal(1, row.Hop);
             Assert.True(row.IsTarget);

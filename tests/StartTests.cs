@@ -20,15 +20,18 @@ namespace Tests
             {
                 program.Run("trace 127.0.0.1 1");
                 string id = output.ToString().Trim();
+                program.Run("trace localhost 1");
+                string named = output.ToString().Trim().Split('\n').Last().Trim();
                 Thread.Sleep(4000);
                 program.Run("hosts " + id);
                 program.Run("stats " + id);
+                program.Run("stats " + named);
                 program.Run("nosuchcommand");
                 program.Run("pause");
             }
             string[] lines = output.ToString().Split('\n').Select(l => l.Trim()).ToArray();
-            Assert.Contains("1 1 127.0.0.1", lines);
-            Assert.Contains(lines, l => l.StartsWith("1 127.0.0.1 avg=") && !l.Contains("sent=0") && l.EndsWith("lost=0"));
+            Assert.Contains("1 1 localhost", lines);
+            Assert.Equal(2, lines.Count(l => l.StartsWith("1 localhost avg=") && !l.Contains("sent=0") && l.EndsWith("lost=0")));
             Assert.Contains("unknown command: nosuchcommand", lines);
             Assert.Contains("missing argument: pause", lines);
             Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();

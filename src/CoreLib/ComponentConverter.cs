@@ -249,13 +249,15 @@ namespace CoreLib
 
         /// <summary>
         /// Sets the target: the address given, else the description as an address, else the
-        /// description resolved by name. A name that does not resolve throws the resolver's error.
+        /// description resolved by name (an IPv4 address first, else IPv6). A name that does not
+        /// resolve throws the resolver's error.
         /// </summary>
         public void NavigateContext(string targetDescription, IPAddress targetIP, string targetHostname)
         {
             if (targetIP == null && !IPAddress.TryParse(targetDescription, out targetIP))
             {
-                targetIP = RebuildConfig.AllocateDirectory(targetDescription, AddressFamily.Unspecified).First();
+                targetIP = RebuildConfig.AllocateDirectory(targetDescription, AddressFamily.InterNetwork).FirstOrDefault()
+                    ?? RebuildConfig.AllocateDirectory(targetDescription, AddressFamily.InterNetworkV6).First();
                 targetHostname = targetHostname ?? targetDescription;
             }
             Hosts.SetTargetHost(new SymbolEditor(1, targetHostname ?? string.Empty, targetIP, string.Empty));

@@ -26,7 +26,8 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// ICMPv6 message types, in IcmpProtocol.Icmpv6MessageType's order.
+        /// ICMPv6 message types. previousWindow and fontMap are the echo kinds, which ReferenceTree.ConnectDevice
+        /// reads with no header in front; the error kinds carry the original packet (48 bytes).
         /// </summary>
         public enum ActivatorService : byte
         {
@@ -36,8 +37,8 @@ namespace CoreLib
             lastTimer = IcmpProtocol.Icmpv6MessageType.ParameterProblem,
             namesHeader = IcmpProtocol.Icmpv6MessageType.EchoRequest,
             variableHandle = IcmpProtocol.Icmpv6MessageType.EchoReply,
-            previousWindow = IcmpProtocol.Icmpv6MessageType.MulticastListenerQuery,
-            fontMap = IcmpProtocol.Icmpv6MessageType.MulticastListenerReport
+            previousWindow = IcmpProtocol.Icmpv6MessageType.EchoRequest,
+            fontMap = IcmpProtocol.Icmpv6MessageType.EchoReply
         }
 
         /// <summary>
