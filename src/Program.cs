@@ -108,7 +108,9 @@ namespace Seldevel
             program.licenceProxy = new FunctionInfo(program.Licence.ContractID, client);
             program.Connection = await ServerConnection.Create(client, new ReferenceDesigner(PingServerName, client), program.licenceProxy,
                 new IconContext(alerts.ContractID, client), new AssistantLayout(screens.ContractID, client));
-            program.Connection.AlertSystem.ClientAlertActionFired += e => output.WriteLine($"tray: {e.AlertName} host {e.HostID} passed={e.ConditionStatePassed}");
+            void Tray(IClientAlertActionEventArgs e) => output.WriteLine($"tray: {e.AlertName} host {e.HostID} passed={e.ConditionStatePassed}");
+            program.Connection.AlertSystem.ClientAlertActionFired += Tray;
+            program.Connection.AlertSystem.ClientAlertActionTested += Tray;
             return program;
         }
 
@@ -225,7 +227,7 @@ namespace Seldevel
                 ["apply"] = a => { licenceProxy.ApplyLicense(a[1], Enum.Parse<LicenseStatusMode>(a[2], true)); return Connection.License.EffectiveMode; },
                 ["mode"] = a => licenceProxy.ChangeEffectiveMode(Enum.Parse<LicenseStatusMode>(a[1], true)).EffectiveMode,
                 ["save"] = a => { File.WriteAllBytes(a[2], Server.SavePP2(a[1], default, default, -1, Connection.License).Result); return $"{a[2]} samples={Collector(a[1]).Entities.SampleSets.Count}"; },
-                ["load"] = a => Load(File.ReadAllBytes(a[1]), a.Length > 2 ? a[2] : null),
+                ["load"] = a => Load(File.ReadAllBytes(a[1]), a.Contains("store"), a.Skip(2).FirstOrDefault(w => w != "store")),
                 ["csv"] = a => { using (var file = File.Create(a[2])) Engine.SaveCsv(a[1], file, a.Length > 3 && a[3] == "wide"); return a[2]; },
                 ["workspace"] = a => Workspace(a[1]),
                 ["alerttypes"] = a => alerts.AlertConditions.Values.Select(t => $"condition {t.ID} {t.Name}").Concat(alerts.AlertActions.Select(t => $"action {t.Key} {t.Value.Name}")),
@@ -283,15 +285,17 @@ namespace Seldevel
         }
 
         /// <summary>
-        /// Imports a trace file or pcap capture as a new session and returns its collector ID. The
-        /// proxy's progress event is named by a hidden string, so progress is read on the server side.
+        /// Opens a trace file or pcap capture as a collector held in memory, or imports it as a new
+        /// stored session, and returns its collector ID. The proxy's progress event is named by a
+        /// hidden string, so progress is read on the server side.
         /// </summary>
-        string Load(byte[] file, string sessionID)
+        string Load(byte[] file, bool store, string sessionID)
         {
             IProgressInfo progress = Server.CreateProgressInfo();
             Engine.DetachPackage(progress.LoaderID).ProgressChanged += p => output.WriteLine($"progress {p.ProgressPercent:0}%");
-            string id = Server.LoadPP2(file, progress.LoaderID, -1, true, sessionID, string.Empty).Result;
-            return $"{id} {Collector(id).OriginalTarget} samples={Server.GetSampleCountForSession(Collector(id).SessionID)}";
+            string id = Server.LoadPP2(file, progress.LoaderID, -1, store, sessionID, string.Empty).Result;
+            long samples = store ? Server.GetSampleCountForSession(Collector(id).SessionID) : Collector(id).Entities.SampleSets.Count;
+            return $"{id} {Collector(id).OriginalTarget} samples={samples}";
         }
 
         /// <summary>

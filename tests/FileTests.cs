@@ -5,6 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using CoreLib;
 using Seldevel.Commands;
 using Seldevel.Controller;
@@ -317,34 +318,48 @@ namespace Tests
         }
 
         [Fact]
-        public void TraceSavedFromTheStartLoadsAsANewSessionAndADamagedOneIsRefused()
+        public void TraceSavedFromTheStartLoadsInMemoryOrStoredAndADamagedOneIsRefused()
         {
             int count = 0;
-            string[] savedHosts = null, loadedHosts = null;
+            string[] saved = null, loaded = null, capture = null;
+            // Hop and name of the hosts lines, hop, name and counts of the stats lines, the comments' text.
+            Func<string, string> shown = line => Regex.Replace(line, "^\\d{4}-\\S+ \\S+ |(?<=^\\d+) \\d+(?= )| avg=.*(?= sent)", "");
+            Func<Seldevel.Program, StringWriter, string, string[]> view = (program, output, id) =>
+            {
+                int from = output.ToString().Length;
+                foreach (string command in new[] { "hosts ", "stats ", "comments " })
+                    program.Run(command + id);
+                return output.ToString().Substring(from).Split('\n').Select(l => shown(l.Trim())).ToArray();
+            };
+            Func<StringWriter, string> lastID = output => output.ToString().Trim().Split('\n').Last().Split(' ')[0];
             var lines = RunStart((program, folder, output) =>
             {
                 string file = Path.Combine(folder, "trace");
                 program.Run("trace 127.0.0.1 1");
                 string id = output.ToString().Trim();
+                program.Run($"comment {id} a note");
                 System.Threading.Thread.Sleep(3000);
                 program.Run("pause " + id);
                 program.Run($"save {id} {file}");
                 count = int.Parse(output.ToString().Trim().Split('=').Last());
-                var bytes = File.ReadAllBytes(file);
+                saved = view(program, output, id);
                 program.Run("load " + file);
-                // The loaded session starts without its samples and hosts in memory; its hosts are
-                // the ones the engine's reader takes from the file.
-                savedHosts = HostAddresses((ComponentConverter)program.Engine.GetCollectorByID(id));
-                loadedHosts = HostAddresses(Load(bytes));
+                loaded = view(program, output, lastID(output));
+                program.Run($"load {file} store");
+                File.WriteAllBytes(file + ".pcap", Capture());
+                program.Run($"load {file}.pcap");
+                capture = view(program, output, lastID(output));
+                var bytes = File.ReadAllBytes(file);
                 bytes[1] ^= 0x01;
                 File.WriteAllBytes(file, bytes);
                 program.Run("load " + file);
             });
             Assert.Contains("progress 100%", lines);
             Assert.True(count > 1);
-            Assert.Contains(lines, l => l.StartsWith("ICollector/") && l.EndsWith(" 127.0.0.1 samples=" + count));
-            Assert.NotEmpty(savedHosts);
-            Assert.Equal(savedHosts, loadedHosts);
+            Assert.Equal(2, lines.Count(l => l.StartsWith("ICollector/") && l.EndsWith(" samples=" + count)));
+            Assert.Contains("a note", saved);
+            Assert.Equal(saved, loaded);
+            Assert.Equal(new[] { "1 127.0.0.2", "2 127.0.0.1", "1 127.0.0.2 sent=2 lost=0", "2 127.0.0.1 sent=2 lost=0", "" }, capture);
             Assert.Contains("SerializeInvalidPP2Format", lines);
         }
 

@@ -26,12 +26,17 @@ namespace Tests
                 program.Run("hosts " + id);
                 program.Run("stats " + id);
                 program.Run("stats " + named);
+                program.Run($"interval {id} 0");
+                program.Run($"alerttest DAA1BAB9-785F-4E71-AA10-87C6AEBF8AB6 {id} 1");
+                Thread.Sleep(1000);
                 program.Run("nosuchcommand");
                 program.Run("pause");
             }
             string[] lines = output.ToString().Split('\n').Select(l => l.Trim()).ToArray();
             Assert.Contains("1 1 localhost", lines);
             Assert.Equal(2, lines.Count(l => l.StartsWith("1 localhost avg=") && !l.Contains("sent=0") && l.EndsWith("lost=0")));
+            Assert.Contains("00:00:01", lines);
+            Assert.Contains(lines, l => l.StartsWith("tray: test host 1 "));
             Assert.Contains("unknown command: nosuchcommand", lines);
             Assert.Contains("missing argument: pause", lines);
             Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();

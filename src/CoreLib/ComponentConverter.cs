@@ -315,9 +315,13 @@ namespace CoreLib
 
         public Task<string> GetConfigurationNameAsync() => Task.FromResult(GetConfigurationName());
 
+        /// <summary>
+        /// A zero or negative interval keeps the current one, as where a trace is made.
+        /// </summary>
         public void SetTraceInterval(TimeSpan interval)
         {
-            TraceInterval = interval;
+            if (interval > TimeSpan.Zero)
+                TraceInterval = interval;
         }
 
         public TimeSpan GetTraceInterval() => traceInterval;

@@ -12,7 +12,8 @@ namespace CoreLib
 {
     /// <summary>
     /// The first reader of LoadPP2: reads a trace file (StoreDictionary) into a new document and,
-    /// given a session store, saves it as a new session. Bytes that are not a trace file are handed
+    /// given a session store, saves it as a new session; given HoldInMemory instead, the document
+    /// is the engine's collector that it makes, held in memory. Bytes that are not a trace file are handed
     /// on: OperationCompleted starts the pcap reader and Invoke answers ReadPCAP. No password is
     /// asked for, so the reader's CRC check is not made on this path.
     /// </summary>
@@ -48,6 +49,12 @@ namespace CoreLib
 
         public string NewSessionID { get; }
 
+        /// <summary>
+        /// Makes the engine's collector for a session ID, when the file is held in memory rather
+        /// than stored.
+        /// </summary>
+        public Func<string, ComponentConverter> HoldInMemory { get; set; }
+
         public Task<SerializationReturnCode> Invoke(CancellationToken token)
         {
             return Task.Run(() =>
@@ -65,7 +72,7 @@ namespace CoreLib
                 {
                     using (token.Register(progress.Cancel))
                     {
-                        Import(new MemoryStream(fileBytes), persistence, NewSessionID, numOfSamples, targetDescription, progress);
+                        Import(new MemoryStream(fileBytes), persistence, NewSessionID, numOfSamples, targetDescription, progress, HoldInMemory);
                     }
                     DynamicContext = new SerializationException(NewSessionID, false);
                     return SerializationReturnCode.ReadSnapshot;
@@ -83,13 +90,23 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Reads a trace file into a new document, keeps its newest numOfSamples samples (0 or
-        /// less: all) and, given a store, saves it under sessionID.
+        /// Reads a trace file into a new document (the collector holdInMemory makes, closed again
+        /// when the file is refused), keeps its newest numOfSamples samples (0 or less: all) and,
+        /// given a store, saves it under sessionID.
         /// </summary>
-        internal static void Import(Stream stream, ServerType persistence, string sessionID, int numOfSamples, string targetDescription, ProgressInfo progress)
+        internal static void Import(Stream stream, ServerType persistence, string sessionID, int numOfSamples, string targetDescription, ProgressInfo progress, Func<string, ComponentConverter> holdInMemory)
         {
-            var document = new ComponentConverter(null, null, null, CollectorMode.Local, sessionID, 0);
-            StoreDictionary.ClearAssistant(document, stream, progress, null);
+            var document = holdInMemory?.Invoke(sessionID) ?? new ComponentConverter(null, null, null, CollectorMode.Local, sessionID, 0);
+            try
+            {
+                StoreDictionary.ClearAssistant(document, stream, progress, null);
+            }
+            catch
+            {
+                if (holdInMemory != null)
+                    document.Close(false);
+                throw;
+            }
 
             var sampleSets = document.Entities.SampleSets;
             if (numOfSamples > 0 && sampleSets.Count > numOfSamples)
@@ -97,9 +114,10 @@ namespace CoreLib
                 sampleSets.BuildSelection(0, sampleSets.Count - numOfSamples);
             }
 
+            document.DisposeAddin.OriginalTarget = string.IsNullOrEmpty(targetDescription) ? document.Hosts.TargetHost.PreferredName : targetDescription;
             if (persistence != null)
             {
-                var session = persistence.DisconnectImage(sessionID, string.IsNullOrEmpty(targetDescription) ? document.Hosts.TargetHost.PreferredName : targetDescription);
+                var session = persistence.DisconnectImage(sessionID, document.DisposeAddin.OriginalTarget);
                 session.DisconnectImage(document.Entities, document.Hosts, progress);
             }
         }

@@ -35,6 +35,12 @@ namespace CoreLib
         public string NewSessionID { get; private set; }
 
         /// <summary>
+        /// Makes the engine's collector for a session ID, when the capture is held in memory
+        /// rather than stored (as OutlineDeserializer.HoldInMemory).
+        /// </summary>
+        public Func<string, ComponentConverter> HoldInMemory { get; set; }
+
+        /// <summary>
         /// Reads the capture to the end, then raises OperationCompleted.
         /// </summary>
         public void currentFilter()
@@ -44,7 +50,7 @@ namespace CoreLib
                 var progress = new ProgressInfo(null);
                 progress.ProgressChanged += args => ProgressUpdate?.Invoke(args.ProgressPercent, args.StatusMessage);
                 var sessionID = Guid.NewGuid().ToString();
-                OutlineDeserializer.Import(new MemoryStream(ToTraceFile()), persistence, sessionID, -1, null, progress);
+                OutlineDeserializer.Import(new MemoryStream(ToTraceFile()), persistence, sessionID, -1, null, progress, HoldInMemory);
                 NewSessionID = sessionID;
                 SerializationException = new SerializationException(sessionID, false);
             }

@@ -526,6 +526,8 @@ namespace CoreLib
 
                 lOutlineDeserializer = new OutlineDeserializer(fileBytes, outlineSerializers, importToDB ? this.CreateSessionPersistence() : null, newSessionID, numOfSamples, targetDescription);
                 lPCapParser = new PCapParser(fileBytes, outlineSerializers, importToDB ? this.CreateSessionPersistence() : null);
+                if (!importToDB)
+                    lOutlineDeserializer.HoldInMemory = lPCapParser.HoldInMemory = sessionID => InsertDisk(CollectorMode.Local, sessionID);
 
                 // The two parsers run one after the other: when outline deserialization finishes
                 // it starts the pcap parser, and the parser's completion completes the progress

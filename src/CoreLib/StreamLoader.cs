@@ -1158,14 +1158,14 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// Ends LoadPP2: a failed read throws its exception, otherwise the imported session is
-        /// loaded and its collector ID returned.
+        /// Ends LoadPP2: a failed read throws its exception, otherwise the collector holding the
+        /// file in memory, or else the imported session loaded, gives its collector ID.
         /// </summary>
         private string aax(MimeType mimeType, string sessionID, SerializationException exception)
         {
             if (exception != null && exception.Failed)
                 throw exception;
-            return LoadSession(sessionID);
+            return GetCollectorIDBySessionID(sessionID) ?? LoadSession(sessionID);
         }
 
         public string[] GetDatabaseIntegrity() => serverType.TestDeployment();
