@@ -13,9 +13,9 @@ namespace CoreLib
     /// <summary>
     /// The first reader of LoadPP2: reads a trace file (StoreDictionary) into a new document and,
     /// given a session store, saves it as a new session; given HoldInMemory instead, the document
-    /// is the engine's collector that it makes, held in memory. Bytes that are not a trace file are handed
-    /// on: OperationCompleted starts the pcap reader and Invoke answers ReadPCAP. No password is
-    /// asked for, so the reader's CRC check is not made on this path.
+    /// is the engine's collector that it makes, held in memory. Bytes that are not a trace file are
+    /// handed on: OperationCompleted starts the pcap reader and Invoke answers ReadPCAP. No
+    /// password is asked for, so the reader's CRC check is not made on this path.
     /// </summary>
     public class OutlineDeserializer
     {

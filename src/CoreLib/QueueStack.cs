@@ -26,8 +26,9 @@ namespace CoreLib
         }
 
         /// <summary>
-        /// ICMPv6 message types. previousWindow and fontMap are the echo kinds, which ReferenceTree.ConnectDevice
-        /// reads with no header in front; the error kinds carry the original packet (48 bytes).
+        /// ICMPv6 message types. previousWindow and fontMap are the echo kinds, which
+        /// ReferenceTree.ConnectDevice reads with no header in front; the error kinds carry the
+        /// original packet (48 bytes).
         /// </summary>
         public enum ActivatorService : byte
         {
