@@ -1268,7 +1268,7 @@ namespace CoreLib
       if (columnStates != null)
       {
         // Saved column states are used in index order, with hidden and negative-index columns
-        // dropped. A definition with no name match is kept as null.
+        // dropped. A state with no name match is skipped.
         foreach (ColumnDisplayState definition in from rhs in columnStates
                                                   where (!rhs.Hidden && rhs.Index >= 0)
                                                   orderby rhs.Index
@@ -1277,6 +1277,10 @@ namespace CoreLib
           PageQueue col = (from rhs in columnDefinitions
                            where rhs.Name == definition.ColDefName
                            select rhs).FirstOrDefault();
+          if (col == null)
+          {
+            continue;
+          }
           cols.Add(new XmlFileLayout { Definition = col, DisplayState = definition });
         } // foreach ColDef
       }
