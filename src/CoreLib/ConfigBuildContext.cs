@@ -665,13 +665,14 @@ namespace CoreLib
 		#region Operators
 
 		/// <summary>
-		/// Converting to DialogQueue keeps the name, default, ID and position, but drops the
+		/// Converting to DialogQueue keeps the name, default, type, ID and position, but drops the
 		/// script.
 		/// </summary>
 		public static implicit operator DialogQueue(StreamSettings def)
 		{
 			return new DialogQueue(def.Name, def.DefaultValue)
 			{
+				TypeCode = def.TypeCode,
 				StatDefID = def.StatDefID,
 				RelativePosition = def.RelativePosition
 			};
