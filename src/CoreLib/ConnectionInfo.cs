@@ -674,7 +674,7 @@ namespace CoreLib {
 					// Break out of our endless loop. We're all done.
 					return;
 				} catch(Exception e) {
-					_errorOccurred(e);
+					_errorOccurred?.Invoke(e);
 				}
 			}
 		}
