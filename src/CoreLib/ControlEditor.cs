@@ -85,18 +85,22 @@ namespace CoreLib
         
         public void PublishAssembly()
         {
-            // Forget the other groups, so we could possibly see a new server
-            indexByAddress.Clear();
-            // Both are cleared so stored indices never point past the list.
-            this.items.Clear();
+            lock (syncRoot)
+            {
+                // Forget the other groups, so we could possibly see a new server
+                indexByAddress.Clear();
+                // Both are cleared so stored indices never point past the list.
+                this.items.Clear();
+            }
         }
 
         public IEnumerable<string> DisposeAddin()
         {
             // Fields are joined with character 179 as the delimiter; ToList builds the lines now
             // rather than on enumeration.
-            return items.Select(item => string.Join(((char) 179).ToString(), 
-                item.GetExportFields())).ToList();
+            lock (syncRoot)
+                return items.Select(item => string.Join(((char) 179).ToString(), 
+                    item.GetExportFields())).ToList();
         }
     }
 }
