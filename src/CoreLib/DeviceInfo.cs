@@ -147,9 +147,8 @@ namespace CoreLib
                 if (discoveryProtocols != value)
                 {
                     discoveryProtocols = value;
-                    // Unlike Descriptions, null is accepted here, and string.Join throws on a null
-                    // array, so assigning null fails after the field is already set.
-                    DiscoveryProtocolsString = string.Join(SymbolList.QuoteDirectory(37372), discoveryProtocols);
+                    // Unlike Descriptions, null is accepted here and clears the joined string.
+                    DiscoveryProtocolsString = discoveryProtocols == null ? string.Empty : string.Join(SymbolList.QuoteDirectory(37372), discoveryProtocols);
                     if (DiscoveryProtocolsChanged != null)
                         DiscoveryProtocolsChanged();
                 }
@@ -244,15 +243,20 @@ namespace CoreLib
             string format = SymbolList.QuoteDirectory(37382);
             object[] args = DockingPaneSerializer.QuoteDirectory(7);
             args[0] = IPString;
-            args[1] = DiscoveryProtocolsString;
-            args[2] = MacAddressString;
-            args[3] = MacVendor;
-            args[4] = Hostname;
+            args[1] = EscapeBraces(DiscoveryProtocolsString);
+            args[2] = EscapeBraces(MacAddressString);
+            args[3] = EscapeBraces(MacVendor);
+            args[4] = EscapeBraces(Hostname);
             args[5] = PingLatency;
-            args[6] = DescriptionsString;
-            // The filled-in text is formatted a second time, so any brace that comes from a field
-            // value would be read as a placeholder there.
+            args[6] = EscapeBraces(DescriptionsString);
+            // The filled-in text is formatted a second time, so braces in field values are
+            // doubled first and come out as single braces after that pass.
             return string.Format(string.Format(format, args), DockingPaneSerializer.QuoteDirectory(0));
+        }
+
+        private static string EscapeBraces(string text)
+        {
+            return text?.Replace("{", "{{").Replace("}", "}}");
         }
 
         /// <summary>
