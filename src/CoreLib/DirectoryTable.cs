@@ -50,22 +50,23 @@ namespace CoreLib
         Action<IconSite>? directoryChanged;
 
         /// <summary>
-        /// The watcher starts raising events before the Changed handler is attached, so a change in
-        /// that window raises no DirectoryChanged.
+        /// The handlers are attached before the watcher starts raising events.
         /// </summary>
         public DirectoryTable(string name, string directory)
         {
             this.directory = directory;
 
             this.name = name;
-            // Only Changed is handled; files that are created, deleted or renamed do not notify
-            // subscribers.
+            // Files that change, or are created, deleted or renamed, notify subscribers.
             m_watcher = new FileSystemWatcher(directory);
             m_watcher.Path = directory;
-            m_watcher.EnableRaisingEvents = true;
             m_watcher.IncludeSubdirectories = true;
 
             m_watcher.Changed += OnChanged;
+            m_watcher.Created += OnChanged;
+            m_watcher.Deleted += OnChanged;
+            m_watcher.Renamed += OnChanged;
+            m_watcher.EnableRaisingEvents = true;
         }
 
         /// <summary>
