@@ -13,8 +13,8 @@ namespace CoreLib
             c[0] = '\n';
             // Lines before the first section header go into the section named "".
             var sections = new Dictionary<string, Dictionary<string, string>>() { [""] = new Dictionary<string, string>() };
-            // Lines are split on '\n' only, so any '\r' stays at the end of keys and values.
-            var data = text.Split(c);
+            // Windows line endings are normalised to '\n' before lines are split on '\n'.
+            var data = text.Replace("\r\n", "\n").Split(c);
 
             var section = "";
             foreach (var line in data)
@@ -28,9 +28,9 @@ namespace CoreLib
                 }
                 else if (line.Contains(SymbolList.QuoteDirectory(5300)))
                 {
-                    // Only the first two parts are kept, so text after a second '=' is lost. A
+                    // Splits at the first '=' only, so the value keeps any further '='. A
                     // duplicate key in one section throws.
-                    var parts = line.Split('=');
+                    var parts = line.Split(new[] { '=' }, 2);
                     var key = parts[0];
                     var value = parts[1];
                     sections[section].Add(key, value);
