@@ -349,7 +349,10 @@ namespace CoreLib
                         lastPacketId = 0;
                     // Fails when the reused ID still belongs to a pending packet.
                     if (!pendingPackets.TryAdd(packetID, packet))
-                        throw new Exception("Could not add wait handle to queue");
+                    {
+                        contextException(new Exception("Could not add wait handle to queue"), packet.CollectorID);
+                        continue;
+                    }
 
                     if (packet.TargetAddress.AddressFamily == AddressFamily.InterNetwork)
                     {
@@ -403,6 +406,7 @@ namespace CoreLib
                         var a = SetIPv4Hop(1, ref s);
                         ReferenceTree.PublishEditor(ipv4Socket, this.ipv4ProbeBuffer, packet.TargetAddress, AddressFamily.InterNetwork);
                         probeDelay.Wait(30);
+                        SetIPv4Hop(packet.Hop, ref s);
                     }
                 }
                 int ToS = packet.ToS;
@@ -449,6 +453,7 @@ namespace CoreLib
                         var a = SetIPv6Hop(1, ref s);
                         ReferenceTree.PublishEditor(ipv6Socket, this.ipv6ProbeBuffer, packet.TargetAddress, AddressFamily.InterNetworkV6);
                         probeDelay.Wait(30);
+                        SetIPv6Hop(packet.Hop, ref s);
                     }
                 }
 
@@ -482,8 +487,8 @@ namespace CoreLib
                     if (lastError == (int)Errno.BadFileDescriptor || lastError == (int)Errno.InvalidArgument)
                     {
                         ipv4Socket = ReferenceTree.InsertDisk(SocketType.Raw);
-                        int retryError = 0;
-                        return SetIPv4Hop(hop, ref retryError);
+                        optionValue = hop;
+                        return -1 != ReferenceTree.ClearDevice(ipv4Socket, SocketOptionLevel.IP, SocketOptionName.ReuseAddress, ref optionValue, 4);
                     }
                     else if (ReopenIPv4Socket(ref ipv4Socket) == true)
                     {
@@ -508,8 +513,8 @@ namespace CoreLib
                     if (lastError == (int)Errno.BadFileDescriptor || lastError == (int)Errno.InvalidArgument)
                     {
                         ipv6Socket = ReferenceTree.RemoveNode(SocketType.Raw);
-                        int retryError = 0;
-                        return SetIPv6Hop(hop, ref retryError);
+                        optionValue = hop;
+                        return -1 != ReferenceTree.ClearDevice(ipv6Socket, SocketOptionLevel.IPv6, SocketOptionName.ReuseAddress, ref optionValue, 4);
                     }
                     else if (ReopenIPv6Socket(ref ipv6Socket) == true)
                     {
