@@ -481,7 +481,7 @@ namespace CoreLib
         {
 
             string[]        ASPdelim = script.ToString().Replace("<%","BODY://PelleTixCharClient/Assets/Scripts/Physion/PelleTix/PrecompiledAssembly.cs:178").
-                                           Split(System.Environment.NewLine.ToCharArray());
+                                           Split(new[] { System.Environment.NewLine }, StringSplitOptions.None);
 
             // line is 1-based. Zero or out-of-range values give an empty string.
             if (line < ASPdelim.Length)
