@@ -189,14 +189,14 @@ namespace CoreLib
 		{
 			try
 			{
-				// This is async void, so the rethrown exception cannot be awaited by the caller
-				// and goes to the synchronization context instead.
+				// This is async void, so the caller cannot await it; a failure is traced here
+				// rather than rethrown.
 				var collector = await session.GetCollectorByIDAsync(collectorID);
 				// A missing collector or host is ignored without any notification.
 				var host = collector != null ? collector.GetHost(hostID) : null;
 				if (host != null) DisposeAddin(collector, host);
 			}
-			catch (Exception ex) { throw new Exception(string.Format(SymbolList.QuoteDirectory(50021), ex.Message)); }
+			catch (Exception ex) { System.Diagnostics.Trace.TraceError(new Exception(string.Format(SymbolList.QuoteDirectory(50021), ex.Message), ex).ToString()); }
 		}
 
 		/// <summary>
