@@ -224,6 +224,7 @@ namespace CoreLib
             // asked to start, because the catch below relies on StopScan finding them.
             this.IsRunning = true;
             this.scanCancellationTokenSource = new CancellationTokenSource();
+            var cancellationTokenSource = this.scanCancellationTokenSource;
             this.scanController = new ControlEditor();
             this.scanController.QuoteDirectory += this.OnScanProgress;
             this.scanStateChangedCallback?.Invoke();
@@ -287,7 +288,7 @@ namespace CoreLib
             var periodicPingDisposable = Observable.Interval(TimeSpan.FromSeconds(5)).Select(x => this.PeriodicPing()).Subscribe();
             // The cleanup registered here runs when StopScan cancels the token. Any failure in it
             // goes to the Error event, because the caller is no longer waiting.
-            this.scanCancellationTokenSource.Token.Register(async () =>
+            cancellationTokenSource.Token.Register(async () =>
             {
                 try
                 {
