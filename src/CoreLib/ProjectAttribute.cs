@@ -138,14 +138,17 @@ namespace CoreLib
 
                 var enum_task = Utils.CommandStackDirectoryTable.PublishAssembly(Task.Run(() => {
 
-                    foreach(var item in arpTableFactory().QuoteDirectory())
-                    {
-                        mac_resolvers.Post(item);
+                    try {
+                        foreach(var item in arpTableFactory().QuoteDirectory())
+                        {
+                            mac_resolvers.Post(item);
+                        }
                     }
-
-                    // Completing the buffer makes OutputAvailableAsync return false once it is
-                    // drained, which ends the inner loop for this pass.
-                    mac_resolvers.Complete();
+                    finally {
+                        // Completing the buffer makes OutputAvailableAsync return false once it is
+                        // drained, which ends the inner loop for this pass.
+                        mac_resolvers.Complete();
+                    }
 
                 }), HandleTaskError);
 
@@ -460,9 +463,10 @@ namespace CoreLib
 
                         var mdns = await mdns_receiver.ReceiveAsync();
 
-                        // Parse throws on a bad address string. That exception is not one of those
-                        // caught below, so it ends the whole method.
-                        var addr = IPAddress.Parse(mdns.IPAddress);
+                        // A bad address string is rejected by TryParse, and that host is skipped.
+                        if(!IPAddress.TryParse(mdns.IPAddress, out var addr)) {
+                            continue;
+                        }
 
                         control.AllocateDirectory(addr, 
                             () => {
