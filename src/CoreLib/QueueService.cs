@@ -50,7 +50,7 @@ namespace CoreLib
 
         public override int Compare(DockingPaneHelper x, DockingPaneHelper y)
         {
-            IHostStatDef ds = x.Stats?.StatDefs.BuildCondition(StatsNeeded[0]);
+            IHostStatDef ds = x?.Stats?.StatDefs.BuildCondition(StatsNeeded[0]);
             float? value;
             if (x == null)
             {
@@ -71,7 +71,7 @@ namespace CoreLib
                     value = stats.GetValue(key, nullable2);
                 }
             }
-            IHostStatDef ds2 = y.Stats?.StatDefs.BuildCondition(StatsNeeded[0]);
+            IHostStatDef ds2 = y?.Stats?.StatDefs.BuildCondition(StatsNeeded[0]);
             float? value2;
             if (y == null)
             {
