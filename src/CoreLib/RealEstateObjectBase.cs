@@ -94,7 +94,7 @@ namespace CoreLib
             l.Add(new KeyValuePair<string, string>("Кадастровый номер ЕНК", string.Format("{0} -> {1}", ComplexCadastralNumber, ComplexRecordRef)));
             l.Add(new KeyValuePair<string, string>("категория доступа", AccessCategory));
             l.Add(new KeyValuePair<string, string>("доля", Share));
-            l.Add(new KeyValuePair<string, string>("количество", Share));
+            l.Add(new KeyValuePair<string, string>("количество", Quantity));
             l.Add(new KeyValuePair<string, string>("Шифр единого недвижимого комплекса", ComplexCode));
             l.Add(new KeyValuePair<string, string>("Шифр машино-места в пределах единого недвижимого комплекса", ParkingSpaceCode));
             // Filtering keeps the order in which entries were added.
