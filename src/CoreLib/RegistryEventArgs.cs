@@ -43,8 +43,8 @@ namespace CoreLib
         public void QuoteDirectory(ExceptionBundle exception)
         {
             exception.WasServiceBoundaryException = true;
-            // Throws if no handler is subscribed.
-            this._strandedException(exception);
+            // Does nothing if no handler is subscribed.
+            this._strandedException?.Invoke(exception);
         }
     }
 }
