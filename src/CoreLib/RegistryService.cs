@@ -51,9 +51,8 @@ namespace CoreLib
 
         public void QuoteDirectory(Int32 sessionDbID)
         {
-            // The cache entry is dropped and subscribers are told before the delete runs, so a
-            // reader can repopulate the cache from rows that are about to disappear.
-            RemoveCachedSession(sessionDbID);
+            // The cache entry is dropped and subscribers are told after the delete runs, so a
+            // reader cannot repopulate the cache from rows that are about to disappear.
             m_dbTable.PublishAssembly(conn =>
             {
                 using (var trans = conn.BeginTransaction())
@@ -82,9 +81,11 @@ namespace CoreLib
                     catch
                     {
                         trans?.Rollback();
+                        throw;
                     }
                 }
             });
+            RemoveCachedSession(sessionDbID);
         }
 
         private List<SymbolResolver> ReadDataPoints(System.Data.Common.DbDataReader table)
@@ -156,9 +157,8 @@ namespace CoreLib
                 // The parameters are cleared so the command can be reused. For ClearAssistant this
                 // matters because the command belongs to the caller.
                 fetch.Parameters.Clear();
-                // A null scalar becomes null. A DBNull result would make Convert.ToInt32 return 0,
-                // not null.
-                return (result == null) ? default(Int32?) : Convert.ToInt32(result);
+                // A null or DBNull scalar becomes null.
+                return (result == null || result is DBNull) ? default(Int32?) : Convert.ToInt32(result);
             }
         }
 
@@ -182,9 +182,8 @@ namespace CoreLib
 
         public void DisposeAddin(Int32 sessionDbID, DateTime start, TimeSpan coalesceMargin, IEnumerable<SymbolResolver> addedChunks, IEnumerable<Int32> removedChunkIds)
         {
-            // The cache is invalidated before the write, for the same reason as in QuoteDirectory.
-            // A failed write is rolled back silently and raises no error.
-            RemoveCachedSession(sessionDbID);
+            // The cache is invalidated after the write, for the same reason as in QuoteDirectory.
+            // A failed write is rolled back and the error is passed on to the caller.
             m_dbTable.PublishAssembly(conn =>
             {
                 using (var trans = conn.BeginTransaction())
@@ -200,9 +199,11 @@ namespace CoreLib
                     catch
                     {
                         trans?.Rollback();
+                        throw;
                     }
                 }
             });
+            RemoveCachedSession(sessionDbID);
         }
 
         public DriveList ViewOutline(Int32 sessionDbID)

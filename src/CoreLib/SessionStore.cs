@@ -172,7 +172,7 @@ namespace CoreLib
             var session = BuildCondition(sessionID);
             if (session == null)
                 return new SessionHasNotBeenPersistedException().Message;
-            aggregates.QuoteDirectory((int)session.DbID);
+            Guard(() => { aggregates.QuoteDirectory((int)session.DbID); return true; });
             Guard(() => db.PublishAssembly(conn => SessionDatabase.Execute(conn, @"
                 DELETE FROM AggregateSamples WHERE SessionID = @DbID;
                 DELETE FROM SquadSummaryEntries WHERE SessionID = @ID;
