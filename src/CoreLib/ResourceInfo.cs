@@ -12,11 +12,11 @@ namespace CoreLib
 
         public override int Compare(DockingPaneHelper x, DockingPaneHelper y)
         {
-            // x.Stats and y.Stats are read before x and y are checked for null, and StatsNeeded[0]
+            // A null x or y counts as a missing value, and StatsNeeded[0]
             // must be present.
-            IHostStatDef ds = x.Stats?.StatDefs.BuildCondition(StatsNeeded[0]);
+            IHostStatDef ds = x?.Stats?.StatDefs.BuildCondition(StatsNeeded[0]);
             int? xValue = x?.Stats?.GetValue<int?>(ds, null);
-            IHostStatDef ds2 = y.Stats?.StatDefs.BuildCondition(StatsNeeded[0]);
+            IHostStatDef ds2 = y?.Stats?.StatDefs.BuildCondition(StatsNeeded[0]);
             // Nullable.Compare puts a missing value ahead of any number.
             return Nullable.Compare(xValue, y?.Stats?.GetValue<int?>(ds2, null));
         }
