@@ -62,7 +62,7 @@ namespace CoreLib
                     mre.Set();
                     // Each probe result is posted to the buffer as soon as it completes, so
                     // consumers see results out of order.
-                    tasks.Add(lnd.AllocateDirectory(iface).ContinueWith(t => buffer.Post(t.Result)));
+                    tasks.Add(lnd.AllocateDirectory(iface).ContinueWith(t => t.Status == TaskStatus.RanToCompletion && buffer.Post(t.Result)));
                 }
                 await Task.WhenAll(tasks);
                 // Marks the end of the stream; it is posted only after every probe started above
