@@ -276,7 +276,7 @@ namespace CoreLib
             PptTotalSampleCount = RequireNonNegative(_reader.ReadInt32());
 
             if (PptRouteCount > 0 && PptRoutes[PptRouteCount - 1].SampleEnd == 0)
-                PptRoutes[PptRouteCount - 1].SampleEnd = PptTotalSampleCount - 1;
+                PptRoutes[PptRouteCount - 1].SampleEnd = PptTotalSampleCount;
 
             // Index 0 holds the first-sample time, so sample s has its time at index s + 1.
             // Comments and GetSampleTime rely on this offset.
@@ -500,18 +500,17 @@ namespace CoreLib
 
                 // The relay is identical to an earlier relay, so we can use the earlier instance
                 bool switchRelays;
-                // Routes are matched on their hash code. Only a route equal to one seen earlier in
-                // this file is offered to the document's route registry.
+                // Routes are matched on their hash code. A route equal to one seen earlier in this
+                // file reuses that instance; any other route is offered to the document's route registry.
                 if (newRelays.ContainsKey(ri.GetHashCode()))
                 {
-                    ri = document.Entities.Routes.RegisterForm(ri, out switchRelays);
-                    if (!switchRelays) newRelays.Add(ri.GetHashCode(), ri);
+                    ri = newRelays[ri.GetHashCode()];
+                    switchRelays = true;
                 }
                 else
                 {
-                    switchRelays = false;
-                    document.Entities.Routes.TestDeployment(ri);
-                    newRelays.Add(ri.GetHashCode(), ri);
+                    ri = document.Entities.Routes.RegisterForm(ri, out switchRelays);
+                    newRelays[ri.GetHashCode()] = ri;
                 }
 
                 // When an existing route is reused, each sample set is pointed at it and stored
