@@ -256,7 +256,7 @@ namespace CoreLib
             }
             catch (Exception e)
             {
-                ContextException(e, ConnectionAttribute.currentFilter);
+                ContextException?.Invoke(e, ConnectionAttribute.currentFilter);
             }
         }
 
@@ -346,7 +346,7 @@ namespace CoreLib
                 }
                 catch (SocketException exc)
                 {
-                    ContextException(exc, ConnectionAttribute.currentFilter);
+                    ContextException?.Invoke(exc, ConnectionAttribute.currentFilter);
                     // Rethrow resets the stack trace, and the outer catch reports this exception a
                     // second time.
                     throw exc;
@@ -354,7 +354,7 @@ namespace CoreLib
             }
             catch (Exception ex)
             {
-                ContextException(ex, ConnectionAttribute.currentFilter);
+                ContextException?.Invoke(ex, ConnectionAttribute.currentFilter);
                 throw ex;
             }
         }
@@ -376,13 +376,13 @@ namespace CoreLib
                 }
                 catch (SocketException exc)
                 {
-                    ContextException(exc, ConnectionAttribute.currentFilter);
+                    ContextException?.Invoke(exc, ConnectionAttribute.currentFilter);
                     throw exc;
                 }
             }
             catch (Exception ex)
             {
-                ContextException(ex, ConnectionAttribute.currentFilter);
+                ContextException?.Invoke(ex, ConnectionAttribute.currentFilter);
                 throw ex;
             }
         }
@@ -426,7 +426,7 @@ namespace CoreLib
             {}
             catch (Exception e)
             {
-                ContextException(e, request.CollectorID);
+                ContextException?.Invoke(e, request.CollectorID);
             }
         }
 
@@ -455,7 +455,7 @@ namespace CoreLib
             }
             catch (Exception e)
             {
-                ContextException(e, request.CollectorID);
+                ContextException?.Invoke(e, request.CollectorID);
             }
         }
 

@@ -1,13 +1,10 @@
 namespace CoreLib
 {
     /// <summary>
-    /// The command line and the output markers of the external ping generator (StoreTree).
+    /// The placeholders and the output markers of the external ping generator (StoreTree).
     /// </summary>
     internal static class Constants
     {
-        // Executable and arguments in one string; BuildPingCommand fills the placeholders and
-        // splits at the first space.
-        internal const string PingExecutable = "ping -n -c 1 -t {hop} -W {timeout} {target}";
         internal const string TimeoutReplaceString = "{timeout}";
         internal const string HopReplaceString = "{hop}";
         internal const string IPReplaceString = "{target}";

@@ -267,7 +267,7 @@ namespace CoreLib
                 {
                     // A rejected packet is reported to its collector and the remaining packets are
                     // still queued.
-                    contextException(ex, packet.CollectorID);
+                    contextException?.Invoke(ex, packet.CollectorID);
                 }
             }
         }
@@ -350,7 +350,7 @@ namespace CoreLib
                     // Fails when the reused ID still belongs to a pending packet.
                     if (!pendingPackets.TryAdd(packetID, packet))
                     {
-                        contextException(new Exception("Could not add wait handle to queue"), packet.CollectorID);
+                        contextException?.Invoke(new Exception("Could not add wait handle to queue"), packet.CollectorID);
                         continue;
                     }
 
@@ -425,7 +425,7 @@ namespace CoreLib
             }
             catch (Exception ex)
             {
-                contextException(ex, packet.CollectorID);
+                contextException?.Invoke(ex, packet.CollectorID);
                 lastError = -1;
                 return false;
             }
@@ -467,7 +467,7 @@ namespace CoreLib
             }
             catch (Exception ex)
             {
-                contextException(ex, packet.CollectorID);
+                contextException?.Invoke(ex, packet.CollectorID);
                 lastError = -1;
                 return false;
             }
@@ -563,7 +563,7 @@ namespace CoreLib
                 }
                 catch (Exception ex)
                 {
-                    contextException(ex, ConnectionAttribute.currentFilter);
+                    contextException?.Invoke(ex, ConnectionAttribute.currentFilter);
                 }
             }
         }
@@ -595,7 +595,7 @@ namespace CoreLib
                 }
                 catch (Exception ex)
                 {
-                    contextException(ex, ConnectionAttribute.currentFilter);
+                    contextException?.Invoke(ex, ConnectionAttribute.currentFilter);
                 }
             }
         }
@@ -654,7 +654,7 @@ namespace CoreLib
                     }
                     catch (Exception ex)
                     {
-                        contextException(ex, ConnectionAttribute.currentFilter);
+                        contextException?.Invoke(ex, ConnectionAttribute.currentFilter);
                     }
                 }
             }

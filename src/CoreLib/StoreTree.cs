@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Globalization;
 using System.Net;
 using System.Threading;
 using Seldevel.PacketGenerator;
@@ -54,9 +55,9 @@ namespace CoreLib
                 // Takes the number between the latency marker and the ms marker, e.g. "12.3" from
                 // a reply line.
                 var strLatency = response.Split(new [] {Constants.PingLatencyStringForSuccess, Constants.PingLatencyMsString}, 3, System.StringSplitOptions.RemoveEmptyEntries)[1];
-                // float.Parse uses the current culture, so a decimal point may not parse under
-                // some locales.
-                var latency = float.Parse(strLatency);
+                // float.Parse uses the invariant culture, so a decimal point parses under any
+                // locale.
+                var latency = float.Parse(strLatency, CultureInfo.InvariantCulture);
                 request.SetLatency(latency);
                 request.SetReplyAddress(request.TargetAddress);
             }
@@ -125,7 +126,7 @@ namespace CoreLib
                 try
                 {
                     // Splits at the first space into executable and the remaining argument string.
-                    var allArgs = BuildPingCommand(Constants.PingExecutable, packet.TargetAddress, packet.Timeout, packet.Hop, packet.PacketSize)
+                    var allArgs = BuildPingCommand(PingCommandTemplate, packet.TargetAddress, packet.Timeout, packet.Hop, packet.PacketSize)
                         .Split(new[] {' '}, 2);
                     var cmd  = allArgs[0];
                     var args = allArgs[1];
@@ -152,9 +153,8 @@ namespace CoreLib
                 }
                 catch (Exception e)
                 {
-                    // Throws NullReferenceException if no handler is attached, since the event is
-                    // invoked without a null check.
-                    ContextException(e, ConnectionAttribute.currentFilter);
+                    // Nothing is raised if no handler is attached.
+                    ContextException?.Invoke(e, ConnectionAttribute.currentFilter);
                 }
             }
         }
