@@ -224,7 +224,7 @@ namespace CoreLib
 
         public async Task<string> CreateNewTraceOnSentinel(string targetDescription, string configID, TimeSpan traceInterval, long sentinelID, bool waitForFirstTrace)
         {
-            var lListService = this.RegisterDevice(targetDescription, null, null, configID, traceInterval, null, sentinelID, CollectorMode.Sentinel, null, null, 0, false); //do not auto start
+            var lListService = this.RegisterDevice(targetDescription, null, null, configID, traceInterval, null, 0, CollectorMode.Sentinel, null, sentinelID.ToString(), sentinelID, false); //do not auto start
 
             return lListService.CollectorID;
         }
