@@ -307,14 +307,12 @@ namespace CoreLib
         {
             byte[] results;
 
-            // Only when both bounds were passed in are they replaced by the current focus window;
-            // when either is left at default they stay as given, so default values reach the
-            // clamps below unchanged.
-            if (start != default(DateTime) && end != default(DateTime))
-            {
+            // A bound left at default is replaced by the matching edge of the current focus window;
+            // a bound passed in is kept as given.
+            if (start == default(DateTime))
                 start = ho.FocusLeftTime;
+            if (end == default(DateTime))
                 end = ho.FocusRightTime;
-            }
 
             // Clamps the export window to the data actually held: an end past the most recent
             // trace becomes that trace time, a start before the oldest trace becomes the oldest
