@@ -160,7 +160,11 @@ namespace CoreLib
                 // Splitting with a limit of 2 and dropping empty entries discards the empty text
                 // before the leading prefix. Element 0 is then everything after the first prefix,
                 // even if that text contains the prefix again.
-                string script = currentFilter.Split(new string[] { SymbolList.QuoteDirectory(8322) }, 2, StringSplitOptions.RemoveEmptyEntries)[0];
+                string script = currentFilter.Split(new string[] { SymbolList.QuoteDirectory(8322) }, 2, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
+                if (script == null)
+                {
+                    return;
+                }
                 JSEngine.EngineName = MemoryResolver.QuoteDirectory(SymbolList.QuoteDirectory(8345), currentFilter);
 
                 JSEngine.ChangeDomain(script);
