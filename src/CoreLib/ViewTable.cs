@@ -981,6 +981,7 @@ namespace CoreLib
 			summary.TargetHostChanged -= this.ChangeAssembly;
 			summary.SummaryRenamed -= this.ClearDomain;
 			summary.CollectorConfigurationChanged -= this.ReplacePlugin;
+			summary.CollectorStatusChanged -= this.BuildSelection;
 
 			if (this.pendingChanges != null)
 			{
