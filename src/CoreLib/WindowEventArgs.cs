@@ -102,7 +102,7 @@ namespace CoreLib
 
         public override string ToString()
         {
-            return string.Format(SymbolList.QuoteDirectory(1711), new DateTime(this.Start), new DateTime(this.End));
+            return string.Format(SymbolList.QuoteDirectory(1711), this.Start < 0L ? DateTime.MinValue : new DateTime(this.Start), this.End < 0L ? DateTime.MinValue : new DateTime(this.End));
         }
 
         /// <summary>
