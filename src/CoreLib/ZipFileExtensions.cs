@@ -46,9 +46,14 @@ namespace CoreLib
             byte[] buffer = new byte[entry.Size];
             using (Stream stream = zipFile.GetInputStream(entry))
             {
-                // A single Read call can return fewer bytes than asked for. In that case the rest
-                // of the buffer stays zero.
-                int num = stream.Read(buffer, 0, buffer.Length);
+                // A single Read call can return fewer bytes than asked for, so reading repeats
+                // until the buffer is full or the stream ends.
+                int offset = 0;
+                int num;
+                while (offset < buffer.Length && (num = stream.Read(buffer, offset, buffer.Length - offset)) > 0)
+                {
+                    offset += num;
+                }
             }
             return buffer;
         }
