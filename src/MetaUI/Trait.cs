@@ -263,7 +263,7 @@ namespace MetaUI
             // Only string values are converted, into float, int, bool, DateTime or TimeSpan, and
             // each parsed result is cached in the map. A string that fails to parse, or a
             // different non-string type, makes the cast below throw.
-            if (typ != result.GetType())
+            if (typ != result.GetType() && typ != typeof(object))
             {
                 if (result is string)
                 {
