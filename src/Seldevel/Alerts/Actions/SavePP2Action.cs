@@ -139,8 +139,8 @@ namespace Seldevel.Alerts.Actions {
 		}
 
 		/// <summary>
-		/// async void: exceptions, including the rethrow below, never reach the caller and surface
-		/// on the synchronization context instead.
+		/// async void: exceptions never reach the caller, so errors are recorded in
+		/// LastPerformResultDescription instead.
 		/// </summary>
 		private async void SavePP2Entry(ITraceEventArgs traceEventArgs) {
 			try {
@@ -169,7 +169,7 @@ namespace Seldevel.Alerts.Actions {
 				}
 
 			} catch (Exception exc) {
-				throw new Exception(string.Format("Error writing data to file: {0}", exc.Message), exc);
+				LastPerformResultDescription = string.Format("Error writing data to file: {0}", exc.Message);
 			}
 		}
 	}
