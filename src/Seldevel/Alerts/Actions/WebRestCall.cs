@@ -335,6 +335,8 @@ namespace Seldevel.Alerts.Actions
                     // When the queue is empty the servicer sleeps until PerformAction sets the
                     // event again.
                     _waitEvent.Reset();
+                    if (!_restRequestQueue.IsEmpty)
+                        _waitEvent.Set();
                 }
             }
         }
@@ -363,6 +365,7 @@ namespace Seldevel.Alerts.Actions
         protected override void PerformStart()
         {
             _restRequestQueue = new ConcurrentQueue<RestRequestIem>();
+            _cancelToken = new CancellationTokenSource();
             Task.Factory.StartNew(RestCallServicer, TaskCreationOptions.LongRunning);
         }
 
