@@ -140,16 +140,15 @@ namespace Seldevel.Alerts
 							if (action.ClientSide)
 							{
 								action.StubPerformAction(alertNewState, conditionStateChanged, traceEventArgs);
-								// Raised without a null check, so a client-side action throws here
-								// unless a handler is attached; the catch below then handles it.
-								this.ClientAlertActionFired(this, action, this.Condition, alertNewState, conditionStateChanged, traceEventArgs);
+								// Raised only when a handler is attached.
+								this.ClientAlertActionFired?.Invoke(this, action, this.Condition, alertNewState, conditionStateChanged, traceEventArgs);
 							}
 							else
 							{
 								action.PerformAction(alertNewState, conditionStateChanged, traceEventArgs);
 							}
 
-							this.AlertActionFired(this, action, this.Condition, alertNewState, conditionStateChanged, traceEventArgs);
+							this.AlertActionFired?.Invoke(this, action, this.Condition, alertNewState, conditionStateChanged, traceEventArgs);
 						}
 					}
 				}
