@@ -403,7 +403,10 @@ namespace Tests
 
             Assert.NotNull(proxy.AddMaskToAlert(alert.AlertID, 0, "not a mask"));
             Assert.Null(proxy.AddMaskToAlert(alert.AlertID, 0, "127.0.0.0/8"));
-            Assert.Single(alerts.GetAlertConfigsWithTargetInfo(new AlertTarget[0]).Single(c => c.Config.ID == alert.AlertID).Masks);
+            Func<HostMaskAlertBinding> mask = () => alerts.GetAlertConfigsWithTargetInfo(new AlertTarget[0]).Single(c => c.Config.ID == alert.AlertID).Masks.Single();
+            // The alert runs on no host yet, so changing its mask only replaces the mask.
+            alerts.UpdateMask(mask().ID, "127.0.0.0/16");
+            Assert.Equal("127.0.0.0/16", mask().IPMask.ToString());
 
             engine.CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, null, TimeSpan.FromSeconds(1), sessionID, true);
             if (licence.GetCurrent().IsFreeMode())

@@ -236,8 +236,8 @@ namespace Seldevel.Alerts
                     // limited this way.
                     if (collector.ClearAssistant == null || host.HostID == collector.ClearAssistant.HostID)
                     {
-                        // Concat keeps duplicates. An alert bound both directly and through a mask
-                        // appears twice and is created twice for the same host.
+                        // Distinct drops duplicates, so an alert bound both directly and through a
+                        // mask is created once for the same host.
                         bindingIDs = bindingIDs.Concat(
                             c.HostMaskAlertBindings
                             .Where(binding => !runningAlerts
@@ -247,6 +247,7 @@ namespace Seldevel.Alerts
                                 .Any())
                             .Where(binding => binding.IPMask.PublishAssembly(host.IPAddress))
                             .Select(binding => binding.AlertID))
+                            .Distinct()
                             .ToList();
                     }
 
@@ -960,15 +961,17 @@ namespace Seldevel.Alerts
                 ModifyConfigsLocked(c => c.HostMaskAlertBindings.Remove(targetMask));
 
                 int alertId = targetMask.AlertID;
-                // Indexing [0] throws when the alert is not running, and by then the old mask is
-                // already gone from memory. Only the first running instance is stopped and
-                // recreated.
-                Alert oldAlert = ReadConfigsLocked((c, runningAlerts) => runningAlerts.Where(a => a.AlertID == alertId).ToList())[0];
-                oldAlert.Stop();
-                ModifyConfigsLocked((c, runningAlerts) =>
+                // When the alert is not running, only the mask is replaced. Only the first
+                // running instance is stopped and recreated.
+                Alert oldAlert = ReadConfigsLocked((c, runningAlerts) => runningAlerts.Where(a => a.AlertID == alertId).ToList()).FirstOrDefault();
+                if (oldAlert != null)
                 {
-                    runningAlerts.Remove(oldAlert);
-                });
+                    oldAlert.Stop();
+                    ModifyConfigsLocked((c, runningAlerts) =>
+                    {
+                        runningAlerts.Remove(oldAlert);
+                    });
+                }
 
                 // The new mask is added to memory only and is not written to storage, and no ID is
                 // set here.
@@ -980,9 +983,12 @@ namespace Seldevel.Alerts
                 ModifyConfigsLocked(c => c.HostMaskAlertBindings.Add(newTargetMask));
 
                 // create the new alert and let it go to town!
-                ComponentConverter collector = oldAlert.Collector;
-                IHost host = oldAlert.Host;
-                Alert newAlert = CreateAlertFromConfig(alertId, collector, (SymbolEditor)host, true);
+                if (oldAlert != null)
+                {
+                    ComponentConverter collector = oldAlert.Collector;
+                    IHost host = oldAlert.Host;
+                    Alert newAlert = CreateAlertFromConfig(alertId, collector, (SymbolEditor)host, true);
+                }
             }
         }
 
