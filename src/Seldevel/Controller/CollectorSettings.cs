@@ -212,6 +212,9 @@ namespace Seldevel.Controller
 		{
 			CollectorSettings	 o = (CollectorSettings) copyFrom;
 
+			// Brings the source's stored JSON up to date with any live generator settings.
+			o.OnSerializing();
+
 			// Clears the cached generator settings so the next read rebuilds them from the JSON
 			// copied below.
 			_packetGenSettings = null;
