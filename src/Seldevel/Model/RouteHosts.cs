@@ -118,10 +118,9 @@ namespace Seldevel.Model
 		{
 			get
 			{
-				// This locks the array rather than this object, unlike the other members, so it
-				// does not exclude writers that lock this. Set and Remove can also swap the array
-				// for a new one.
-				lock (_orderedHosts)
+				// This locks this object, like the other members, so it excludes writers that
+				// lock this. Set and Remove can swap the array for a new one.
+				lock (this)
 				{
 					int numHosts = 0;
 					for (int i = 0; i < _orderedHosts.Length; ++i)
@@ -250,9 +249,9 @@ namespace Seldevel.Model
 		/// </summary>
 		public SymbolEditor ReplaceHost(ushort hop, SymbolEditor host)
 		{
-			// Set locks this, which is a separate lock from this one, so the read and the write
-			// are not atomic with respect to other members.
-			lock (_orderedHosts)
+			// Set locks this too, so the read and the write are atomic with respect to other
+			// members.
+			lock (this)
 			{
 				SymbolEditor oldHost = GetHost(hop);
 				Set(hop, host);
@@ -267,6 +266,7 @@ namespace Seldevel.Model
 		/// <returns><c>true</c> if the hosts are identical, <c>false</c> otherwise.</returns>
 		public bool HasSameHosts(RouteHosts routeHosts)
 		{
+			routeHosts = routeHosts.Copy();
 			lock (this)
 			{
 				lock (routeHosts)
@@ -346,6 +346,7 @@ namespace Seldevel.Model
 		/// <returns><c>true</c> if matches, <c>false</c> otherwise.</returns>
 		public bool Matches(RouteHosts otherHosts)
 		{
+			otherHosts = otherHosts.Copy();
 			lock (this)
 			{
 				lock (otherHosts)
