@@ -40,6 +40,12 @@ namespace Seldevel.Settings
 		{
 			object defaultValue = null;
 			
+			lock (updatedDefaults)
+			{
+				if (updatedDefaults.TryGetValue(property, out defaultValue))
+					return defaultValue;
+			}
+			
             foreach (SettingAttribute attr in property.GetCustomAttributes(typeof(SettingAttribute), false))
 			{
                 if (attr.Platform == ProductOS.NotSpecified)
@@ -56,15 +62,21 @@ namespace Seldevel.Settings
 			return defaultValue;
 		}
 
+		private static readonly Dictionary<PropertyInfo, object> updatedDefaults = new Dictionary<PropertyInfo, object>();
+
 		/// <summary>
-		/// This changes the attribute instance that reflection returns. It only has an effect if
-		/// reflection hands back the same instance on later lookups.
+		/// This records the new default for the property, which later default lookups return
+		/// in place of the attribute's value.
 		/// </summary>
 		protected void UpdatePropDefault(string propName, object defaultValue)
 		{
 			var prop = GetType().GetProperty(propName);
 			SettingAttribute attr = prop.GetCustomAttribute<SettingAttribute>();
 			attr.DefaultValue = defaultValue;
+			lock (updatedDefaults)
+			{
+				updatedDefaults[prop] = defaultValue;
+			}
 		}
 
 		public virtual void Initialize()
@@ -129,9 +141,14 @@ namespace Seldevel.Settings
                         System.Collections.IList list =
                             actualValue as System.Collections.IList;
 
-                        // Every item is written as a nested object. A null item would throw here.
+                        // Every item is written as a nested object. A null item is written as null.
                         foreach (var objValue in list)
                         {    
+                            if (objValue == null)
+                            {
+                                arrayObj.Add(JValue.CreateNull());
+                                continue;
+                            }
                             JObject listObj = new JObject();
                             LoadJObject(objValue.GetType(), objValue, listObj);
                             arrayObj.Add(listObj);
