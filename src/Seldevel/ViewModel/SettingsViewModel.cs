@@ -89,7 +89,7 @@ namespace Seldevel.ViewModel
         public void PrepareClientConfigurations(MetaSettings serverSettings)
         {
             //Copy to prepare for deletion
-            var pingCommon = serverSettings.GetSetting("pkt");
+            var pingCommon = serverSettings.GetSetting("site");
             var serverConfigurations = new List<MetaSetting>();
 
             // Without pro mode only the first server configuration is offered. With zero or one
@@ -300,8 +300,8 @@ namespace Seldevel.ViewModel
             Settings.GetSetting("pkt").AddChild(configInstanceSettings.Root);
 
             var serverSettings = _pingServer.GetNewServerConfig();
-            // The server entry takes the same ID under its "guid" setting.
-            serverSettings.GetSetting("guid").SetValue(configData.ID);
+            // The server entry takes the same ID under its "_id" setting.
+            serverSettings.GetSetting("_id").SetValue(configData.ID);
             Settings.GetSetting("site").AddChild(serverSettings.Root);
             return configData.ID;
         }
