@@ -64,7 +64,7 @@ namespace CoreLib
             return trace;
         }
 
-        public void BuildCondition(TimeSpan timeSinceLastTrace, bool partOfContinuous, DateTime traceTime)
+        public void BuildCondition(TimeSpan timeSinceLastTrace, bool isStartTrace, DateTime traceTime)
         {
             try
             {
@@ -162,10 +162,10 @@ namespace CoreLib
                     // create packages to send...
                     pinfos = new PacketInformation[hopCount];
 
-                    // The trace counts as new when it is the first of this serializer, part of a
-                    // continuous run, or forced by the 10 second rule; CreateTrace clears the
-                    // first-iteration flag afterwards.
-                    trace = CreateTrace(createdRoute, now, CurrentTraceInterval(), partOfContinuous || forceNewTrace);
+                    // The trace counts as new when it is the first of this serializer, the start of
+                    // a run, or forced by the 10 second rule; CreateTrace clears the first-iteration
+                    // flag afterwards.
+                    trace = CreateTrace(createdRoute, now, CurrentTraceInterval(), isStartTrace || forceNewTrace);
                 }
 
 
