@@ -67,7 +67,7 @@ namespace CoreLib
         {
             this.server = server;
             this.aspectLoader = aspectLoader;
-            asq = mode;
+            CollectorMode = mode;
             SessionID = string.IsNullOrEmpty(sessionID) ? Guid.NewGuid().ToString() : sessionID;
             DisposeAddin = new ResourceProvider { SessionID = SessionID, HubSessionID = hubSessionID, CollectorMode = mode };
             Hosts.HostAdded += host => DisconnectImage?.Invoke(this, host);
@@ -94,7 +94,7 @@ namespace CoreLib
         /// <summary>
         /// The collector's mode.
         /// </summary>
-        public CollectorMode asq { get; }
+        public CollectorMode CollectorMode { get; }
 
         public Hosts Hosts { get; } = new Hosts();
 

@@ -30,105 +30,105 @@ namespace CoreLib
             return DefaultTraceInterval;
         }
 
-        private ComponentConverter InsertDisk(CollectorMode currentFilter, string logMap = null, 
-            long idToken = 0, string lastTimer = null, string namesHeader = null, long variableHandle = 0) //collectorSessionID, magnetoID, hubMagnetoSessionID, sentinelID, hubSentinelID
+        private ComponentConverter InsertDisk(CollectorMode mode, string sessionID = null, 
+            long hubSessionID = 0, string magnetoID = null, string sentinelID = null, long hubSentinelID = 0)
 		{
 			// Every event handler is attached before the collector is published to any dictionary
 			// or callback, so no status or configuration change is missed.
-			var lListService = new ComponentConverter(this, aspectLoader, base.Transport, currentFilter, logMap, idToken);
-            lListService.TraceInterval = DefaultTraceInterval;
-            lListService.SetConfiguration(DefaultConfigurationID);
-            lListService.FindConfig += NavigateContext;
-            lListService.TraceHopEvent += QuoteDirectory;
-            lListService.SaveMethod += AllocateDirectory;
-            lListService.TraceCompleteEvent += PublishAssembly;
-            lListService.BatchBuildRegistry += UpdateNetwork;
-            lListService.ChangeAssembly += ClearDevice;
-            lListService.ConfigurationChanged += RemoveNode;
-            lListService.TraceIntervalChanged += CloseCondition;
+			var collector = new ComponentConverter(this, aspectLoader, base.Transport, mode, sessionID, hubSessionID);
+            collector.TraceInterval = DefaultTraceInterval;
+            collector.SetConfiguration(DefaultConfigurationID);
+            collector.FindConfig += NavigateContext;
+            collector.TraceHopEvent += QuoteDirectory;
+            collector.SaveMethod += AllocateDirectory;
+            collector.TraceCompleteEvent += PublishAssembly;
+            collector.BatchBuildRegistry += UpdateNetwork;
+            collector.ChangeAssembly += ClearDevice;
+            collector.ConfigurationChanged += RemoveNode;
+            collector.TraceIntervalChanged += CloseCondition;
 
-            // Sentinel collectors go into axr and all other modes go into Collectors. Lookups that
+            // Sentinel collectors go into components and all other modes go into Collectors. Lookups that
             // only read Collectors (CleanWindow, SaveNode, CollectorCount,
             // PauseAllRunningCollectors) therefore never see Sentinel collectors.
-            if (currentFilter == CollectorMode.Sentinel)
+            if (mode == CollectorMode.Sentinel)
             {
-                this.components.TryAdd(lListService.CollectorID, lListService);
+                this.components.TryAdd(collector.CollectorID, collector);
             }
             else
             {
-                this.Collectors.TryAdd(lListService.CollectorID, lListService);
+                this.Collectors.TryAdd(collector.CollectorID, collector);
             }
 
             // Magneto collectors get -1 here and every other mode gets 0.
-            if (currentFilter == CollectorMode.Magneto)
+            if (mode == CollectorMode.Magneto)
             {
-                lListService.Entities.Routes.DisposeAddin(-1);
+                collector.Entities.Routes.DisposeAddin(-1);
             }
             else
             {
-                lListService.Entities.Routes.DisposeAddin(0);
+                collector.Entities.Routes.DisposeAddin(0);
             }
 
-            // awz is invoked with the collector already registered and wired to events, but before
+            // toggleDeployment is invoked with the collector already registered and wired to events, but before
             // the mode-specific IDs are assigned below.
-            toggleDeployment?.Invoke(lListService);
+            toggleDeployment?.Invoke(collector);
 
 			// The ID checks run after the collector has been added to its dictionary. If one of
 			// them throws, the collector stays registered even though setup never finished.
-			if (currentFilter == CollectorMode.Magneto)
+			if (mode == CollectorMode.Magneto)
             {
-                if (string.IsNullOrEmpty(namesHeader))
+                if (string.IsNullOrEmpty(sentinelID))
                 {
                     throw new Exception(@"sentinelID parameter can't be null or empty when mode is CollectorMode.Magneto.");
                 }
 
-                if (string.IsNullOrEmpty(lastTimer))
+                if (string.IsNullOrEmpty(magnetoID))
                 {
                     throw new Exception(@"magnetoID parameter can't be null or empty when mode is CollectorMode.Magneto.");
                 }
 
-                lListService.SentinelID = namesHeader;
-                lListService.HubSentinelID = variableHandle;
-                lListService.MagnetoID = lastTimer;
+                collector.SentinelID = sentinelID;
+                collector.HubSentinelID = hubSentinelID;
+                collector.MagnetoID = magnetoID;
 
-                this.magHubService.SetupCollectorAsMagneto(lListService);
+                this.magHubService.SetupCollectorAsMagneto(collector);
             }
-            else if(currentFilter == CollectorMode.Sentinel)
+            else if(mode == CollectorMode.Sentinel)
             {
-                if (string.IsNullOrEmpty(namesHeader))
+                if (string.IsNullOrEmpty(sentinelID))
                 {
                     throw new Exception(@"sentinelID parameter can't be null or empty when mode is CollectorMode.Sentinel.");
                 }
 
-                lListService.SentinelID = namesHeader;
-                lListService.HubSentinelID = variableHandle;
-                this.magHubService.SetupCollectorAsSentinel(lListService);
+                collector.SentinelID = sentinelID;
+                collector.HubSentinelID = hubSentinelID;
+                this.magHubService.SetupCollectorAsSentinel(collector);
             }
 
 
-            return lListService;
+            return collector;
 		}
         
         /// <summary>
         /// A configuration change re-saves the session row so the stored ConfigID follows the
         /// collector. An ID that no longer resolves to a collector is ignored.
         /// </summary>
-        private void RemoveNode(IConfigurationChangedArgs currentFilter)
+        private void RemoveNode(IConfigurationChangedArgs args)
         {
-            var lISTID = this.DeployNode(currentFilter.CollectorID);
-            if (lISTID != null) 
-                this.ConnectDevice(lISTID);
+            var collector = this.DeployNode(args.CollectorID);
+            if (collector != null) 
+                this.ConnectDevice(collector);
         }
 
         /// <summary>
         /// A trace interval change re-saves the session row so the stored interval in milliseconds
         /// stays current.
         /// </summary>
-        private void CloseCondition(ITraceIntervalChangedArgs currentFilter)
+        private void CloseCondition(ITraceIntervalChangedArgs args)
         {
-            var lISTID = this.DeployNode(currentFilter.CollectorID);
-            if (lISTID != null) 
-                this.ConnectDevice(lISTID);
+            var collector = this.DeployNode(args.CollectorID);
+            if (collector != null) 
+                this.ConnectDevice(collector);
         }
         
         public bool HasAnyCollectors()
@@ -156,45 +156,45 @@ namespace CoreLib
 
         public int RunningCollectorCount()
         {
-            return Collectors?.Count(currentFilter => currentFilter.Value.Status == CollectorStatus.Running) ?? 0;
+            return Collectors?.Count(collector => collector.Value.Status == CollectorStatus.Running) ?? 0;
         }
 
         /// <summary>
         /// Writes the collector's configuration, interval and running state to squad storage. It
         /// returns without saving when the collector is not a Sentinel and no local squad record
-        /// (awh) exists.
+        /// (firstSquad) exists.
         /// </summary>
-        private void ConnectDevice(ComponentConverter currentFilter)
+        private void ConnectDevice(ComponentConverter collector)
         {
             // Save or update session info
-            if (currentFilter.asq != CollectorMode.Sentinel && this.firstSquad == null)
+            if (collector.CollectorMode != CollectorMode.Sentinel && this.firstSquad == null)
                 return;
 
             // Sentinel collectors are stored against the sentinel squad's record and every other
-            // mode against the local squad's record. The early return above means awh can only be
+            // mode against the local squad's record. The early return above means firstSquad can only be
             // null here when the mode is Sentinel.
-            var lSquadDbId = currentFilter.asq == CollectorMode.Sentinel ? 
+            var squadDbID = collector.CollectorMode == CollectorMode.Sentinel ? 
                 secondSquad.DbID : firstSquad.DbID;
 
             // A null configuration is stored as the all-zero GUID string so the record always
             // carries a ConfigID. The trace interval is truncated to whole milliseconds, so 1.5 s
             // is stored as 1500.
-            var lSessionInfo = new SquadSession
+            var sessionInfo = new SquadSession
             {
-                ConfigID = currentFilter.ConfigurationID ?? Guid.Empty.ToString(), 
-                TraceInterval = (int) currentFilter.GetTraceInterval().TotalMilliseconds, 
-                SquadDbID = lSquadDbId, 
-                SessionID = currentFilter.SessionID, 
-                RunningState = currentFilter.Status == CollectorStatus.Running ? 1 : 0
+                ConfigID = collector.ConfigurationID ?? Guid.Empty.ToString(), 
+                TraceInterval = (int) collector.GetTraceInterval().TotalMilliseconds, 
+                SquadDbID = squadDbID, 
+                SessionID = collector.SessionID, 
+                RunningState = collector.Status == CollectorStatus.Running ? 1 : 0
             };
 
             // RunningState holds 1 for Running and 0 for every other status except AdminPaused,
             // which overrides it to 2. This check must come after the initializer, or the 0 would
             // overwrite it.
-            if (currentFilter.Status == CollectorStatus.AdminPaused)
-                lSessionInfo.RunningState = 2;
+            if (collector.Status == CollectorStatus.AdminPaused)
+                sessionInfo.RunningState = 2;
 
-            this.serverType.SquadStorage.ViewOutline(lSessionInfo);
+            this.serverType.SquadStorage.ViewOutline(sessionInfo);
         }
 
         #endregion
@@ -217,23 +217,23 @@ namespace CoreLib
             return CleanWindow(sessionID)?.CollectorID;
         }
 
-        public ComponentConverter GeneratePath(string currentFilter) 
+        public ComponentConverter GeneratePath(string sessionID) 
         {
-            return CleanWindow(currentFilter);
+            return CleanWindow(sessionID);
         }
 
         public async Task<string> CreateNewTraceOnSentinel(string targetDescription, string configID, TimeSpan traceInterval, long sentinelID, bool waitForFirstTrace)
         {
-            var lListService = this.RegisterDevice(targetDescription, null, null, configID, traceInterval, null, 0, CollectorMode.Sentinel, null, sentinelID.ToString(), sentinelID, false); //do not auto start
+            var collector = this.RegisterDevice(targetDescription, null, null, configID, traceInterval, null, 0, CollectorMode.Sentinel, null, sentinelID.ToString(), sentinelID, false); //do not auto start
 
-            return lListService.CollectorID;
+            return collector.CollectorID;
         }
 
         public string CreateNewTrace(string targetDescription, IPAddress targetIP, string targetHostname, string configID, TimeSpan traceInterval, string newSessionID, bool autoStart)
         {
-            var lListService = RegisterDevice(targetDescription, targetIP, targetHostname, configID, traceInterval, newSessionID, 0, CollectorMode.Local, null, null, 0, autoStart); // autoStart
+            var collector = RegisterDevice(targetDescription, targetIP, targetHostname, configID, traceInterval, newSessionID, 0, CollectorMode.Local, null, null, 0, autoStart); // autoStart
 
-            return lListService.CollectorID;
+            return collector.CollectorID;
         }
 
         public Task<string> CreateNewTraceAsync(string targetDescription, IPAddress targetIP, string targetHostname, string configID, TimeSpan traceInterval, string newSessionID, bool autoStart)
@@ -244,91 +244,91 @@ namespace CoreLib
         /// <summary>
         /// Central creation path for new traces. The order is: remove any stale session with the
         /// same ID, build the collector, apply configuration and interval, create the persisted
-        /// session, start if requested, save state, then register with awg for every mode except
+        /// session, start if requested, save state, then register with outlineSerializer for every mode except
         /// Sentinel.
         /// </summary>
-        private ComponentConverter RegisterDevice(string currentFilter, IPAddress logMap, string idToken, string lastTimer, TimeSpan namesHeader, string variableHandle, 
-            long previousWindow, CollectorMode fontMap, string previousFilter, string managerList, long parentSession, bool wrapperCollection) //collectorSessionID, magnetoID, hubMagnetoSessionID, sentinelID, hubSentinelID
+        private ComponentConverter RegisterDevice(string targetDescription, IPAddress targetIP, string targetHostname, string configID, TimeSpan traceInterval, string sessionID, 
+            long hubSessionID, CollectorMode mode, string magnetoID, string sentinelID, long hubSentinelID, bool autoStart)
         {
             // If a session exists with the same session ID, assume it is a session load
             // and cleanup existing session with that ID. This should prevent somewhat
             // multiple session instances running, with possible background threads
             // interacting with the same session, which must be avoided.
-            if (!string.IsNullOrEmpty(variableHandle) && IsPersistenceInitialized())
+            if (!string.IsNullOrEmpty(sessionID) && IsPersistenceInitialized())
             {
-                var lMessageId = this.DeleteSession(variableHandle);
+                this.DeleteSession(sessionID);
             }
 
-            var lListService = InsertDisk(fontMap, variableHandle, previousWindow, previousFilter, managerList, parentSession); //variableHandle optional sessionID, previousFilter optional in magneto mode, managerList optional in sentinel mode
+            var collector = InsertDisk(mode, sessionID, hubSessionID, magnetoID, sentinelID, hubSentinelID); // sessionID is optional, magnetoID is needed in Magneto mode, sentinelID in Sentinel mode
 
-            if (lastTimer != null)
-                lListService.SetConfiguration(lastTimer);
+            if (configID != null)
+                collector.SetConfiguration(configID);
 
-            lListService.DisposeAddin.OriginalTarget = currentFilter;
+            collector.DisposeAddin.OriginalTarget = targetDescription;
 
             // A zero or negative interval keeps the default set in InsertDisk.
-            if (namesHeader > TimeSpan.Zero)
-                lListService.TraceInterval = namesHeader;
+            if (traceInterval > TimeSpan.Zero)
+                collector.TraceInterval = traceInterval;
 
-			ActionQueue lActionPacket = null;
+			ActionQueue session = null;
 			if (IsPersistenceInitialized())
 			{
                 // Start here a new session on the server. Store start time of session in database here.
-				lActionPacket =  this.serverType.DisconnectImage(lListService.SessionID, currentFilter, previousFilter, managerList, parentSession, previousWindow, fontMap); //previousSessionID, managerList, previousFilter, parentSessionReferenceID, parentSessionDBID, managerDBID
-                lActionPacket.OriginalTarget = currentFilter;
+				session =  this.serverType.DisconnectImage(collector.SessionID, targetDescription, magnetoID, sentinelID, hubSentinelID, hubSessionID, mode);
+                session.OriginalTarget = targetDescription;
 
                 // Hub-paired sessions (Sentinel and Magneto) are always persisted locally. Local
                 // sessions take their mode from the ad-hoc server setting, where true maps to mode
                 // 1 and false to mode 0.
-                if (fontMap == CollectorMode.Sentinel || fontMap == CollectorMode.Magneto)
+                if (mode == CollectorMode.Sentinel || mode == CollectorMode.Magneto)
                 {
-	                lActionPacket.ChangePath(SessionPersistenceMode.PersistLocally);
+	                session.ChangePath(SessionPersistenceMode.PersistLocally);
                 }
                 else
                 {
-                    var lMode = (SessionPersistenceMode) (SettingStorage.GetServerSettings().AdHocSettings.StartNewSessionsAdHocMode ? 1 : 0);
-                    lActionPacket.ChangePath(lMode);
+                    var persistenceMode = (SessionPersistenceMode) (SettingStorage.GetServerSettings().AdHocSettings.StartNewSessionsAdHocMode ? 1 : 0);
+                    session.ChangePath(persistenceMode);
                 }
 
-                var lDestinationMode = (DynamicDnsMode) SettingStorage.GetServerSettings().DynamicDnsSettings.UpdateMode;
-                lActionPacket.RegisterMenu(lDestinationMode);
+                var dnsMode = (DynamicDnsMode) SettingStorage.GetServerSettings().DynamicDnsSettings.UpdateMode;
+                session.RegisterMenu(dnsMode);
 
-				lListService.AggregateRequests = this.serverType.AggregateSampleRequests;
+				collector.AggregateRequests = this.serverType.AggregateSampleRequests;
 			}
-			// lActionPacket is null here when persistence is not initialized, and the collector
+			// session is null here when persistence is not initialized, and the collector
 			// receives it that way.
-			lListService.ViewOutline(lActionPacket);
+			collector.ViewOutline(session);
 
-            lListService.NavigateContext(currentFilter, logMap, idToken); //server, server address, access token
+            collector.NavigateContext(targetDescription, targetIP, targetHostname);
                 
-			// When persistence is not initialized, lActionPacket is null here, so this call fails
+			// When persistence is not initialized, session is null here, so this call fails
 			// for Sentinel and Magneto modes. It runs under a lock on Entities so the entity set
 			// is not changed while it is read together with Hosts.
-			if (fontMap == CollectorMode.Sentinel || fontMap == CollectorMode.Magneto)
+			if (mode == CollectorMode.Sentinel || mode == CollectorMode.Magneto)
 			{
-				lock (lListService.Entities)
+				lock (collector.Entities)
 				{
-					lActionPacket.RebuildConfig(lListService.Entities, lListService.Hosts);
+					session.RebuildConfig(collector.Entities, collector.Hosts);
 				}
 			}
                 
 
             // The collector starts only when the caller asks for it. Sentinel traces created
             // through CreateNewTraceOnSentinel always pass false.
-            if (wrapperCollection)
+            if (autoStart)
             {
 				// Start the actual trace
-				lListService.Start();
+				collector.Start();
             }
 
             //session needs to be saved no matter which mode
-			ConnectDevice(lListService);
+			ConnectDevice(collector);
 
             // Add this session to the active sessions in the ServerMemory
-            if (fontMap != CollectorMode.Sentinel)
-                this.outlineSerializer?.DisposeAddin(lListService, lListService.ClearAssistant);
+            if (mode != CollectorMode.Sentinel)
+                this.outlineSerializer?.DisposeAddin(collector, collector.ClearAssistant);
 
-            return lListService;
+            return collector;
 		}
 
         public string LoadSession(string sessionID)
@@ -336,7 +336,7 @@ namespace CoreLib
             return FormatProject(sessionID)?.CollectorID;
         }
 
-        private ComponentConverter FormatProject(string currentFilter, bool logMap = true)
+        private ComponentConverter FormatProject(string sessionID, bool saveState = true)
         {
             if (!IsPersistenceInitialized())
             {
@@ -346,89 +346,89 @@ namespace CoreLib
             // Check if the collector is already loaded in the server
             foreach (var key in Collectors.Concat(components))
             {
-                if (currentFilter.Equals(key.Value.SessionID, StringComparison.OrdinalIgnoreCase))
+                if (sessionID.Equals(key.Value.SessionID, StringComparison.OrdinalIgnoreCase))
                     return key.Value;
             }
 
             // Retrieve the saved session and create the collector
-            var lActionPacket = this.serverType.SaveMethod(currentFilter, false);
-            if (lActionPacket == null) 
+            var session = this.serverType.SaveMethod(sessionID, false);
+            if (session == null) 
                 return null;
 
             // A stored Sentinel session whose SentinelID matches, ignoring case, the currently
             // connected sentinel's unique ID is not loaded, and null is returned. When no client
             // is connected, the comparison is made against the empty string.
-            if (lActionPacket.CollectorMode == CollectorMode.Sentinel)
+            if (session.CollectorMode == CollectorMode.Sentinel)
             {
-                string salt = lActionPacket.SentinelID;
+                string salt = session.SentinelID;
                 string password = this.magHubService?.SentinelClient?.SentinelUniqueID ?? String.Empty;
                 if (salt.Equals(password, StringComparison.OrdinalIgnoreCase))
                 {
-                    Debug.WriteLine($@"StreamLoader::RetrieveSavedSession - lActionPacket.CollectorMode = CollectorMode.Sentinel, lActionPacket.SentinelID = {lActionPacket.SentinelID
+                    Debug.WriteLine($@"StreamLoader::RetrieveSavedSession - session.CollectorMode = CollectorMode.Sentinel, session.SentinelID = {session.SentinelID
                         }, client.SentinelUniqueID = {magHubService?.SentinelClient?.SentinelUniqueID}, hubSentinel.ConnectionState = {magHubService?.SentinelClient?.ConnectionState}, ");
                     return null;
                 }
             }
 
             // The same rule applies to Magneto sessions, using the Magneto client's unique ID.
-            if (lActionPacket.CollectorMode == CollectorMode.Magneto)
+            if (session.CollectorMode == CollectorMode.Magneto)
             {
-                string salt = lActionPacket.MagnetoID;
+                string salt = session.MagnetoID;
                 string password = this.magHubService?.MagnetoClient?.MagnetoUniqueID ?? String.Empty;
                 if (salt.Equals(password, StringComparison.OrdinalIgnoreCase))
                 {
-                    Debug.WriteLine($@"StreamLoader::RetrieveSavedSession - lActionPacket.CollectorMode = CollectorMode.Magneto, lActionPacket.MagnetoID = {lActionPacket.MagnetoID
+                    Debug.WriteLine($@"StreamLoader::RetrieveSavedSession - session.CollectorMode = CollectorMode.Magneto, session.MagnetoID = {session.MagnetoID
                         }, client.MagnetoUniqueID = {magHubService?.MagnetoClient?.MagnetoUniqueID}, magnetoClient.ConnectionState = {magHubService?.MagnetoClient?.ConnectionState}, ");
                     return null;
                 }
             }
 
 
-            var lListService = InsertDisk(lActionPacket.CollectorMode, lActionPacket.SessionID,
-                lActionPacket.HubSessionID, lActionPacket.MagnetoID, lActionPacket.SentinelID, lActionPacket.HubSentinelID
+            var collector = InsertDisk(session.CollectorMode, session.SessionID,
+                session.HubSessionID, session.MagnetoID, session.SentinelID, session.HubSentinelID
                     ); //for Magneto (magnetoID, hubMagnetoSessionID, sentinelID, hubSentinelID), for Sentinel (sentinelID , hubSentinelID)
-			lListService.AggregateRequests = this.serverType.AggregateSampleRequests;
-            lListService.DetachPackage(lActionPacket);
-            // logMap controls whether the loaded state is written back to squad storage straight
+			collector.AggregateRequests = this.serverType.AggregateSampleRequests;
+            collector.DetachPackage(session);
+            // saveState controls whether the loaded state is written back to squad storage straight
             // away.
-            if(logMap)
-                ConnectDevice(lListService);
+            if(saveState)
+                ConnectDevice(collector);
 
             // A non-null result is passed to the collector through PublishEditor. Only a null
-            // result lets awq trigger AllocateContext.
-            var environmentException = this.serverType.AggregateSampleRequests.PublishAssembly(lListService.DisposeAddin.DbID);
+            // result lets flag trigger AllocateContext.
+            var environmentException = this.serverType.AggregateSampleRequests.PublishAssembly(collector.DisposeAddin.DbID);
 
             if (environmentException == null)
             {
                 if(flag)
-                    AllocateContext(lListService);
+                    AllocateContext(collector);
             }
             else
             {
-                lListService.PublishEditor(environmentException);
+                collector.PublishEditor(environmentException);
             }
 
-            if (lActionPacket.CollectorMode != CollectorMode.Sentinel)
-                this.outlineSerializer?.DisposeAddin(lListService, lListService.ClearAssistant);
+            if (session.CollectorMode != CollectorMode.Sentinel)
+                this.outlineSerializer?.DisposeAddin(collector, collector.ClearAssistant);
 
-            return lListService;
+            return collector;
         }
 
-        public void NavigateContext(ICollectorStatusEventArgs currentFilter, ComponentConverter logMap)
+        public void NavigateContext(ICollectorStatusEventArgs args, ComponentConverter collector)
         {
-            if (currentFilter.NewStatus == CollectorStatus.Closed)
+            if (args.NewStatus == CollectorStatus.Closed)
             {
                 ComponentConverter l;
 
                 // Make sure an old running collector is not disposed while it might still be active
-                if (logMap.asq != CollectorMode.Sentinel)
+                if (collector.CollectorMode != CollectorMode.Sentinel)
                 {
-                    if (this.Collectors.TryRemove(currentFilter.CollectorID, out l))
+                    if (this.Collectors.TryRemove(args.CollectorID, out l))
                     {
                         // Mark the session as being unconnected, so the next time this collector is loaded it 
                         // will not get deleted if no new session state information is received
                         if (this.firstSquad != null)
-                            this.serverType.SquadStorage.TestDeployment(logMap.SessionID, this.firstSquad.DbID);
+                            this.serverType.SquadStorage.TestDeployment(collector.SessionID, this.firstSquad.DbID);
                     }
 
                 }
@@ -436,22 +436,22 @@ namespace CoreLib
                 {
                     // Sentinel sessions are marked unconnected against the sentinel squad record
                     // whether or not the remove succeeded.
-                    var result = this.components.TryRemove(currentFilter.CollectorID, out l);
+                    this.components.TryRemove(args.CollectorID, out l);
 
                     // Mark the session as being unconnected, so the next time this collector is loaded it 
                     // will not get deleted if no new session state information is received
-                    this.serverType.SquadStorage.TestDeployment(logMap.SessionID, this.secondSquad.DbID);
+                    this.serverType.SquadStorage.TestDeployment(collector.SessionID, this.secondSquad.DbID);
                 }
             }
             else
             {
                 // Any status other than Closed is saved as the collector's current running state.
-                ConnectDevice(logMap);
+                ConnectDevice(collector);
             }
 
             // Eventing works only from Magneto, for Sentinel, the trace data flows to the paired collector
-            if (logMap.asq != CollectorMode.Sentinel)
-                collectionStatusEvent?.Invoke(currentFilter);
+            if (collector.CollectorMode != CollectorMode.Sentinel)
+                collectionStatusEvent?.Invoke(args);
         }
 
         #pragma warning disable 1998
@@ -484,7 +484,7 @@ namespace CoreLib
             var lProgressInfo = new ProgressInfo(base.Transport);
             this.progressInfos.Add(lProgressInfo.LoaderID, lProgressInfo);
 
-            // The progress entry stays in axw for one second after completion, so clients polling
+            // The progress entry stays in progressInfos for one second after completion, so clients polling
             // DetachPackage can still read the final state before it is removed.
             lProgressInfo.CurrentOperationsCompleted += async () =>
             {
@@ -493,15 +493,15 @@ namespace CoreLib
             };
 
             // Cancelling the token detaches the progress object.
-            var lCancelTokenRegistration = lProgressInfo.CancelTokenSource.Token.Register(() => lProgressInfo.Detach());
+            lProgressInfo.CancelTokenSource.Token.Register(() => lProgressInfo.Detach());
 
             return lProgressInfo;
         }
 
-        public ProgressInfo DetachPackage(string currentFilter)
+        public ProgressInfo DetachPackage(string loaderID)
         {
             ProgressInfo lProgressInfo;
-            this.progressInfos.TryGetValue(currentFilter, out lProgressInfo);
+            this.progressInfos.TryGetValue(loaderID, out lProgressInfo);
             return lProgressInfo;
         }
 
@@ -609,25 +609,25 @@ namespace CoreLib
             return true;
         }
 
-        public ComponentConverter CleanWindow(string currentFilter)
+        public ComponentConverter CleanWindow(string sessionID)
         {
             // Matching is exact and case-sensitive, unlike the session ID comparisons elsewhere,
-            // and only Collectors is searched, not axr.
-            return Collectors.Where(keyValuePair => keyValuePair.Value.BuildCondition().Equals(currentFilter, StringComparison.Ordinal)).Select(keyValuePair => keyValuePair.Value).FirstOrDefault();
+            // and only Collectors is searched, not components.
+            return Collectors.Where(keyValuePair => keyValuePair.Value.BuildCondition().Equals(sessionID, StringComparison.Ordinal)).Select(keyValuePair => keyValuePair.Value).FirstOrDefault();
         }
 
         /// <summary>
-        /// Looks up Collectors first, then axr. Returns null when the ID is in neither.
+        /// Looks up Collectors first, then components. Returns null when the ID is in neither.
         /// </summary>
-        public ComponentConverter DeployNode(string currentFilter)
+        public ComponentConverter DeployNode(string collectorID)
         {
-            ComponentConverter lLazyCollector;
-            Collectors.TryGetValue(currentFilter, out lLazyCollector);
+            ComponentConverter collector;
+            Collectors.TryGetValue(collectorID, out collector);
 
-            if(lLazyCollector == null)
-                components.TryGetValue(currentFilter, out lLazyCollector);
+            if(collector == null)
+                components.TryGetValue(collectorID, out collector);
 
-            return lLazyCollector;
+            return collector;
         }
 
 		public bool ContainsCollectorKey(string collectorID)
@@ -637,21 +637,21 @@ namespace CoreLib
 
 		/// <summary>
 		/// Closes a collector with false, so nothing is saved to the database. An unknown ID throws
-		/// only when logMap is true and is otherwise ignored.
+		/// only when throwIfUnknown is true and is otherwise ignored.
 		/// </summary>
-		protected void UnregisterCondition(string currentFilter, bool logMap = false)
+		protected void UnregisterCondition(string collectorID, bool throwIfUnknown = false)
 		{
-			if (this.Collectors.ContainsKey(currentFilter))
+			if (this.Collectors.ContainsKey(collectorID))
 			{
-				var lActionPacket  = Collectors[currentFilter].Close(false);//false's meaning no need to save to db
+				Collectors[collectorID].Close(false);//false's meaning no need to save to db
 			}
-            else if (components.ContainsKey(currentFilter))
+            else if (components.ContainsKey(collectorID))
             {
-                components[currentFilter].Close(false);
+                components[collectorID].Close(false);
             }
             else
 			{
-				if (logMap)
+				if (throwIfUnknown)
                     throw new Exception(@"The provided collector id (sessionID) could not be found, no collector has been closed.");
 			}
 		}
@@ -680,16 +680,16 @@ namespace CoreLib
 
 			var lSnapshot = this.serverType.ChangeDomain();
 			// ToDictionary throws if two loaded collectors share a session ID.
-			var lDictionary = Collectors.Values.Concat(components.Values).ToDictionary(currentFilter => currentFilter.SessionID, logMap => logMap);
+			var lDictionary = Collectors.Values.Concat(components.Values).ToDictionary(collector => collector.SessionID, collector => collector);
 			foreach (var p in lSnapshot)
 			{
 				var lSessionState = SessionState.Unknown;
 				if (lDictionary.ContainsKey(p.SessionID))
 				{
-					var currentFilter = lDictionary[p.SessionID];
-					if (currentFilter.Status == CollectorStatus.Running)
+					var collector = lDictionary[p.SessionID];
+					if (collector.Status == CollectorStatus.Running)
 						lSessionState = SessionState.Active;
-                    else if (currentFilter.Status == CollectorStatus.Paused)
+                    else if (collector.Status == CollectorStatus.Paused)
                         lSessionState = SessionState.Pause;
 				}
 
@@ -730,7 +730,7 @@ namespace CoreLib
 			}
 			else
 			{
-				var task = Task.Run(() => RunCleanup());
+				Task.Run(() => RunCleanup());
 			}
 		}
 
@@ -767,7 +767,7 @@ namespace CoreLib
 
         public string[] GetRunningCollectorsIDs()
         {
-            return Collectors.Values.Where(currentFilter => currentFilter.Status == CollectorStatus.Running).Select(currentFilter => currentFilter.CollectorID).ToArray();
+            return Collectors.Values.Where(collector => collector.Status == CollectorStatus.Running).Select(collector => collector.CollectorID).ToArray();
         }
 
         #pragma warning disable 1998
@@ -785,7 +785,7 @@ namespace CoreLib
             }
 
             //collector does not need to be running, in fact deleting a paused session is the streamloader intended logic
-            var lLazyCollector = Collectors.Values.FirstOrDefault(currentFilter => currentFilter.SessionID.Equals(sessionID, StringComparison.OrdinalIgnoreCase));
+            var lLazyCollector = Collectors.Values.FirstOrDefault(collector => collector.SessionID.Equals(sessionID, StringComparison.OrdinalIgnoreCase));
             if(lLazyCollector != null)
                 this.UnregisterCondition(lLazyCollector.CollectorID);
             
@@ -815,9 +815,9 @@ namespace CoreLib
             this.DefaultConfigurationID = lServerConfiguration.ID;
             this.DefaultTraceInterval = lServerConfiguration.Engine.TraceInterval;
 
-            foreach (var currentFilter in Collectors)
+            foreach (var collector in Collectors)
             {
-                currentFilter.Value.SetConfiguration(currentFilter.Value.ConfigurationID);
+                collector.Value.SetConfiguration(collector.Value.ConfigurationID);
             }
 
             this.settingsChangedEvent?.Invoke(new SettingsChangedEventArgs());
@@ -847,7 +847,7 @@ namespace CoreLib
             {
 				ConnectionState = this.magHubService?.MagnetoClient?.ConnectionState ?? 0,
                 LastConnectionErrorMessage = magHubService?.MagnetoClient?.LastConnectionErrorMessage,
-                OpenMagnetoSessions = this.Collectors.Count(currentFilter => currentFilter.Value.asq == CollectorMode.Local)
+                OpenMagnetoSessions = this.Collectors.Count(collector => collector.Value.CollectorMode == CollectorMode.Local)
             };
 
             return Task.FromResult<IMagnetoConnectionInfo>(info);
