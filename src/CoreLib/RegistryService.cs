@@ -42,8 +42,7 @@ namespace CoreLib
         private void RemoveCachedSession(Int32 sessionDbID)
         {
             // Remove the session from our collection
-            ControlContext session;
-            var success = m_cachedSessions.TryRemove(sessionDbID, out session);
+            m_cachedSessions.TryRemove(sessionDbID, out _);
 
             // Trigger the Session-Change Event, if it has been subscribed
             m_onSessionChange?.Invoke(this, new RegistryService() { SessionDbID = sessionDbID });
@@ -70,7 +69,7 @@ namespace CoreLib
                             cmd.ExecuteNonQuery();
 
                             cmd.CommandText = SymbolList.QuoteDirectory(77296);
-                            Int32 affectedRows = (Int32)cmd.ExecuteNonQuery();
+                            cmd.ExecuteNonQuery();
 
                             cmd.CommandText = SymbolList.QuoteDirectory(77568);
                             cmd.ExecuteNonQuery();
@@ -151,8 +150,8 @@ namespace CoreLib
             using (var fetch = conn.CreateCommand())
             {
                 fetch.CommandText = SymbolList.QuoteDirectory(9360);
-                var oldParam = fetch.Parameters.AddWithValue(SymbolList.QuoteDirectory(9560), sessionID);
-                var checkParam = fetch.Parameters.AddWithValue(SymbolList.QuoteDirectory(9585), checkMS);
+                fetch.Parameters.AddWithValue(SymbolList.QuoteDirectory(9560), sessionID);
+                fetch.Parameters.AddWithValue(SymbolList.QuoteDirectory(9585), checkMS);
                 var result = fetch.ExecuteScalar();
                 // The parameters are cleared so the command can be reused. For ClearAssistant this
                 // matters because the command belongs to the caller.
@@ -172,9 +171,9 @@ namespace CoreLib
             Int32 checkMS = (Int32)preserveInterval.TotalMilliseconds;
 
             cmd.CommandText = SymbolList.QuoteDirectory(9608);
-            var oldParam = cmd.Parameters.AddWithValue(SymbolList.QuoteDirectory(9560), sessionID);
-            var checkParam = cmd.Parameters.AddWithValue(SymbolList.QuoteDirectory(9585), checkMS);
-            Int32 deleted = cmd.ExecuteNonQuery();
+            cmd.Parameters.AddWithValue(SymbolList.QuoteDirectory(9560), sessionID);
+            cmd.Parameters.AddWithValue(SymbolList.QuoteDirectory(9585), checkMS);
+            cmd.ExecuteNonQuery();
             cmd.Parameters.Clear();
 
             return DomainInvoker.QuoteDirectory(cmd.Connection);
@@ -192,7 +191,7 @@ namespace CoreLib
                     {
                         using (var data = new SetReaderData(sessionDbID, start, coalesceMargin, addedChunks, conn))
                         {
-                            var result = data.QuoteDirectory();
+                            data.QuoteDirectory();
                         }
                         trans?.Commit();
                     }
