@@ -47,25 +47,25 @@ namespace CoreLib
         /// One item per address: for a known address the factory is not called and the stored item
         /// is reported again; the factory runs only for a new address.
         /// </summary>
-        public void AllocateDirectory(IPAddress currentFilter, Func<DeviceInfo> logMap, Func<DeviceInfo, bool> idToken, long delay = 0)
+        public void AllocateDirectory(IPAddress address, Func<DeviceInfo> create, Func<DeviceInfo, bool> update, long delay = 0)
         {
             var lodge = StoreToken.currentFilter;
             var id = -1;
             var type = VectorTable.currentFilter;
             lock (syncRoot)
             {
-                if (indexByAddress.TryGetValue(currentFilter, out id))
+                if (indexByAddress.TryGetValue(address, out id))
                 {
                     lodge = this.items[id];
                     
-                    if(idToken != null && idToken(lodge))
+                    if(update != null && update(lodge))
                         type = VectorTable.currentFilter;
                 }
                 else
                 {
                     // Add it
                     id = this.items.Count;
-                    lodge = logMap != null ? logMap() : StoreToken.currentFilter;
+                    lodge = create != null ? create() : StoreToken.currentFilter;
 
                     // A null from the factory stores nothing and raises no event.
                     if (lodge != null)
@@ -74,7 +74,7 @@ namespace CoreLib
                         this.items.Add(lodge);
                         // The index is the item's position in the list, so both collections must
                         // only grow together.
-                        indexByAddress.Add(currentFilter, id);
+                        indexByAddress.Add(address, id);
                     }
                 }
             }

@@ -54,10 +54,10 @@ namespace CoreLib
             set => macAddressMatcher = value; 
 
         }
-        public ProjectAttribute(Func<LineConverter> currentFilter, Func<ToolbarContext> logMap, Func<TextFileResolver> idToken) {
-            this.pingerFactory = currentFilter;
-            this.arpTableFactory = logMap;
-            this.hostnameResolverFactory = idToken;
+        public ProjectAttribute(Func<LineConverter> pingerFactory, Func<ToolbarContext> arpTableFactory, Func<TextFileResolver> hostnameResolverFactory) {
+            this.pingerFactory = pingerFactory;
+            this.arpTableFactory = arpTableFactory;
+            this.hostnameResolverFactory = hostnameResolverFactory;
         }
 
         /// <summary>

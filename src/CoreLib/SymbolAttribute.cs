@@ -21,13 +21,13 @@ namespace CoreLib
     {
         #region Initialization
         
-        public ILicenseService currentFilter;
+        public ILicenseService licenseService;
 
         public SymbolAttribute(IPingServer pingServer, ILicenseService licenseService, DisplaySettings displaySettings, GeneralSettings generalSettings, TreeNodeConverter defaultColDefs, VectorInfo uiThreadRunner) : base(pingServer, displaySettings, generalSettings)
         {
             UIThreadRunner = uiThreadRunner;
             hp = pingServer;
-            this.currentFilter = licenseService;
+            this.licenseService = licenseService;
 
             ColDefs = defaultColDefs.PublishAssembly();
             DefaultColDefs = defaultColDefs;
@@ -35,7 +35,7 @@ namespace CoreLib
             TraceGraphViewModel.GetTargetHost = GetTargetHost;
             TraceGraphViewModel.HostHasTimegraph = HostHasTimeGraph;
             TraceGraphViewModel.PublishAssembly += OnTraceGraphError;
-            TgvmCollection = new MenuInfo(hp, this, false, this.currentFilter.GetCurrent().EffectiveMode);
+            TgvmCollection = new MenuInfo(hp, this, false, this.licenseService.GetCurrent().EffectiveMode);
             TgvmCollection.DisposeAddin += OnTimeGraphCollectionError;
             TgvmCollection.AllocateDirectory += OnTimeGraphsChanged;
             TgvmCollection.kz = GetHostIndex;
@@ -323,13 +323,13 @@ namespace CoreLib
             if (start < ho.OldestTrace)
                 start = ho.OldestTrace;
 
-            results = await hp.SavePP2(CollectorID, start, end, maxSamples, currentFilter.GetCurrent());
+            results = await hp.SavePP2(CollectorID, start, end, maxSamples, licenseService.GetCurrent());
             output.Write(results, 0, results.Count());
         }
 
         public async Task BatchBuildForm(Stream output)
         {
-            var results = await hp.SavePP2(CollectorID, default(DateTime), default(DateTime), -1, currentFilter.GetCurrent());
+            var results = await hp.SavePP2(CollectorID, default(DateTime), default(DateTime), -1, licenseService.GetCurrent());
             output.Write(results, 0, results.Count());
         }
 
