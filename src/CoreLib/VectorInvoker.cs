@@ -40,11 +40,11 @@ namespace CoreLib
         /// object takes over those hooks on the given container. The parser uses the synchronous
         /// loop so that DOM mutation processing stays in step with the parsing calls.
         /// </summary>
-        public VectorInvoker(Container currentFilter, NetworkOptions logMap, Type[] idToken)
+        public VectorInvoker(Container container, NetworkOptions invokeOnUIThread, Type[] types)
         {
-            scriptTypes = idToken;
-            LiteHtmlContainer = currentFilter;
-            invoker = logMap;
+            scriptTypes = types;
+            LiteHtmlContainer = container;
+            invoker = invokeOnUIThread;
             LiteHtmlContainer.ShouldCreateElementCallback = ReplacePlugin;
             LiteHtmlContainer.CreateElementCallback = BuildSelection;
             LiteHtmlContainer.AnchorClicked += ClearAssistant;
@@ -153,19 +153,19 @@ namespace CoreLib
         /// other links are ignored here. The engine name is set before running, so any script error
         /// reports against this link.
         /// </summary>
-        private void ClearAssistant(string currentFilter)
+        private void ClearAssistant(string link)
         {
-            if (currentFilter.StartsWith(SymbolList.QuoteDirectory(8322), StringComparison.OrdinalIgnoreCase))
+            if (link.StartsWith(SymbolList.QuoteDirectory(8322), StringComparison.OrdinalIgnoreCase))
             {
                 // Splitting with a limit of 2 and dropping empty entries discards the empty text
                 // before the leading prefix. Element 0 is then everything after the first prefix,
                 // even if that text contains the prefix again.
-                string script = currentFilter.Split(new string[] { SymbolList.QuoteDirectory(8322) }, 2, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
+                string script = link.Split(new string[] { SymbolList.QuoteDirectory(8322) }, 2, StringSplitOptions.RemoveEmptyEntries).FirstOrDefault();
                 if (script == null)
                 {
                     return;
                 }
-                JSEngine.EngineName = MemoryResolver.QuoteDirectory(SymbolList.QuoteDirectory(8345), currentFilter);
+                JSEngine.EngineName = MemoryResolver.QuoteDirectory(SymbolList.QuoteDirectory(8345), link);
 
                 JSEngine.ChangeDomain(script);
             }
@@ -371,10 +371,10 @@ namespace CoreLib
         /// form controls bound, then its scripts run in document order (one with a src is read
         /// through GetScriptSource) with the document in reach, and the page is rendered.
         /// </summary>
-        public void QuoteDirectory(string currentFilter)
+        public void QuoteDirectory(string html)
         {
             LoadVector();
-            htmlDocument = htmlParser.ParseDocument(currentFilter);
+            htmlDocument = htmlParser.ParseDocument(html);
             if (JSEngine == null)
             {
                 AllocateDirectory();
@@ -417,13 +417,13 @@ namespace CoreLib
         /// result is copied to an array first, because appending moves the nodes out of the parsed
         /// list.
         /// </summary>
-        private INode[] DisconnectImage(IElement currentFilter, string logMap)
+        private INode[] DisconnectImage(IElement parent, string html)
         {
-            IEnumerable<AngleSharp.Dom.INode> nodes = htmlParser.ParseFragment(logMap, currentFilter);
+            IEnumerable<AngleSharp.Dom.INode> nodes = htmlParser.ParseFragment(html, parent);
             INode[] nodeArray = nodes.ToArray();
             foreach (INode node in nodeArray)
             {
-                currentFilter.AppendChild(node);
+                parent.AppendChild(node);
             }
             return nodeArray;
         }
@@ -432,9 +432,9 @@ namespace CoreLib
         /// Depth-first search that returns the first node, or descendant, whose ident attribute
         /// matches a tracked control, or null. int.Parse throws if the attribute is not an integer.
         /// </summary>
-        private Seldevel.ScriptedDOMPage.ControlHtmlElement SaveMethod(INode currentFilter)
+        private Seldevel.ScriptedDOMPage.ControlHtmlElement SaveMethod(INode node)
         {
-            AngleSharp.Html.Dom.IHtmlElement currentElement = currentFilter as AngleSharp.Html.Dom.IHtmlElement;
+            AngleSharp.Html.Dom.IHtmlElement currentElement = node as AngleSharp.Html.Dom.IHtmlElement;
             if (currentElement != null)
             {
                 if (currentElement.HasAttribute(SymbolList.QuoteDirectory(8285)))
@@ -446,12 +446,12 @@ namespace CoreLib
                     }
                 }
             }
-            return currentFilter.ChildNodes.Select(SaveMethod).FirstOrDefault(element => element != null);
+            return node.ChildNodes.Select(SaveMethod).FirstOrDefault(element => element != null);
         }
 
-        private Seldevel.ScriptedDOMPage.ControlHtmlElement BatchBuildRegistry(IElement currentFilter, string logMap)
+        private Seldevel.ScriptedDOMPage.ControlHtmlElement BatchBuildRegistry(IElement parent, string html)
         {
-            INode[] nodes = DisconnectImage(currentFilter, logMap);
+            INode[] nodes = DisconnectImage(parent, html);
             IEnumerable<Seldevel.ScriptedDOMPage.ControlHtmlElement> domElements = nodes.Select(SaveMethod);
             return domElements.FirstOrDefault(element => element != null);
         }
@@ -460,18 +460,18 @@ namespace CoreLib
         /// When an invoker is present, mutation handling is sent through it, so control updates run
         /// wherever it dispatches. Without one, they run on the calling thread.
         /// </summary>
-        private void ChangeAssembly(IMutationRecord[] currentFilter, MutationObserver logMap)
+        private void ChangeAssembly(IMutationRecord[] mutations, MutationObserver observer)
         {
             if (invoker != null)
             {
                 invoker.Invoke(() => 
                 {
-                    ToggleDeployment(currentFilter, logMap);
+                    ToggleDeployment(mutations, observer);
                 });
             }
             else
             {
-                ToggleDeployment(currentFilter, logMap);
+                ToggleDeployment(mutations, observer);
             }
         }
 
@@ -479,14 +479,14 @@ namespace CoreLib
         /// Registers every HTML element in the subtree, the node itself first and then its
         /// children.
         /// </summary>
-        private void SearchAssistant(INode currentFilter)
+        private void SearchAssistant(INode node)
         {
-            if (currentFilter as AngleSharp.Html.Dom.IHtmlElement != null)
+            if (node as AngleSharp.Html.Dom.IHtmlElement != null)
             {
-                UpdateNetwork(currentFilter as AngleSharp.Html.Dom.IHtmlElement);
+                UpdateNetwork(node as AngleSharp.Html.Dom.IHtmlElement);
             }
 
-            foreach (INode childProjectItem in currentFilter.ChildNodes)
+            foreach (INode childProjectItem in node.ChildNodes)
             {
                 SearchAssistant(childProjectItem);
             }
@@ -496,11 +496,11 @@ namespace CoreLib
         /// Mirror of SearchAssistant for removed subtrees: each tracked control is notified and
         /// then dropped from the map, so later lookups by its ident fail.
         /// </summary>
-        private void SortAction(INode currentFilter)
+        private void SortAction(INode node)
         {
-            if (currentFilter as AngleSharp.Html.Dom.IHtmlElement != null)
+            if (node as AngleSharp.Html.Dom.IHtmlElement != null)
             {
-                AngleSharp.Html.Dom.IHtmlElement currentElement = currentFilter as AngleSharp.Html.Dom.IHtmlElement;
+                AngleSharp.Html.Dom.IHtmlElement currentElement = node as AngleSharp.Html.Dom.IHtmlElement;
                 if (currentElement.HasAttribute(SymbolList.QuoteDirectory(8285)))
                 {
                     Seldevel.ScriptedDOMPage.ControlHtmlElement controlHtmlElement;
@@ -512,7 +512,7 @@ namespace CoreLib
                 }
             }
 
-            foreach (INode childProjectItem in currentFilter.ChildNodes)
+            foreach (INode childProjectItem in node.ChildNodes)
             {
                 SortAction(childProjectItem);
             }
@@ -523,9 +523,9 @@ namespace CoreLib
         /// records are forwarded only to the control whose ident matches the target; other elements
         /// are ignored.
         /// </summary>
-        private void ToggleDeployment(IMutationRecord[] currentFilter, MutationObserver logMap)
+        private void ToggleDeployment(IMutationRecord[] mutations, MutationObserver observer)
         {
-            foreach (IMutationRecord mutationRecord in currentFilter)
+            foreach (IMutationRecord mutationRecord in mutations)
             {
                 if (mutationRecord.Type == SymbolList.QuoteDirectory(7511))
                 {
@@ -568,9 +568,9 @@ namespace CoreLib
         /// publishing lets handlers look it up by ident. Dictionary.Add throws if the ident is
         /// already tracked.
         /// </summary>
-        private void UpdateNetwork(AngleSharp.Html.Dom.IHtmlElement currentFilter)
+        private void UpdateNetwork(AngleSharp.Html.Dom.IHtmlElement element)
         {
-            Seldevel.ScriptedDOMPage.ControlHtmlElement controlHtmlElement = RegisterMenu(currentFilter);
+            Seldevel.ScriptedDOMPage.ControlHtmlElement controlHtmlElement = RegisterMenu(element);
             if (controlHtmlElement != null)
             {
                 controlHtmlElement.LiteHtmlContainer = LiteHtmlContainer;
@@ -585,7 +585,7 @@ namespace CoreLib
                 // Each control gets its own observer connected to its element, and that observer
                 // feeds changes back through ChangeAssembly.
                 MutationObserver mao = new MutationObserver(ChangeAssembly);
-                mao.Connect(currentFilter, false, false, true);
+                mao.Connect(element, false, false, true);
             }
         }
 
@@ -593,24 +593,24 @@ namespace CoreLib
         /// An empty or null change expression runs nothing. The engine name combines the control ID
         /// with a suffix, so errors identify the control.
         /// </summary>
-        private void ClearDevice(Seldevel.ScriptedDOMPage.ControlHtmlElement currentFilter)
+        private void ClearDevice(Seldevel.ScriptedDOMPage.ControlHtmlElement control)
         {
-            if (!String.IsNullOrEmpty(currentFilter.OnChangeExpression))
+            if (!String.IsNullOrEmpty(control.OnChangeExpression))
             {
-                JSEngine.EngineName = MemoryResolver.QuoteDirectory(currentFilter.ID, SymbolList.QuoteDirectory(9055));
-                JSEngine.ChangeDomain(currentFilter.OnChangeExpression);
+                JSEngine.EngineName = MemoryResolver.QuoteDirectory(control.ID, SymbolList.QuoteDirectory(9055));
+                JSEngine.ChangeDomain(control.OnChangeExpression);
             }
         }
 
         /// <summary>
         /// Same as ClearDevice, but for the click expression.
         /// </summary>
-        private void ChangePath(Seldevel.ScriptedDOMPage.ControlHtmlElement currentFilter)
+        private void ChangePath(Seldevel.ScriptedDOMPage.ControlHtmlElement control)
         {
-            if (!String.IsNullOrEmpty(currentFilter.OnClickExpression))
+            if (!String.IsNullOrEmpty(control.OnClickExpression))
             {
-                JSEngine.EngineName = MemoryResolver.QuoteDirectory(currentFilter.ID, SymbolList.QuoteDirectory(9084));
-                JSEngine.ChangeDomain(currentFilter.OnClickExpression);
+                JSEngine.EngineName = MemoryResolver.QuoteDirectory(control.ID, SymbolList.QuoteDirectory(9084));
+                JSEngine.ChangeDomain(control.OnClickExpression);
             }
         }
 
@@ -619,11 +619,11 @@ namespace CoreLib
         /// text-like types all become text boxes. An input type not listed returns null, so it is
         /// not tracked, except for one type that throws instead.
         /// </summary>
-        private Seldevel.ScriptedDOMPage.ControlHtmlElement RegisterMenu(AngleSharp.Html.Dom.IHtmlElement currentFilter)
+        private Seldevel.ScriptedDOMPage.ControlHtmlElement RegisterMenu(AngleSharp.Html.Dom.IHtmlElement element)
         {
-            if (currentFilter as AngleSharp.Html.Dom.IHtmlInputElement != null)
+            if (element as AngleSharp.Html.Dom.IHtmlInputElement != null)
             {
-                AngleSharp.Html.Dom.IHtmlInputElement input = currentFilter as AngleSharp.Html.Dom.IHtmlInputElement;
+                AngleSharp.Html.Dom.IHtmlInputElement input = element as AngleSharp.Html.Dom.IHtmlInputElement;
                 string type = input.Type;
                 switch (type)
                 {
@@ -648,17 +648,17 @@ namespace CoreLib
                         return null;
                 }
             }
-            else if (currentFilter as AngleSharp.Html.Dom.IHtmlTextAreaElement != null)
+            else if (element as AngleSharp.Html.Dom.IHtmlTextAreaElement != null)
             {
-                return new Seldevel.ScriptedDOMPage.TextBoxControlHtmlElement(currentFilter, invoker);
+                return new Seldevel.ScriptedDOMPage.TextBoxControlHtmlElement(element, invoker);
             }
-            else if (currentFilter as AngleSharp.Html.Dom.IHtmlSelectElement != null)
+            else if (element as AngleSharp.Html.Dom.IHtmlSelectElement != null)
             {
-                return new Seldevel.ScriptedDOMPage.SelectControlHtmlElement(currentFilter, invoker);
+                return new Seldevel.ScriptedDOMPage.SelectControlHtmlElement(element, invoker);
             }
-            else if (currentFilter as AngleSharp.Html.Dom.IHtmlButtonElement != null)
+            else if (element as AngleSharp.Html.Dom.IHtmlButtonElement != null)
             {
-                return new Seldevel.ScriptedDOMPage.ButtonControlHtmlElement(currentFilter, invoker);
+                return new Seldevel.ScriptedDOMPage.ButtonControlHtmlElement(element, invoker);
             }
 
             return null;
@@ -668,9 +668,9 @@ namespace CoreLib
         /// Compared after lowering the case, so tag-name case does not matter. Only these four
         /// names are handed to BuildSelection for creation.
         /// </summary>
-        private bool ReplacePlugin(string currentFilter)
+        private bool ReplacePlugin(string tagName)
         {
-            string type = currentFilter.ToLowerInvariant();
+            string type = tagName.ToLowerInvariant();
             if (type.Equals(SymbolList.QuoteDirectory(8903)) || type.Equals(SymbolList.QuoteDirectory(7878)) || type.Equals(SymbolList.QuoteDirectory(8914)) || type.Equals(SymbolList.QuoteDirectory(7498)))
             {
                 return true;
@@ -685,7 +685,7 @@ namespace CoreLib
         /// event and returns 12. Only the text between the first and second '=' is parsed, and
         /// int.Parse throws on a non-integer value. A null or empty input returns 0.
         /// </summary>
-        private int BuildSelection(string currentFilter, string type, ElementInfo elementInfo)
+        private int BuildSelection(string tagName, string type, ElementInfo elementInfo)
         {
             if (String.IsNullOrEmpty(type))
             {

@@ -69,28 +69,28 @@ namespace CoreLib
 		private TimeSpan statUpdateDebounceWait = TimeSpan.FromMilliseconds(50);
 		private ProcessStreamDirectoryTable<WindowToken> hostsTable = new ProcessStreamDirectoryTable<WindowToken>();
 
-		public ViewTable(IPingServer currentFilter,
-			ISummary logMap,
-			DisplaySettings idToken,
-			GeneralSettings lastTimer,
-			TreeNodeConverter namesHeader,
-			LicenseStatusMode variableHandle,
-			bool previousWindow = false) : base(currentFilter, idToken, lastTimer)
+		public ViewTable(IPingServer pingServer,
+			ISummary summary,
+			DisplaySettings displaySettings,
+			GeneralSettings generalSettings,
+			TreeNodeConverter defaultColDefs,
+			LicenseStatusMode effectiveMode,
+			bool initializeHosts = false) : base(pingServer, displaySettings, generalSettings)
 		{
-			this.hp = currentFilter;
-			this.summary = logMap;
-			this.EffectiveMode = variableHandle;
+			this.hp = pingServer;
+			this.summary = summary;
+			this.EffectiveMode = effectiveMode;
 			this.configurationId = this.summary.ConfigurationID;
 
-			this.ColDefs = namesHeader.PublishAssembly();
-			this.DefaultColDefs = namesHeader;
+			this.ColDefs = defaultColDefs.PublishAssembly();
+			this.DefaultColDefs = defaultColDefs;
 
-			if (previousWindow)
+			if (initializeHosts)
 			{
 				this.UpdateNetwork();
 			}
 
-			this.TgvmCollection = new MenuInfo(currentFilter, this, true, this.EffectiveMode);
+			this.TgvmCollection = new MenuInfo(pingServer, this, true, this.EffectiveMode);
 			this.TgvmCollection.kz = this.ClearDevice;
 			this.TgvmCollection.DisposeAddin += this.RebuildConfig;
 			this.TgvmCollection.AllocateDirectory += this.ChangePath;
@@ -167,9 +167,9 @@ namespace CoreLib
 			return this.hostsTable.QuoteDirectory().AsReadOnly();
 		}
 
-		public bool RegisterForm(out int currentFilter)
+		public bool RegisterForm(out int count)
 		{
-			return this.hostsTable.ViewOutline(r => r.Count, out currentFilter);
+			return this.hostsTable.ViewOutline(r => r.Count, out count);
 		}
 
 		public bool HasItems
@@ -203,12 +203,12 @@ namespace CoreLib
 		/// summary update fails or is cancelled. A cancellation is ignored; other errors go to
 		/// RebuildConfig.
 		/// </summary>
-		public override async void AllocateDirectory(string currentFilter)
+		public override async void AllocateDirectory(string configurationID)
 		{
 			try
 			{
-				this.configurationId = currentFilter;
-				await this.summary.SetConfigIDAsync(currentFilter).ConfigureAwait(false);
+				this.configurationId = configurationID;
+				await this.summary.SetConfigIDAsync(configurationID).ConfigureAwait(false);
 			}
 			catch (OperationCanceledException)
 			{
@@ -226,9 +226,9 @@ namespace CoreLib
 			return this.storedTimeSpan;
 		}
 
-		public override void DisposeAddin(TimeSpan currentFilter)
+		public override void DisposeAddin(TimeSpan timeSpan)
 		{
-			this.storedTimeSpan = currentFilter;
+			this.storedTimeSpan = timeSpan;
 		}
 
 		private AssemblyEditor summaryRenamedHandlers;
@@ -444,22 +444,22 @@ namespace CoreLib
 		/// </summary>
 		private ISummary summary;
 
-		private void ChangeAssembly(ITargetHostChangedArgs currentFilter)
+		private void ChangeAssembly(ITargetHostChangedArgs args)
 		{
 			var dialogSettings = new DialogSettings();
 			dialogSettings.Change = SummaryChangeType.HostIPChanged;
 
-			var host = this.hostsTable.RebuildConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID) && r.Host.HostID == currentFilter.HostID);
+			var host = this.hostsTable.RebuildConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, args.CollectorID) && r.Host.HostID == args.HostID);
 
 			if (host != null)
 			{
-				host.Host.IPAddress = currentFilter.IPAddress;
+				host.Host.IPAddress = args.IPAddress;
 				dialogSettings.TargetItem = host;
 
 				this.scheduleInRenderQueue?.Invoke(() => this.applyItemChange(dialogSettings));
 			}
 
-			this.targetHostChangedHandlers?.Invoke(currentFilter);
+			this.targetHostChangedHandlers?.Invoke(args);
 		}
 
 		/// <summary>
@@ -483,16 +483,16 @@ namespace CoreLib
 		/// ToggleDeployment to item changes, so all later item changes are batched onto the render
 		/// queue.
 		/// </summary>
-		public void SortAction(ViewTable.StreamSet currentFilter, ViewTable.BitmapStack logMap, Action idToken)
+		public void SortAction(ViewTable.StreamSet scheduleInRenderQueue, ViewTable.BitmapStack applyItemChange, Action afterChangesApplied)
 		{
 			if (this.scheduleInRenderQueue != null)
 			{
 				throw new Exception(SymbolList.QuoteDirectory(2678));
 			}
 
-			this.scheduleInRenderQueue = currentFilter;
-			this.applyItemChange = logMap;
-			this.afterChangesApplied = idToken;
+			this.scheduleInRenderQueue = scheduleInRenderQueue;
+			this.applyItemChange = applyItemChange;
+			this.afterChangesApplied = afterChangesApplied;
 
 			this.pendingChanges = new ConcurrentQueue<DialogSettings>();
 
@@ -505,11 +505,11 @@ namespace CoreLib
 		/// action. A null change only triggers scheduling, which the drain pass uses to reschedule
 		/// itself.
 		/// </summary>
-		private void ToggleDeployment(DialogSettings currentFilter)
+		private void ToggleDeployment(DialogSettings itemChange)
 		{
-			if (currentFilter != null)
+			if (itemChange != null)
 			{
-				this.pendingChanges.Enqueue(currentFilter);
+				this.pendingChanges.Enqueue(itemChange);
 			}
 
 			if (this.scheduleInRenderQueue != null)
@@ -535,13 +535,13 @@ namespace CoreLib
 			}
 		}
 
-		private int ClearDevice(IHost currentFilter, string logMap)
+		private int ClearDevice(IHost hostInfo, string collectorID)
 		{
-			var host = this.RebuildToolbox(logMap, currentFilter.HostID);
+			var host = this.RebuildToolbox(collectorID, hostInfo.HostID);
 			return host?.PaneHelper?.Hop ?? 0;
 		}
 
-		private void ChangePath(TemplateStream currentFilter)
+		private void ChangePath(TemplateStream args)
 		{
 			if (!this.TgvmCollection.HasTimeGraphs)
 			{
@@ -568,36 +568,36 @@ namespace CoreLib
 			}
 		}
 
-		private void ReplacePlugin(Seldevel.Controller.IConfigurationChangedArgs currentFilter)
+		private void ReplacePlugin(Seldevel.Controller.IConfigurationChangedArgs args)
 		{
-			foreach (var host in this.hostsTable.FindConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID) && r.PaneHelper.ConfigName != currentFilter.ConfigurationName))
+			foreach (var host in this.hostsTable.FindConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, args.CollectorID) && r.PaneHelper.ConfigName != args.ConfigurationName))
 			{
-				host.PaneHelper.ConfigName = currentFilter.ConfigurationName;
+				host.PaneHelper.ConfigName = args.ConfigurationName;
 
 				this.OrderNode(host);
 			}
 
-			this.configurationChangedHandlers?.Invoke(currentFilter);
+			this.configurationChangedHandlers?.Invoke(args);
 		}
 
-		private void BuildSelection(Seldevel.Controller.ICollectorStatusEventArgs currentFilter)
+		private void BuildSelection(Seldevel.Controller.ICollectorStatusEventArgs args)
 		{
-			foreach (var host in this.hostsTable.FindConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID) && r.PaneHelper.CollectorStatus != currentFilter.NewStatus))
+			foreach (var host in this.hostsTable.FindConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, args.CollectorID) && r.PaneHelper.CollectorStatus != args.NewStatus))
 			{
-				host.PaneHelper.CollectorStatus = currentFilter.NewStatus;
+				host.PaneHelper.CollectorStatus = args.NewStatus;
 
 				this.OrderNode(host);
 			}
 		}
 
-		private void ClearDomain(string currentFilter, string logMap)
+		private void ClearDomain(string summaryUniqueID, string newName)
 		{
-			this.summaryRenamedHandlers?.Invoke(currentFilter, logMap);
+			this.summaryRenamedHandlers?.Invoke(summaryUniqueID, newName);
 		}
 
-		private void DeleteOptions(Seldevel.Model.IHostNameResolutionArgs currentFilter)
+		private void DeleteOptions(Seldevel.Model.IHostNameResolutionArgs args)
 		{
-			var host = this.RebuildToolbox(currentFilter.CollectorID, currentFilter.HostID);
+			var host = this.RebuildToolbox(args.CollectorID, args.HostID);
 			if (host != null)
 			{
 				this.EnableToolbox(host, null);
@@ -610,41 +610,41 @@ namespace CoreLib
 		/// that one host. Otherwise, with a collector ID, it reports all of that collector's hosts.
 		/// Exceptions go to RebuildConfig because this is async void.
 		/// </summary>
-		private async void DetachDevice(Seldevel.Model.ISummaryChangedEventArgs currentFilter)
+		private async void DetachDevice(Seldevel.Model.ISummaryChangedEventArgs args)
 		{
 			try
 			{
 				var changedHosts = new List<WindowToken>();
 
-				if (currentFilter.ChangeType == SummaryChangeType.HostAdded)
+				if (args.ChangeType == SummaryChangeType.HostAdded)
 				{
-					var addedHost = await this.DetachPackage(currentFilter.CollectorID, currentFilter.HostID).ConfigureAwait(false);
+					var addedHost = await this.DetachPackage(args.CollectorID, args.HostID).ConfigureAwait(false);
 					changedHosts.Add(addedHost);
 				}
 				else
 				{
-					if (currentFilter.ChangeType == SummaryChangeType.HostRemoved)
+					if (args.ChangeType == SummaryChangeType.HostRemoved)
 					{
 						this.hostsTable.QuoteDirectory().ForEach(r =>
 						{
-							if (r.Host.HostID == currentFilter.HostID && ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID))
+							if (r.Host.HostID == args.HostID && ProjectResolver.QuoteDirectory(r.CollectorID, args.CollectorID))
 							{
 								this.InsertDisk(r, false);
 								changedHosts.Add(r);
 							}
 						});
 					}
-					else if (currentFilter.HostID > 0)
+					else if (args.HostID > 0)
 					{
-						var updatedHost = this.hostsTable.RebuildConfig(r => r.Host.HostID == currentFilter.HostID && ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID));
+						var updatedHost = this.hostsTable.RebuildConfig(r => r.Host.HostID == args.HostID && ProjectResolver.QuoteDirectory(r.CollectorID, args.CollectorID));
 						if (updatedHost != null)
 						{
 							changedHosts.Add(updatedHost);
 						}
 					}
-					else if (!string.IsNullOrEmpty(currentFilter.CollectorID))
+					else if (!string.IsNullOrEmpty(args.CollectorID))
 					{
-						changedHosts = this.hostsTable.FindConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, currentFilter.CollectorID));
+						changedHosts = this.hostsTable.FindConfig(r => ProjectResolver.QuoteDirectory(r.CollectorID, args.CollectorID));
 					}
 				}
 
@@ -652,7 +652,7 @@ namespace CoreLib
 				{
 					foreach (var updatedHost in changedHosts)
 					{
-						this.itemChangedHandlers?.Invoke(new DialogSettings() { TargetItem = updatedHost, Change = currentFilter.ChangeType });
+						this.itemChangedHandlers?.Invoke(new DialogSettings() { TargetItem = updatedHost, Change = args.ChangeType });
 					}
 				}
 			}
@@ -662,33 +662,33 @@ namespace CoreLib
 			}
 		}
 
-		public void UnregisterComponent(string currentFilter)
+		public void UnregisterComponent(string sessionID)
 		{
 			try
 			{
-				summary.RemoveAllHostsFromSession(currentFilter);
+				summary.RemoveAllHostsFromSession(sessionID);
 			}
 			catch (OperationCanceledException)
 			{
 			}
 		}
 
-		public void PublishEditor(WindowToken currentFilter)
+		public void PublishEditor(WindowToken host)
 		{
-			if (currentFilter != null)
+			if (host != null)
 			{
-				summary.RemoveHost(currentFilter.CollectorID, currentFilter.Host.HostID);
+				summary.RemoveHost(host.CollectorID, host.Host.HostID);
 			}
 		}
 
-		private void InsertDisk(WindowToken currentFilter, bool logMap)
+		private void InsertDisk(WindowToken host, bool closeCollector)
 		{
-			if (logMap)
+			if (closeCollector)
 			{
-				var collectorStatus = currentFilter.Collector.Close(false);
+				var collectorStatus = host.Collector.Close(false);
 			}
 
-			hostsTable.TestDeployment(currentFilter);
+			hostsTable.TestDeployment(host);
 		}
 
 		/// <summary>
@@ -727,16 +727,16 @@ namespace CoreLib
 		/// SolutionAttribute says the event's trace date warrants it. The host is queued for a stat
 		/// refresh only when instant trace-graph updates are on.
 		/// </summary>
-		private void GeneratePath(ITraceEventArgs currentFilter)
+		private void GeneratePath(ITraceEventArgs args)
 		{
-			if (currentFilter.HostID != 0)
+			if (args.HostID != 0)
 			{
-				var host = this.RebuildToolbox(currentFilter.CollectorID, currentFilter.HostID);
+				var host = this.RebuildToolbox(args.CollectorID, args.HostID);
 				if (host != null)
 				{
-					if (SolutionAttribute.QuoteDirectory(this.ho.MostRecentTrace, currentFilter.TraceDate))
+					if (SolutionAttribute.QuoteDirectory(this.ho.MostRecentTrace, args.TraceDate))
 					{
-						this.ho.MostRecentTrace = currentFilter.TraceDate;
+						this.ho.MostRecentTrace = args.TraceDate;
 					}
 
 					if (this.ho.InstantTraceGraphHostUpdates)
@@ -745,7 +745,7 @@ namespace CoreLib
 						var _ = this.updateSignal.Set();
 					}
 
-					this.TgvmCollection.ClearDomain(currentFilter, true);
+					this.TgvmCollection.ClearDomain(args, true);
 				}
 			}
 		}
@@ -754,9 +754,9 @@ namespace CoreLib
 		/// Creates a new trace on a sentinel and adds the trace's target host to this summary.
 		/// </summary>
 		/// <returns>The new collector.</returns>
-		public async Task<ICollector> RegisterDevice(string currentFilter, string logMap, TimeSpan idToken, long lastTimer)
+		public async Task<ICollector> RegisterDevice(string targetDescription, string configurationID, TimeSpan traceInterval, long sentinelID)
 		{
-			var configID = await this.hp.CreateNewTraceOnSentinel(currentFilter, logMap, idToken, lastTimer, false).ConfigureAwait(false);
+			var configID = await this.hp.CreateNewTraceOnSentinel(targetDescription, configurationID, traceInterval, sentinelID, false).ConfigureAwait(false);
 			var ourTrace = await this.hp.GetCollectorByIDAsync(configID).ConfigureAwait(false);
 			var updatedHosts = await this.NavigateContext(ourTrace.CollectorID, ourTrace.TargetHost.HostID).ConfigureAwait(false);
 
@@ -766,11 +766,11 @@ namespace CoreLib
 		/// <summary>
 		/// Creates a new trace and adds the trace's target host to this summary.
 		/// </summary>
-		/// <param name="idToken">The target host of the trace.</param>
+		/// <param name="targetIP">The target host of the trace.</param>
 		/// <returns>The new collector.</returns>
-		public async Task<ICollector> FormatProject(string currentFilter, string logMap, IPAddress idToken, string lastTimer, TimeSpan namesHeader, bool variableHandle = true)
+		public async Task<ICollector> FormatProject(string targetDescription, string targetHostname, IPAddress targetIP, string configurationID, TimeSpan traceInterval, bool autoStart = true)
 		{
-			var configID = await this.hp.CreateNewTraceAsync(currentFilter, idToken, logMap, lastTimer, namesHeader, null, variableHandle).ConfigureAwait(false);
+			var configID = await this.hp.CreateNewTraceAsync(targetDescription, targetIP, targetHostname, configurationID, traceInterval, null, autoStart).ConfigureAwait(false);
 			var ourTrace = await this.hp.GetCollectorByIDAsync(configID).ConfigureAwait(false);
 			var updatedHosts = await this.NavigateContext(ourTrace.CollectorID, ourTrace.TargetHost.HostID).ConfigureAwait(false);
 
@@ -780,15 +780,15 @@ namespace CoreLib
 		/// <summary>
 		/// Retrieves the host node for the specified collector and host and adds the host to the summary.
 		/// </summary>
-		/// <param name="currentFilter">The collector's ID.</param>
-		/// <param name="logMap">The host ID.</param>
+		/// <param name="collectorID">The collector's ID.</param>
+		/// <param name="hostID">The host ID.</param>
 		/// <returns>The host node, or null if the collector could not be found.</returns>
-		public async Task<WindowToken> NavigateContext(string currentFilter, int logMap)
+		public async Task<WindowToken> NavigateContext(string collectorID, int hostID)
 		{
-			var addedHost = await this.DetachPackage(currentFilter, logMap).ConfigureAwait(false);
+			var addedHost = await this.DetachPackage(collectorID, hostID).ConfigureAwait(false);
 			if (addedHost != null)
 			{
-				this.summary.AddHost(currentFilter, logMap);
+				this.summary.AddHost(collectorID, hostID);
 			}
 
 			return addedHost;
@@ -797,17 +797,17 @@ namespace CoreLib
 		/// <summary>
 		/// Retrieves the trace host node. Nodes are created if they do not already exist.
 		/// </summary>
-		/// <param name="currentFilter">The collector's ID.</param>
-		/// <param name="logMap">The host ID.</param>
+		/// <param name="collectorID">The collector's ID.</param>
+		/// <param name="hostID">The host ID.</param>
 		/// <returns> A task having a trace host node. </returns>
-		private async Task<WindowToken> DetachPackage(string currentFilter, int logMap)
+		private async Task<WindowToken> DetachPackage(string collectorID, int hostID)
 		{
 			WindowToken addedHost = null;
 
-			var collector = await this.hp.GetCollectorByIDAsync(currentFilter).ConfigureAwait(false);
+			var collector = await this.hp.GetCollectorByIDAsync(collectorID).ConfigureAwait(false);
 			if (collector != null)
 			{
-				var host = collector.GetHost(logMap);
+				var host = collector.GetHost(hostID);
 				addedHost = this.DetachPackage(collector, host);
 			}
 
@@ -820,48 +820,48 @@ namespace CoreLib
 		/// means the collector's target host, and that row is marked as the target. The collector
 		/// must have a non-empty ID and the host a non-zero ID, otherwise it throws.
 		/// </summary>
-		private WindowToken DetachPackage(ICollector currentFilter, IHost logMap)
+		private WindowToken DetachPackage(ICollector collector, IHost host)
 		{
 			WindowToken addedHost = null;
 
-			if (currentFilter != null)
+			if (collector != null)
 			{
 				bool found = false;
 
-				if (logMap == null)
+				if (host == null)
 				{
-					logMap = currentFilter.TargetHost;
+					host = collector.TargetHost;
 					found = true;
 				}
 				else
 				{
-					found = currentFilter.TargetHost == logMap;
+					found = collector.TargetHost == host;
 				}
 
-				if (logMap != null)
+				if (host != null)
 				{
-					if (string.IsNullOrEmpty(currentFilter.CollectorID))
+					if (string.IsNullOrEmpty(collector.CollectorID))
 					{
 						throw new Exception(SymbolList.QuoteDirectory(2753));
 					}
 
-					if (logMap.HostID == 0)
+					if (host.HostID == 0)
 					{
 						throw new Exception(SymbolList.QuoteDirectory(2848));
 					}
 
-					var collectorID = currentFilter.GetConfigurationName();
-					var collectorStatus = currentFilter.GetStatus();
-					var collectorSentinelID = currentFilter.GetSentinelName();
+					var collectorID = collector.GetConfigurationName();
+					var collectorStatus = collector.GetStatus();
+					var collectorSentinelID = collector.GetSentinelName();
 
 					// PublishAssembly returns the matching rows, or adds the row built by the
 					// factory when none match. So a repeated add for the same session and host
 					// reuses the existing row.
-					addedHost = this.hostsTable.PublishAssembly(r => ProjectResolver.QuoteDirectory(r.SessionID, currentFilter.SessionID) && r.Host.HostID == logMap.HostID, () => new WindowToken[1] { new WindowToken(logMap, currentFilter, found, collectorID, collectorStatus, collectorSentinelID) }).FirstOrDefault();
+					addedHost = this.hostsTable.PublishAssembly(r => ProjectResolver.QuoteDirectory(r.SessionID, collector.SessionID) && r.Host.HostID == host.HostID, () => new WindowToken[1] { new WindowToken(host, collector, found, collectorID, collectorStatus, collectorSentinelID) }).FirstOrDefault();
 
-					if (SolutionAttribute.QuoteDirectory(this.ho.MostRecentTrace, currentFilter.GetDataTemporals().End))
+					if (SolutionAttribute.QuoteDirectory(this.ho.MostRecentTrace, collector.GetDataTemporals().End))
 					{
-						this.ho.MostRecentTrace = currentFilter.GetDataTemporals().End;
+						this.ho.MostRecentTrace = collector.GetDataTemporals().End;
 					}
 				}
 			}
@@ -869,36 +869,36 @@ namespace CoreLib
 			return addedHost;
 		}
 
-		public void OrderAction(WindowToken currentFilter)
+		public void OrderAction(WindowToken host)
 		{
-			var collectorStatus = currentFilter.Collector.Start();
+			var collectorStatus = host.Collector.Start();
 		}
 
-		public void CleanWindow(WindowToken currentFilter)
+		public void CleanWindow(WindowToken host)
 		{
-			currentFilter.Collector.Pause();
+			host.Collector.Pause();
 		}
 
-		public void DeployNode(WindowToken currentFilter)
+		public void DeployNode(WindowToken host)
 		{
-			var collectorStatus = currentFilter.Collector.Close(false);
-			this.TgvmCollection.RegisterMenu(currentFilter.Host);
+			var collectorStatus = host.Collector.Close(false);
+			this.TgvmCollection.RegisterMenu(host.Host);
 		}
 
 		/// <summary>
 		/// Checks whether there is a host with the specified collector ID
 		/// </summary>
-		public bool UnregisterCondition(string currentFilter)
+		public bool UnregisterCondition(string collectorID)
 		{
-			return this.hostsTable.ClearAssistant(r => r.CollectorID == currentFilter);
+			return this.hostsTable.ClearAssistant(r => r.CollectorID == collectorID);
 		}
 
 		/// <summary>
 		/// Returns the host summary for the host matching the target ID and collector ID
 		/// </summary>
-		public ProjectHelper DetachReference(int currentFilter, string logMap)
+		public ProjectHelper DetachReference(int hostID, string collectorID)
 		{
-			var host = this.RebuildToolbox(logMap, currentFilter);
+			var host = this.RebuildToolbox(collectorID, hostID);
 			if (host != null)
 			{
 				return this.DetachReference(host);
@@ -907,32 +907,32 @@ namespace CoreLib
 			throw new Exception(SymbolList.QuoteDirectory(2933));
 		}
 
-		public void DisableActivator(ICollector currentFilter, IHost logMap)
+		public void DisableActivator(ICollector collector, IHost hostInfo)
 		{
-			var host = this.RebuildToolbox(currentFilter.CollectorID, logMap.HostID);
+			var host = this.RebuildToolbox(collector.CollectorID, hostInfo.HostID);
 			if (host != null)
 			{
-				host.Collector.ReResolveDnsName(logMap.HostID);
+				host.Collector.ReResolveDnsName(hostInfo.HostID);
 			}
 		}
 
-		public void SaveNode(ICollector currentFilter, IHost logMap, string idToken)
+		public void SaveNode(ICollector collector, IHost hostInfo, string newName)
 		{
-			var host = this.RebuildToolbox(currentFilter.CollectorID, logMap.HostID);
+			var host = this.RebuildToolbox(collector.CollectorID, hostInfo.HostID);
 			if (host != null)
 			{
-				host.Collector.RenameHost(logMap.HostID, idToken);
+				host.Collector.RenameHost(hostInfo.HostID, newName);
 			}
 		}
 
-		public ProjectHelper DetachReference(WindowToken currentFilter)
+		public ProjectHelper DetachReference(WindowToken host)
 		{
-			return this.DetachReference(currentFilter.Collector, currentFilter.Host);
+			return this.DetachReference(host.Collector, host.Host);
 		}
 
-		public ProjectHelper DetachReference(ICollector currentFilter, IHost logMap)
+		public ProjectHelper DetachReference(ICollector collector, IHost host)
 		{
-			var hostSummary = this.TgvmCollection.ToggleDeployment(logMap, currentFilter.CollectorID);
+			var hostSummary = this.TgvmCollection.ToggleDeployment(host, collector.CollectorID);
 			var dataTemporals = hostSummary.Collector.GetDataTemporals();
 			hostSummary.MostRecentTime = dataTemporals.End;
 			hostSummary.OldestPossibleTime = dataTemporals.Start;
@@ -943,25 +943,25 @@ namespace CoreLib
 		/// <summary>
 		/// Returns the host matching the collector ID and host ID
 		/// </summary>
-		public WindowToken RebuildToolbox(string currentFilter, int logMap)
+		public WindowToken RebuildToolbox(string collectorID, int hostID)
 		{
-			if (string.IsNullOrEmpty(currentFilter))
+			if (string.IsNullOrEmpty(collectorID))
 			{
 				throw new Exception(SymbolList.QuoteDirectory(2964));
 			}
 
-			if (logMap == 0)
+			if (hostID == 0)
 			{
 				throw new Exception(SymbolList.QuoteDirectory(3081));
 			}
 
 			try
 			{
-				return this.hostsTable.RebuildConfig(r => r.CollectorID == currentFilter && r.Host.HostID == logMap);
+				return this.hostsTable.RebuildConfig(r => r.CollectorID == collectorID && r.Host.HostID == hostID);
 			}
 			catch (InvalidOperationException e)
 			{
-				throw new Exception(string.Format(SymbolList.QuoteDirectory(3176), currentFilter, logMap), e);
+				throw new Exception(string.Format(SymbolList.QuoteDirectory(3176), collectorID, hostID), e);
 			}
 		}
 
@@ -1153,9 +1153,9 @@ namespace CoreLib
 			}
 		}
 
-		private void OrderNode(WindowToken currentFilter)
+		private void OrderNode(WindowToken host)
 		{
-			this.itemChangedHandlers?.Invoke(new DialogSettings() { TargetItem = currentFilter, Change = SummaryChangeType.HostUpdated });
+			this.itemChangedHandlers?.Invoke(new DialogSettings() { TargetItem = host, Change = SummaryChangeType.HostUpdated });
 		}
 
 		/// <summary>
@@ -1163,28 +1163,28 @@ namespace CoreLib
 		/// change notification is raised only when either the name check or the stat update reports
 		/// a difference.
 		/// </summary>
-		public void EnableToolbox(WindowToken currentFilter, IRouteHostStat logMap)
+		public void EnableToolbox(WindowToken host, IRouteHostStat stat)
 		{
 			var autoResize = false;
 			var needsRefresh = false;
 
-			ushort? hopNumberUShort = logMap?.StatDefs?.HostHopNumber[logMap, 0];
+			ushort? hopNumberUShort = stat?.StatDefs?.HostHopNumber[stat, 0];
 			ushort hopNumber = hopNumberUShort.HasValue ? hopNumberUShort.GetValueOrDefault() : (ushort)0;
 
-			if (currentFilter.Host != null )
+			if (host.Host != null )
 			{
-				needsRefresh = currentFilter.PaneHelper.QuoteDirectory(hopNumber, currentFilter.Flag, currentFilter.Host);
+				needsRefresh = host.PaneHelper.QuoteDirectory(hopNumber, host.Flag, host.Host);
 			}
 
-			if (logMap != null)
+			if (stat != null)
 			{
-				autoResize = currentFilter.PaneHelper.ViewOutline(logMap);
-				currentFilter.PaneHelper.Hop = hopNumber;
+				autoResize = host.PaneHelper.ViewOutline(stat);
+				host.PaneHelper.Hop = hopNumber;
 			}
 
 			if (autoResize || needsRefresh)
 			{
-				this.OrderNode(currentFilter);
+				this.OrderNode(host);
 			}
 		}
 
@@ -1201,10 +1201,10 @@ namespace CoreLib
 		/// differ from it, then MemoryOptions as the final tiebreaker. Sort-changed handlers fire
 		/// only when the table reports that the order was applied.
 		/// </summary>
-		public void ReduceMenuItem(PageQueue currentFilter, bool logMap)
+		public void ReduceMenuItem(PageQueue sort, bool ascending)
 		{
-			this.CurrentSort = FunctionLoader.QuoteDirectory(currentFilter) == null ? currentFilter : new DiskHelper();
-			this.CurrentSortAscending = logMap;
+			this.CurrentSort = FunctionLoader.QuoteDirectory(sort) == null ? sort : new DiskHelper();
+			this.CurrentSortAscending = ascending;
 
 			if (this.CurrentSort != null)
 			{
@@ -1215,12 +1215,12 @@ namespace CoreLib
 					SymbolList.QuoteDirectory(3349)
 				};
 
-				var sortComparers = new List<IComparer<DockingPaneHelper>>() { currentFilter };
+				var sortComparers = new List<IComparer<DockingPaneHelper>>() { sort };
 
 				foreach (var prefName in sortingPreferenceNames)
 				{
 					var savedSort = this.ColDefs.DisposeAddin(prefName);
-					if (savedSort != null && currentFilter != savedSort)
+					if (savedSort != null && sort != savedSort)
 					{
 						sortComparers.Add(savedSort);
 					}
@@ -1228,7 +1228,7 @@ namespace CoreLib
 
 				sortComparers.Add(new MemoryOptions());
 
-				if (this.hostsTable.DisconnectImage(new ToolbarAttribute(sortComparers, logMap)))
+				if (this.hostsTable.DisconnectImage(new ToolbarAttribute(sortComparers, ascending)))
 				{
 					this.sortChangedHandlers?.Invoke(this);
 				}
@@ -1263,19 +1263,19 @@ namespace CoreLib
 			}
 		}
 
-		private void FindResource(WindowToken currentFilter)
+		private void FindResource(WindowToken host)
 		{
-			InsertDisk(currentFilter, false);
+			InsertDisk(host, false);
 		}
 
-		private bool CheckAssistant(WindowToken currentFilter)
+		private bool CheckAssistant(WindowToken host)
 		{
-			return currentFilter.PaneHelper.TestDeployment(this.ka);
+			return host.PaneHelper.TestDeployment(this.ka);
 		}
 
-		private void DisconnectDirectory(WindowToken currentFilter)
+		private void DisconnectDirectory(WindowToken host)
 		{
-			this.OrderNode(currentFilter);
+			this.OrderNode(host);
 		}
 	}
 }
