@@ -382,7 +382,7 @@ namespace CoreLib {
 			// shorter, rows are dropped from the end.
 			IHost[] hosts = _collector.GetHosts(routeHosts);
 
-			int count = (int)hosts.Length;
+			int count = hosts.Length;
 
 			// Add or remove route rows until they match the number of route hosts.
 			while(RowCount > count)

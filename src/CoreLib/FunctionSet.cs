@@ -403,7 +403,7 @@ namespace CoreLib
                     if (packet.IsTargetProbe == true)
                     {
                         int s = 0;
-                        var a = SetIPv4Hop(1, ref s);
+                        SetIPv4Hop(1, ref s);
                         ReferenceTree.PublishEditor(ipv4Socket, this.ipv4ProbeBuffer, packet.TargetAddress, AddressFamily.InterNetwork);
                         probeDelay.Wait(30);
                         SetIPv4Hop(packet.Hop, ref s);
@@ -450,7 +450,7 @@ namespace CoreLib
                     if (packet.IsTargetProbe == true)
                     {
                         int s = 0;
-                        var a = SetIPv6Hop(1, ref s);
+                        SetIPv6Hop(1, ref s);
                         ReferenceTree.PublishEditor(ipv6Socket, this.ipv6ProbeBuffer, packet.TargetAddress, AddressFamily.InterNetworkV6);
                         probeDelay.Wait(30);
                         SetIPv6Hop(packet.Hop, ref s);

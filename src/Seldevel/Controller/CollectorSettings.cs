@@ -65,7 +65,7 @@ namespace Seldevel.Controller
 		/// <summary>
 		/// Defaults to 56.
 		/// </summary>
-		[Setting( (int) 56, ProductOS.NotSpecified, true )]
+		[Setting( 56, ProductOS.NotSpecified, true )]
 		public int PacketSize { get; set; }
 
 		/// <summary>
@@ -145,13 +145,13 @@ namespace Seldevel.Controller
 		/// <summary>
 		/// Defaults to -1.
 		/// </summary>
-		[Setting( (int) -1, ProductOS.NotSpecified, true )]
+		[Setting( -1, ProductOS.NotSpecified, true )]
 		public int StartingHop { get; set; }
 
 		[Setting]
 		public bool UseNonThreadingNameLookups { get; set; }
 
-		[Setting( (int) 100, ProductOS.NotSpecified, true )]
+		[Setting( 100, ProductOS.NotSpecified, true )]
 		public int MaxConcurrentRequests { get; set; }
 
 		[Setting( AdvancedCargo.Default, ProductOS.NotSpecified, true )]
