@@ -14,6 +14,11 @@ namespace CoreLib
 		/// </summary>
 		public static string ReportUrl { get; set; } = "https://queue.service.example/enqueue";
 
+		/// <summary>
+		/// The "user:password" pair sent as Basic authorization with each report.
+		/// </summary>
+		public static string ReportCredentials { get; set; } = "USERNAME:PASSWORD";
+
 		public class ReferenceEditor
 		{
 			public byte[] Content { get ; private set ; }
@@ -71,7 +76,7 @@ namespace CoreLib
 
 					var requestMessage = new HttpRequestMessage( HttpMethod.Post, ReportUrl );
 					requestMessage.Content = formData ;
-					requestMessage.Headers.Add( "Authorization", "Basic " + Convert.ToBase64String( Encoding.ASCII.GetBytes( "USERNAME:PASSWORD" ) ) );
+					requestMessage.Headers.Add( "Authorization", "Basic " + Convert.ToBase64String( Encoding.ASCII.GetBytes( ReportCredentials ) ) );
 					requestMessage.Headers.Add( "User-Agent", reportType.Platform + " " + reportType.ToString() );
 
 					var responseMessage = await httpClient.SendAsync( requestMessage, cancellationToken );
