@@ -171,9 +171,9 @@ namespace CoreLib {
                     this.QuoteDirectory?.Invoke(new ProgressChangedEventArgs() { ProgressPercent = pc });
                 }
 
-                // Reached on both completion and cancellation; SetResult would throw if called a
-                // second time on the same instance.
-                this._batchTcs.SetResult(null); // since we don't return a result, we call with (object)null;
+                // Reached on both completion and cancellation; a later run on the same instance
+                // leaves the already completed BatchTask as it is.
+                this._batchTcs.TrySetResult(null); // since we don't return a result, we call with (object)null;
                 solutionTasks = null;
             }
 
