@@ -82,6 +82,25 @@ namespace Tests
             Assert.True(collector.GetTargetHostAverageLatency(DateTime.MinValue, DateTime.MaxValue) > 0);
         }
 
+        /// <summary>
+        /// The managed generator matches IPv6 echo replies, which come without an IP header.
+        /// </summary>
+        [Fact]
+        public void ManagedGeneratorMatchesIPv6EchoReplies()
+        {
+#pragma warning disable CS0618
+            var generator = new ConfigConverter { ThreadPrioritySetter = () => { } };
+#pragma warning restore CS0618
+            var answer = new System.Threading.Tasks.TaskCompletionSource<Seldevel.PacketGenerator.PacketInformation>();
+            generator.OnPacketResponse += (s, p) => answer.TrySetResult(p);
+            generator.Start();
+            generator.SendPackets(new Seldevel.PacketGenerator.PacketInformation("managed", DateTime.UtcNow, IPAddress.IPv6Loopback, ConfigConverter.VersionString, 64, 64, TimeSpan.FromSeconds(2), TimeSpan.Zero, 0, new byte[0], true, null));
+            Assert.True(answer.Task.Wait(10000));
+            generator.Stop();
+            Assert.False(answer.Task.Result.IsTimeout);
+            Assert.Equal(IPAddress.IPv6Loopback, answer.Task.Result.ReplyAddress);
+        }
+
         [Fact]
         public void StatisticsCountOnlyTheSamplesInTheRange()
         {

@@ -224,16 +224,27 @@ namespace CoreLib
             {
                 var timestamp = DockingPaneAttribute.QuoteDirectory();
 
-                // Reads the type byte at offset 20, after a 20-byte IPv4 header; packets of other
-                // types are ignored.
-                var type = (QueueStack.DockingPaneInfo)buf[20];
+                // IPv4 replies: the type byte sits at offset 20, after a 20-byte IPv4 header.
+                // IPv6 replies come without the IP header, so their type is the first byte. Packets
+                // of other types are ignored.
                 short headerEnd;
-                if ((byte)type == 0)
-                    headerEnd = 20;
-                else if (type == QueueStack.DockingPaneInfo.parentSession)
-                    headerEnd = 48;
+                if (replyAddress.AddressFamily == AddressFamily.InterNetworkV6)
+                {
+                    var type6 = (QueueStack.ActivatorService)buf[0];
+                    if (type6 != QueueStack.ActivatorService.variableHandle && type6 != QueueStack.ActivatorService.idToken)
+                        return;
+                    headerEnd = ReferenceTree.ConnectDevice(type6);
+                }
                 else
-                    return;
+                {
+                    var type = (QueueStack.DockingPaneInfo)buf[20];
+                    if ((byte)type == 0)
+                        headerEnd = 20;
+                    else if (type == QueueStack.DockingPaneInfo.parentSession)
+                        headerEnd = 48;
+                    else
+                        return;
+                }
 
                 // Identifier and sequence sit 4 and 6 bytes into the ICMP header, read in host
                 // byte order.
@@ -401,12 +412,13 @@ namespace CoreLib
             // bytes.
             packet.bot = Enumerable.Repeat((byte)32, request.PacketSize - 28).ToArray();
             var buffer = packet.QuoteDirectory();
-            // Registered before sending so a fast reply always finds its request.
-            if (!callbackQs.TryAdd(sequence, request))
-                throw new Exception("Sequence number is already awaiting a reply");
-            threadEvent.Set();
             try
             {
+                // Registered before sending so a fast reply always finds its request; a failed
+                // add skips the send and is reported, as in SendV6.
+                if (!callbackQs.TryAdd(sequence, request))
+                    throw new Exception("Sequence number is already awaiting a reply");
+                threadEvent.Set();
                 if (AssemblyHelper.PublishAssembly)
                 {
                     if (request.IsTargetProbe)
