@@ -261,6 +261,12 @@ namespace CoreLib
                 }
                 catch(Exception e)
                 {
+                    // A failed lookup is not cached either: the waiters get the error, and a later
+                    // call asks the server again.
+                    lock (collectors)
+                    {
+                        collectors.Remove(collectorID);
+                    }
                     task.SetException(e);
                     throw;
                 }
