@@ -63,6 +63,36 @@ namespace Tests
             Assert.Empty(squads.DisposeAddin(squad.DbID));
             Assert.Empty(squads.ChangeDomain(squad.DbID));
         }
+
+        /// <summary>
+        /// A session's aggregated points: added ones are written, removed ones go by their IDs.
+        /// </summary>
+        [Fact]
+        public void AggregatedPointsAreAddedAndRemovedByID()
+        {
+            var aggregates = new SessionStore(folder).AggregateSampleRequests;
+            var start = new DateTime(2026, 12, 1, 12, 0, 0, DateTimeKind.Utc);
+            aggregates.DisposeAddin(1, start, TimeSpan.Zero, new[] { new ConnectionType(start) { HostDbID = 1 }, new ConnectionType(start.AddMinutes(1)) { HostDbID = 1 } }, new int[0]);
+            Assert.Equal(new long[] { 1, 2 }, StoredIDs());
+
+            aggregates.DisposeAddin(1, start.AddHours(1), TimeSpan.Zero, new ConnectionType[0], new[] { 1 });
+            Assert.Equal(new long[] { 2 }, StoredIDs());
+        }
+
+        private long[] StoredIDs()
+        {
+            using (var conn = new Microsoft.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(folder, SessionDatabase.FileName)))
+            {
+                conn.Open();
+                var command = conn.CreateCommand();
+                command.CommandText = "SELECT ID FROM AggregateSamples ORDER BY ID;";
+                var ids = new System.Collections.Generic.List<long>();
+                using (var reader = command.ExecuteReader())
+                    while (reader.Read())
+                        ids.Add(reader.GetInt64(0));
+                return ids.ToArray();
+            }
+        }
     }
 }
 

@@ -189,7 +189,7 @@ namespace CoreLib
                 {
                     try
                     {
-                        using (var data = new SetReaderData(sessionDbID, start, coalesceMargin, addedChunks, conn))
+                        using (var data = new SetReaderData(sessionDbID, start, coalesceMargin, addedChunks, removedChunkIds, conn))
                         {
                             data.QuoteDirectory();
                         }
@@ -208,15 +208,24 @@ namespace CoreLib
         public DriveList ViewOutline(Int32 sessionDbID)
         {
             var session = new PartitionDictionary(sessionDbID, this);
+            // The handler holds the subscription weakly, as QueueToken holds its cache, and
+            // unsubscribes itself at the first change after the client has let it go.
+            var sessionRef = new WeakReference<PartitionDictionary>(session);
              
             // Define the Event Handler
-            EventHandler<RegistryService> OnSessionChangeHandler = (s, e) =>
+            EventHandler<RegistryService> OnSessionChangeHandler = null;
+            OnSessionChangeHandler = (s, e) =>
             {
+                if (!sessionRef.TryGetTarget(out var subscription))
+                {
+                    this.m_onSessionChange -= OnSessionChangeHandler;
+                    return;
+                }
                 // Every subscription's handler receives every session-change event, so it filters
                 // on its own session ID before flushing its cache.
-                if (session.QuoteDirectory == e.SessionDbID)
+                if (subscription.QuoteDirectory == e.SessionDbID)
                 {
-                    session.AllocateDirectory();
+                    subscription.AllocateDirectory();
                 }
             };
 

@@ -6,7 +6,8 @@ namespace CoreLib
 {
     /// <summary>
     /// Writes a session's newly aggregated data points: the session's stored points from start less
-    /// the coalesce margin on are replaced by the added ones. Runs inside the caller's transaction.
+    /// the coalesce margin on are replaced by the added ones, and the removed ones are deleted by
+    /// their IDs. Runs inside the caller's transaction.
     /// </summary>
     public class SetReaderData : IDisposable
     {
@@ -15,13 +16,15 @@ namespace CoreLib
         private readonly DateTime start;
         private readonly TimeSpan coalesceMargin;
         private readonly IEnumerable<SymbolResolver> addedChunks;
+        private readonly IEnumerable<int> removedChunkIds;
 
-        public SetReaderData(int sessionDbID, DateTime start, TimeSpan coalesceMargin, IEnumerable<SymbolResolver> addedChunks, SqliteConnection conn)
+        public SetReaderData(int sessionDbID, DateTime start, TimeSpan coalesceMargin, IEnumerable<SymbolResolver> addedChunks, IEnumerable<int> removedChunkIds, SqliteConnection conn)
         {
             this.sessionDbID = sessionDbID;
             this.start = start;
             this.coalesceMargin = coalesceMargin;
             this.addedChunks = addedChunks;
+            this.removedChunkIds = removedChunkIds;
             command = conn.CreateCommand();
         }
 
@@ -35,6 +38,15 @@ namespace CoreLib
             command.Parameters.AddWithValue("@From", (start - coalesceMargin).ToUniversalTime().Ticks);
             command.ExecuteNonQuery();
             command.Parameters.Clear();
+
+            command.CommandText = "DELETE FROM AggregateSamples WHERE SessionID = @Session AND ID = @ID;";
+            foreach (var id in removedChunkIds)
+            {
+                command.Parameters.AddWithValue("@Session", sessionDbID);
+                command.Parameters.AddWithValue("@ID", id);
+                command.ExecuteNonQuery();
+                command.Parameters.Clear();
+            }
 
             command.CommandText = @"INSERT INTO AggregateSamples (SessionID, HostID, Timestamp, LatencyAverage, LatencyMinimum, LatencyMaximum,
                 SentCount, LostCount, Jitter, HasStartStop, HasNonParticipating)
