@@ -63,6 +63,7 @@ namespace Tests
         private readonly List<string> sounds = new List<string>();
         private StreamLoader engine;
         private AlertSystem alerts;
+        private MemoryAlertStore store;
         private TreeNodeAttribute licence;
         private string sessionID = "alerts-1";
         private int hostID;
@@ -128,6 +129,7 @@ namespace Tests
             public void RegisterForm(string id) => Delete(id);
             public void ClearAssistant(string id) => Delete(id);
             public AlertConfigCollections FindConfig() => new AlertConfigCollections();
+            public object Saved(int id) { lock (configs) return configs.GetValueOrDefault(id); }
 
             public void LoadVector(AlertLogEntry entry, int max)
             {
@@ -149,7 +151,7 @@ namespace Tests
         {
             var server = new InProcessServerTransport();
             engine = StartEngine(server, out licence, out _);
-            alerts = new AlertSystem(new MemoryAlertStore(), engine, licence, server);
+            alerts = new AlertSystem(store = new MemoryAlertStore(), engine, licence, server);
             started.Add(alerts);
             alerts.ContextException += e => Console.WriteLine("alert error: " + e.Message);
 
@@ -404,9 +406,12 @@ namespace Tests
             Assert.NotNull(proxy.AddMaskToAlert(alert.AlertID, 0, "not a mask"));
             Assert.Null(proxy.AddMaskToAlert(alert.AlertID, 0, "127.0.0.0/8"));
             Func<HostMaskAlertBinding> mask = () => alerts.GetAlertConfigsWithTargetInfo(new AlertTarget[0]).Single(c => c.Config.ID == alert.AlertID).Masks.Single();
-            // The alert runs on no host yet, so changing its mask only replaces the mask.
-            alerts.UpdateMask(mask().ID, "127.0.0.0/16");
+            // The alert runs on no host yet, so changing its mask only replaces the mask, in
+            // memory and in the store under the same ID.
+            int maskID = mask().ID;
+            alerts.UpdateMask(maskID, "127.0.0.0/16");
             Assert.Equal("127.0.0.0/16", mask().IPMask.ToString());
+            Assert.Equal("127.0.0.0/16", ((HostMaskAlertBinding)store.Saved(maskID)).IPMask.ToString());
 
             engine.CreateNewTrace("127.0.0.1", IPAddress.Loopback, null, null, TimeSpan.FromSeconds(1), sessionID, true);
             if (licence.GetCurrent().IsFreeMode())

@@ -973,13 +973,14 @@ namespace Seldevel.Alerts
                     });
                 }
 
-                // The new mask is added to memory only and is not written to storage, and no ID is
-                // set here.
+                // The new mask keeps the old mask's ID, so saving it replaces the stored row.
                 HostMaskAlertBinding newTargetMask = new HostMaskAlertBinding
                 {
+                    ID = maskId,
                     AlertID = alertId,
                     IPMask = Seldevel.Model.IPv4RangeSet.Parse(newMask),
                 };
+                _storage.AllocateDirectory(newTargetMask);
                 ModifyConfigsLocked(c => c.HostMaskAlertBindings.Add(newTargetMask));
 
                 // create the new alert and let it go to town!
