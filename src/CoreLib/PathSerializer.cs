@@ -30,53 +30,65 @@ namespace CoreLib
 		static extern int GetNameInfo ( ref OptionsQueue addr, int addrlen, StringBuilder host, int hostlen, IntPtr serv, int servlen, int flags );
 		[DllImport ( "libc", EntryPoint = "getaddrinfo", SetLastError = true )]
 		static extern int GetAddrInfo ( string node, IntPtr service, ref AddrInfo hints, IntPtr res );
+		[DllImport ( "libc", EntryPoint = "freeaddrinfo" )]
+		static extern void FreeAddrInfo ( IntPtr res );
 
 		public static PathSerializer aqu = new PathSerializer();
 		/// <summary>
 		/// Calls getaddrinfo and keeps only the first result. The buffer holds the returned list
-		/// pointer; neither it nor the list is freed here.
+		/// pointer; both are freed before returning.
 		/// </summary>
 		static CommandToken ResolveAddress( string ip, AddressFamily af )
 		{
 			CommandToken result = new CommandToken();
 			IntPtr addrInfo_buffer_ptr = Marshal.AllocHGlobal( Marshal.SizeOf(typeof( AddrInfo ) ) );
-			
-			// Family Unspecified lets the resolver return either address family.
-			var addrInfoHints = new AddrInfo() {
-				ai_socktype = 2,
-				ai_family = af == AddressFamily.InterNetwork ? AF_INET : af == AddressFamily.InterNetworkV6 ? AF_INET6 : AF_UNSPEC
-			};
+			var ret_ai = -1;
+			try
+			{
+				// Family Unspecified lets the resolver return either address family.
+				var addrInfoHints = new AddrInfo() {
+					ai_socktype = 2,
+					ai_family = af == AddressFamily.InterNetwork ? AF_INET : af == AddressFamily.InterNetworkV6 ? AF_INET6 : AF_UNSPEC
+				};
 
-			var ret_ai = GetAddrInfo( ip, IntPtr.Zero, ref addrInfoHints, addrInfo_buffer_ptr );
-			result.Result = (ViewTree) ret_ai;
+				ret_ai = GetAddrInfo( ip, IntPtr.Zero, ref addrInfoHints, addrInfo_buffer_ptr );
+				result.Result = (ViewTree) ret_ai;
 
-			if( result.Result == ViewTree.currentFilter )
-			{			
-				// Marshal the first node of the linked list received which was marshaled to unmanaged memory
-				// to an addrInfo object
-				var linkAddrInfo = (AddrInfo) Marshal.PtrToStructure( (IntPtr) Marshal.PtrToStructure( addrInfo_buffer_ptr, typeof( IntPtr ) ), typeof( AddrInfo ) );
+				if( result.Result == ViewTree.currentFilter )
+				{			
+					// Marshal the first node of the linked list received which was marshaled to unmanaged memory
+					// to an addrInfo object
+					var linkAddrInfo = (AddrInfo) Marshal.PtrToStructure( (IntPtr) Marshal.PtrToStructure( addrInfo_buffer_ptr, typeof( IntPtr ) ), typeof( AddrInfo ) );
 
-				//Marshal the first sockaddr node received in the link list to an IP Endpoint            
-				ISocketAddress endpoint;
-				if( linkAddrInfo.ai_family == AF_INET )
-				{
-					endpoint = (TreeNodeSettings) Marshal.PtrToStructure( linkAddrInfo.ai_addr, typeof( TreeNodeSettings ) );
-				}
-				else if( linkAddrInfo.ai_family == AF_INET6 )
-				{
-					endpoint = (OptionsQueue) Marshal.PtrToStructure( linkAddrInfo.ai_addr, typeof( OptionsQueue ) );
-				} 
-				else
-				{
-					// A first result of any other family is reported as an unsupported family.
-					result.Result = ViewTree.logMap;
-					return result ;
-				}
+					//Marshal the first sockaddr node received in the link list to an IP Endpoint            
+					ISocketAddress endpoint;
+					if( linkAddrInfo.ai_family == AF_INET )
+					{
+						endpoint = (TreeNodeSettings) Marshal.PtrToStructure( linkAddrInfo.ai_addr, typeof( TreeNodeSettings ) );
+					}
+					else if( linkAddrInfo.ai_family == AF_INET6 )
+					{
+						endpoint = (OptionsQueue) Marshal.PtrToStructure( linkAddrInfo.ai_addr, typeof( OptionsQueue ) );
+					} 
+					else
+					{
+						// A first result of any other family is reported as an unsupported family.
+						result.Result = ViewTree.logMap;
+						return result ;
+					}
 				
-				result.Address = endpoint.QuoteDirectory();
-			}
+					result.Address = endpoint.QuoteDirectory();
+				}
 
-			return result;
+				return result;
+			}
+			finally
+			{
+				// The list exists only when getaddrinfo succeeded.
+				if( ret_ai == 0 )
+					FreeAddrInfo( Marshal.ReadIntPtr( addrInfo_buffer_ptr ) );
+				Marshal.FreeHGlobal( addrInfo_buffer_ptr );
+			}
 		}
 
 		/// <summary>
