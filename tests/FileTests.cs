@@ -87,6 +87,8 @@ namespace Tests
             Assert.Equal(HostAddresses(original), HostAddresses(copy));
             Assert.Equal(original.Entities.SampleSets.InsertDisk, copy.Entities.SampleSets.InsertDisk);
             Assert.NotEmpty(progress);
+            // The loaded route counts each sample set that uses it, as the original's does.
+            Assert.Equal(5, copy.Entities.SampleSets.RemoveNode[0].QuoteDirectory.Popularity);
         }
 
         [Fact]

@@ -40,8 +40,8 @@ namespace CoreLib {
             IsStartTrace = isStartTrace;
             TraceDatime = traceDatime;
             TraceInterval = traceInterval;
-            // Set through the property so the route's usage counter is bumped; the other
-            // constructor assigns the field directly and does not count.
+            // Set through the property so the route's usage counter is bumped, as in the other
+            // constructor.
             QuoteDirectory = solution;
             // Latencies are keyed by hop number drawn from the route's host list.
             HostLatencies = AssemblySet.Create(solution.Hosts);
@@ -53,7 +53,7 @@ namespace CoreLib {
             IsStartTrace = false;
             TraceDatime = DateTime.MinValue;
             TraceInterval = TimeSpan.Zero;
-            _route = solution;
+            QuoteDirectory = solution;
             HostLatencies = AssemblySet.Create(solution.Hosts);
         }
         #endregion // constructors  
